@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Lorderen.DateTimePicker
+{
+	public abstract class PickAction : MonoBehaviour {
+		public abstract void OnPick(IDateTime date, IDateTimePicker picker);
+	}
+}

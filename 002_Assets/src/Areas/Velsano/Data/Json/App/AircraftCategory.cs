@@ -1,0 +1,11 @@
+using System;
+
+namespace Data.Json
+{
+    [Serializable]
+    public sealed class AircraftCategory
+    {
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Data.Json
+{
+    [Serializable]
+    public sealed class SupervisorOrg
+    {
+        public uint id;
+        public string name;
+    }
+}

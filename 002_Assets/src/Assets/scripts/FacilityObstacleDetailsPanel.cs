@@ -1,0 +1,46 @@
+using UnityEngine;
+using TMPro;
+
+public class FacilityObstacleDetailsPanel : MonoBehaviour
+{
+    [SerializeField]
+    private TMP_InputField _description;
+    [SerializeField]
+    private TMP_InputField _owner;
+    [SerializeField]
+    private TMP_InputField _generalNotes; 
+
+    private Data.Json.UserObstacle _currentObstacle;
+
+
+    public void InitializePanel( UserInterface.Facility.EntityView currentObstacle )
+    {
+        Data.Json.UserObstacle ob = currentObstacle.userEntity as Data.Json.UserObstacle;
+        _currentObstacle = ob;
+        _description.text = ob.description;
+        _owner.text = ob.owner;
+        _generalNotes.text = ob.generalNotes;
+        Debug.Log( "Current obstacle: " + ob.description );
+    }
+
+    public void ClosePanel()
+    {
+        _currentObstacle.description = _description.text;
+        _currentObstacle.owner = _owner.text;
+        _currentObstacle.generalNotes = _generalNotes.text;
+        UpdateObstacle( _currentObstacle );
+    }
+
+    public void UpdateObstacle( Data.Json.UserObstacle userObstacle )
+    {
+        if( !Data.User.UserProfile.currentUser.HasWriteAccess( Data.User.WritePermission.Obstacles) )
+        {
+            return;
+        }
+        Data.Json.ModifyUserObstacleRequest request = new Data.Json.ModifyUserObstacleRequest( new Data.Json.UserObstacle[]{ userObstacle } );
+        RequestQueue.AddRequest(
+            new TeldelixWebRequest<Data.Json.JsonResponse>(
+                WebConfig.webHostAPI + "updateObstacle.php",
+                request ) );
+    }
+}

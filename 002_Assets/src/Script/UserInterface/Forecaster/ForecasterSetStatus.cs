@@ -1,0 +1,26 @@
+using UnityEngine;
+
+using UserInterface.Facility;
+
+public class ForecasterSetStatus : MonoBehaviour
+{
+    #region SerializeFields
+
+    [SerializeField] private ForecasterHangarController _facilityController;
+    [SerializeField] private FacilityRenderer _facilityRenderer;
+    [SerializeField] private ForecasterController _forecasterController;
+
+    #endregion
+    public void OnSelect_Status(int index)
+        {
+            if (_facilityController.SelectedEntityView == null)
+                return;
+
+            int statusIndex = index;
+            _facilityController.SelectedEntityView.userEntity.status = statusIndex;
+            _facilityController.SelectedEntityView.RefreshColor();
+
+            _forecasterController.Initialize();
+            _facilityController.OnChanged_Entity(_facilityController.SelectedEntityView);
+        }
+}

@@ -1,0 +1,75 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UserInterface.Dialogs
+{
+    public class ConfirmDialog : MonoBehaviour
+    {
+        /////////////////////////////
+        //       Callback          //
+        /////////////////////////////
+
+        public delegate void OnConfirmCallback(bool didConfirm);
+
+
+        /////////////////////////////
+        //       Variables         //
+        /////////////////////////////
+
+        [SerializeField] private Text m_txtMessage = null;
+        [SerializeField] private Text m_txtButtonSubmit = null;
+        [SerializeField] private Text m_txtButtonCancel = null;
+
+        private OnConfirmCallback m_OnButtonClickedCB = null;
+
+        public void OnClick_Submit()
+        {
+            Destroy(gameObject);
+
+            // Fire callback
+            if (m_OnButtonClickedCB != null)
+            {
+                m_OnButtonClickedCB(true);
+            }
+        }
+
+        public void OnClick_Cancel()
+        {
+            Destroy(gameObject);
+
+            // Fire callback
+            if (m_OnButtonClickedCB != null)
+            {
+                m_OnButtonClickedCB(false);
+            }
+        }
+
+        public static ConfirmDialog Create(string message, string buttonSubmit = "OK", OnConfirmCallback onButtonClickedCB = null)
+        {
+            // Instantiate our prefab
+            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
+
+            // Get component and init
+            ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();
+            compInfoDialog.m_txtMessage.text = message;
+            compInfoDialog.m_txtButtonSubmit.text = buttonSubmit;
+            compInfoDialog.m_txtButtonCancel.text = "Cancel";
+            compInfoDialog.m_OnButtonClickedCB = onButtonClickedCB;
+            return compInfoDialog;
+        }
+
+        public static ConfirmDialog Create(string message, string buttonSubmit, string buttonCancel, OnConfirmCallback onButtonClickedCB = null)
+        {
+            // Instantiate our prefab
+            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
+
+            // Get component and init
+            ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();
+            compInfoDialog.m_txtMessage.text = message;
+            compInfoDialog.m_txtButtonSubmit.text = buttonSubmit;
+            compInfoDialog.m_txtButtonCancel.text = buttonCancel;
+            compInfoDialog.m_OnButtonClickedCB = onButtonClickedCB;
+            return compInfoDialog;
+        }
+    }
+}

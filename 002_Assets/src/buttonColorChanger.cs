@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ButtonColorChanger : MonoBehaviour
+{
+
+    [SerializeField]
+    private Color _pressedColor = new Color(63, 71, 90);
+    private Image _backgroundColor;
+    private bool _mouseIsOverButton;
+    // Start is called before the first frame update
+    void Start()
+    {
+        _backgroundColor = GetComponent<Image>();
+    }
+
+    public void EnterMouseHover()
+    {
+        _mouseIsOverButton = true;
+        Debug.Log("MOUSE OVER BUTTON");
+    }
+
+    public void ExitMouseHover()
+    {
+        _mouseIsOverButton = false;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (Input.GetMouseButton(0) && _mouseIsOverButton == true)
+        {
+            _backgroundColor.color = _pressedColor;
+        }
+        else
+        {
+            _backgroundColor.color = Color.black;
+        }
+    }
+}
