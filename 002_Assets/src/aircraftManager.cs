@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using Data.User;
 using Data.Json;
 using UserInterface.Dialogs;
+using Order66;
 
 public class AircraftScreenDetailsPanel : MonoBehaviour
 {

@@ -6,9 +6,9 @@ using TMPro;
 // Controls the controls in the SessionOptions SettingsPanel
 public class CollisionOptions : MonoBehaviour
 {
-    [SerializeField] private StepperControl _collisionBufferStepper = null;
+    [SerializeField] private Stepper _collisionBufferStepper = null;
     [SerializeField] private TMP_InputField _collisionBufferInput = null;
-    [SerializeField] private StepperControl _collisionLookoutStepper = null;
+    [SerializeField] private Stepper _collisionLookoutStepper = null;
     [SerializeField] private TMP_InputField _collisionLookoutInput = null;
     [SerializeField] private TwoSegmentController _collisionSoundTwoSegment = null;
    

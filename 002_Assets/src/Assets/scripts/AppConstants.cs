@@ -22,6 +22,7 @@ public class AppConstants : MonoBehaviour
     public static Color efficiencyBadColor { get { return m_Instance.m_EfficiencyBadColor; } }
     public static string infoPrefix { get { return m_Instance.m_InfoPrefix; } }
     public static string errorPrefix { get { return m_Instance.m_ErrorPrefix; } }
+    public const string letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";   // for random IDs
 
     public static bool verboseLoggingEnabled { get; private set; } = false;
     public static bool verboseWebRequestLogs { get; private set; } = false;

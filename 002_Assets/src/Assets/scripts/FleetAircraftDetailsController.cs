@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using Data.User;
 using Lorderen.DateTimePicker;
 using Data.Json;
+using Order66;
 
 public class FleetAircraftDetailsController : MonoBehaviour
 {

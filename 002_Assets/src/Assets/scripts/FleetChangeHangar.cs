@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UserInterface.RampView;
 using UnityEngine.EventSystems;
 using UserInterface.Dialogs;
 using Data.Json;
@@ -11,6 +10,7 @@ using UserInterface.Generic;
 using UserInterface.Facility;
 using System;
 using TMPro;
+using Order66;
 
 public class FleetChangeHangar : MonoBehaviour
 {

@@ -3,11 +3,9 @@ using UnityEngine.UI;
 using Data;
 using Data.User;
 using Data.BetaCentral;
-using UserInterface.Guide;
-using Utils;
-using ESRI.ArcGIS.Client.Geometry;
 using UserInterface.Dialogs;
 using System.Linq;
+using Order66;
 
 public class SelectorTabsController : MonoBehaviour
 {
@@ -325,7 +323,7 @@ public class SelectorTabsController : MonoBehaviour
                 _utiltiesMain.SetActive(true);
                 _utilitiesRightHangarDimensions.SetActive(true);
                 _utilitiesTopPanel.SetActive(true);
-                _utiltiesMain.GetComponent<UtilitiesController>().Open();
+                _utiltiesMain.GetComponent<UserInterface.Tab.UtilitiesTabController>().Open();
                 break;
             case 6:
                 CurrentPanels = panels.REPORTS;

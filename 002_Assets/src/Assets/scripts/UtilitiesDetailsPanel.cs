@@ -43,7 +43,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
     #endregion
 
     #region CONTROLLERS AND SCRIPTS
-    [SerializeField] private UtilitiesController _utilitiesController = default;
+    [SerializeField] private UserInterface.Tab.UtilitiesTabController _utilitiesController = default;
     #endregion
 
     [SerializeField] private Scrollbar _scrollBar = default;

@@ -1,11 +1,6 @@
 using Data;
-using Data.Algorithm.AbstractPath;
 using Data.Json;
-using Data.Mapbox;
 using Data.User;
-using Data.Units;
-using Data.Units.Grid;
-using Data.Units.Mapbox;
 using UnityEngine;
 using UnityEngine.UI;
 using UserInterface.Generic;

@@ -7,8 +7,6 @@ using Data.Config;
 using Data.User;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
-using UserInterface.Menus;
-using Convention2;
 using Data;
 
 namespace UserInterface.Facility

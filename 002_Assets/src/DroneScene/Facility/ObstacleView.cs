@@ -6,11 +6,8 @@ using Data;
 using Data.Json;
 using Data.Config;
 using Data.User;
-using UserInterface.Controls;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
-using UserInterface.Menus;
-using Convention2;
 
 namespace UserInterface.Facility
 {

@@ -6,9 +6,7 @@ using UnityEngine.EventSystems;
 using Data.Json;
 using Data.User;
 using UserInterface.Dialogs;
-using UserInterface.PropertyEditors;
 using UserInterface.Generic;
-using UserInterface.Reports;
 using UserInterface.Facility;
 
 namespace Order66
@@ -99,7 +97,7 @@ namespace Order66
 					selectedUserFacility.id,
 					selectedUserFacility.GetBounds().center,
 					0f,
-					(uint)UserEntity.ActionType.Start);
+					(int)UserEntity.ActionType.Start);
 			
 				userEntity.RemoveSnapshotsForFacility(_facilityController.CurrentUserFacility.id);
 			}
@@ -119,7 +117,7 @@ namespace Order66
 					selectedUserFacility.id,
 					selectedUserFacility.GetBounds().center,
 					0f,
-					(uint)UserEntity.ActionType.Start);
+					(int)UserEntity.ActionType.Start);
 			
 				userEntity.RemoveSnapshotsForFacility(_facilityController.CurrentUserFacility.id);
 			}

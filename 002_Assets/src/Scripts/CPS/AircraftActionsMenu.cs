@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UserInterface.Generic;
 using Data.Json;
+using Data.User;
 
 public class AircraftActionsMenu : MonoBehaviour
 {

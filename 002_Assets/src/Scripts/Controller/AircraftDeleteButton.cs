@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
+using Order66;
 
 
 // <summary>

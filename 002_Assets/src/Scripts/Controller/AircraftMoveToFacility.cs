@@ -6,6 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
+using Data.User;
+using UserFacilityType = Data.Json.UserFacility.FacilityType;
 
 
 // <summary>
@@ -140,11 +142,11 @@ public class AircraftMoveToFacility : MonoBehaviour
         {
             uint preFac = _aircraftController.CurrentAircraft.GetFacilityID(DateTime.Now);
             _aircraftController.CurrentAircraft.RemoveSnapshotsForFacility(preFac);
-            _aircraftController.CurrentAircraft.SetFacilityIDForNewAircraft(snapStart.Value, newFacility, ((uint)UserEntitySnapshot.SnapshotType.Aircraft));
+            _aircraftController.CurrentAircraft.SetFacilityIDForNewAircraft(snapStart.Value, newFacility, ((int)UserEntitySnapshot.SnapshotType.Aircraft));
         }
         else
         {
-            _aircraftController.CurrentAircraft.SetFacilityIDForNewAircraft(snapStart.Value, newFacility, ((uint)UserEntitySnapshot.SnapshotType.Aircraft)); 
+            _aircraftController.CurrentAircraft.SetFacilityIDForNewAircraft(snapStart.Value, newFacility, ((int)UserEntitySnapshot.SnapshotType.Aircraft)); 
         }
         
 

@@ -13,6 +13,7 @@ using UnityEngine.UI;
 using UserInterface.Facility;
 using UserInterface.Generic;
 using UserInterface.Help;
+using Order66;
 
 using Debug = UnityEngine.Debug;
 using Toggle = UnityEngine.UI.Toggle;

@@ -1,11 +1,7 @@
 using Data;
-using Data.AdminPanelRequests;
-using Data.AirportData;
 using Data.User;
-using SFB;
 using UnityEngine;
 using UserInterface.Dialogs;
-using Utils;
 
 public class SetStatus : MonoBehaviour
 {

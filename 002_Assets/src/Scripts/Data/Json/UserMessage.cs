@@ -1,5 +1,4 @@
 using System;
-using Systems.AppUpdate;
 using UnityEngine;
 
 namespace Data.Json

@@ -1,4 +1,3 @@
-using Systems.AppUpdate;
 using UnityEngine;
 
 namespace Data.Json

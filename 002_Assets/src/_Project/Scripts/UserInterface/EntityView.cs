@@ -12,7 +12,6 @@ using TMPro;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
 using UserInterface.Tab;
-using Utilities;
 using Object = UnityEngine.Object;
 
 namespace UserInterface.Facility

@@ -10,6 +10,7 @@ using TMPro;
 using UserInterface.Dialogs;
 using UserInterface.Facility;
 using UserInterface.Generic;
+using Order66;
 
 public class FacilitiesBottomPanelController : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using UserInterface.Dialogs;
 using UserInterface.Facility;
 using Systems.Analytics;
 using Data.User;
+using FacilityType = Data.Json.UserFacility.FacilityType;
 
 public class FacilitiesTopPanel : MonoBehaviour
 {

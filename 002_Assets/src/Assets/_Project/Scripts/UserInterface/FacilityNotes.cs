@@ -1,7 +1,6 @@
 using System;
 using Data.Json;
 using UnityEngine;
-using Utilities;
 
 namespace UserInterface.Facility {
     [Serializable]

@@ -1,4 +1,3 @@
-using Systems.AppUpdate;
 using UnityEngine;
 
 namespace Data.Json
@@ -7,6 +6,12 @@ namespace Data.Json
 	public sealed class UserEntitySnapshot
 	{
 		#region Fields / Properties
+
+		// Names for UserEntity's snapshot action codes
+		public static class Type { public const int DateInAircraft = UserEntity.EnterFacilityActionType, DateOutAircraft = UserEntity.ExitFacilityActionType; }
+		public static class SnapshotDescription { public const int DateOut = UserEntity.ExitFacilityActionType; }
+		public enum ActionType { departureStart = UserEntity.EnterFacilityActionType, departureEnd = UserEntity.ExitFacilityActionType }
+		public enum SnapshotType { Aircraft = UserEntity.EnterFacilityActionType }
 
 		[SerializeField] private string snapshotDate = null;
 		[SerializeField] public string attime;

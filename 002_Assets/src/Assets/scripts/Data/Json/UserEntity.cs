@@ -24,6 +24,7 @@ namespace Data.Json
         public const int EnterFacilityActionType = 1;
         public const int ExitFacilityActionType = 2;
         public const int MoveActionType = 3;
+        public enum ActionType { Start = EnterFacilityActionType }
         public List<EventRecordRequest> m_EventRecords = new List<EventRecordRequest>();
 
         public uint id;
@@ -566,7 +567,7 @@ namespace Data.Json
         }
 
 
-        public void SetFacilityID(DateTime date, uint facilityID, int actionType)
+        public void SetFacilityID(DateTime date, uint facilityID, int actionType = ExitFacilityActionType)
         {
             var snapshot = GetSnapshot(date);
             SetSnapshot(date, facilityID, snapshot.Position, snapshot.Rotation, actionType);
@@ -703,7 +704,7 @@ namespace Data.Json
             return m_Snapshots.FindIndex(snapshot => snapshot.date == date);
         }
 
-        public void SetSnapshot(DateTime date, uint facilityID, Vector3 position, float rotation, int actionType)
+        public void SetSnapshot(DateTime date, uint facilityID, Vector3 position, float rotation = 0f, int actionType = EnterFacilityActionType)
         {
             if (!UserProfile.currentUser.HasPermission(UserPermission.Hangar4caster))
             {
@@ -725,7 +726,7 @@ namespace Data.Json
        
         
         public void SetSnapshot(DateTime date, uint facilityID, Vector3 position, float rotation,
-            DateTime? timeIn, DateTime? timeOut, int actionType, bool forceCreate = false)
+            DateTime? timeIn, DateTime? timeOut = null, int actionType = EnterFacilityActionType, bool forceCreate = false)
         {
             UserEntitySnapshot snapshot;
             if (!UserProfile.currentUser.HasPermission(UserPermission.Hangar4caster))
@@ -1048,6 +1049,12 @@ namespace Data.Json
                     }
                 }
             }
+        }
+
+        // Ends the stay that the entity is in at newDateOut, at newDateOut
+        public void SetDateOut(DateTime newDateOut)
+        {
+            SetDateOut(newDateOut, newDateOut);
         }
 
         /// <summary>

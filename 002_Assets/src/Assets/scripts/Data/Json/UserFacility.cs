@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Data.User;
-using Systems.Logging;
 using UnityEngine;
 using UserInterface.Generic;
 
@@ -74,8 +73,9 @@ namespace Data.Json
         public Segment[] segments = new Segment[0];
         public enum FacilityType
         {
-            Hangar, Ramp
+            Hangar, Ramp, Airport = Hangar      // Airport: where the safety zone shows, i.e. not a ramp
         }
+        public static class Type { public const FacilityType Hangar = FacilityType.Hangar; }
         public FacilityType type;
 
         [UnityEngine.SerializeField] private uint facilityID = 0;

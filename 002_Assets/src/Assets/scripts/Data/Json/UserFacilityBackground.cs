@@ -1,7 +1,4 @@
 using System;
-using Systems.AppUpdate;
-using Systems.AssetMods;
-using Systems.Logging;
 using Systems.Networking;
 using UnityEngine;
 

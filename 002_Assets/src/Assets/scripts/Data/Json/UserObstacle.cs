@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using Systems.Networking;
 using System.Collections.Generic;
-using Systems.AppUpdate;
-using Systems.Logging;
 
 namespace Data.Json
 {

@@ -2,7 +2,6 @@ using Data;
 using Data.BetaCentral;
 using Data.Json;
 using Data.User;
-using ESRI.ArcGIS.Client.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -261,7 +261,7 @@ namespace UserInterface.Dialogs
             }
 
             ModifyUserObstacleRequest request = new ModifyUserObstacleRequest(new UserObstacle[] { m_UserObstacle });
-            RequestQueue.AddRequest(new Systems.Networking.TeldelixWebRequest<JsonResponse>(WebConfig.webHostAPI + "updateObstacle.php", request));
+            RequestQueue.AddRequest(new TeldelixWebRequest<JsonResponse>(WebConfig.webHostAPI + "updateObstacle.php", request));
 
             base.Close();
         }

@@ -5,10 +5,8 @@ using UserInterface.Generic;
 
 using Data.Json;
 using Data.User;
-using RosSharp.RosBridgeClient.MessageTypes.Truck;
 using System;
 using UserInterface.Dialogs;
-using UserInterface.Facility.Vehicle;
 using Line = UserInterface.Generic.LineRendererUI.Line;
 
 namespace UserInterface.Facility {

@@ -47,6 +47,10 @@ namespace UserInterface.Tab
         UserFacility m_ModifiedFacility;
         bool m_CanEditFacility;
 
+        // For the Utilities panels: the facility being shown or edited (the copy that is saved), and whether it is a new one
+        public UserFacility CurrentFacility { get { return m_ModifiedFacility; } }
+        public bool _creatingNewFacility { get { return m_ModifiedFacility != null && m_ModifiedFacility.id == 0; } }
+
         protected override void Awake()
         {
             base.Awake();
@@ -296,7 +300,7 @@ namespace UserInterface.Tab
             ShowPreview(m_ModifiedFacility);
         }
 
-        void ShowPreview(UserFacility userFacility)
+        public void ShowPreview(UserFacility userFacility)
         {
             m_txtFacilityNameA.text = userFacility.nameA;
             m_txtFacilityNameB.text = userFacility.nameB;

@@ -8,6 +8,13 @@ public class Stepper : MonoBehaviour
     public float maxValue = 100f;
     public float minValue = 0f;
 
+    // The number in the InputField
+    public float Value
+    {
+        get { return ParseInput(inputField); }
+        set { inputField.text = value.ToString(); }
+    }
+
     // Function to increment the value in the InputField
     public void Increment(TMP_InputField inputField)
     {

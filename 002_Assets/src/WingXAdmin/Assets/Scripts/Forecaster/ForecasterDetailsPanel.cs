@@ -1,9 +1,7 @@
 using System;
 using Data.Json;
-using Data.Server;
 using Data.User;
 using Lorderen.DateTimePicker;
-using Server;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using Data.Json;
-using Server;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UserInterface.Facility;
 using UserInterface.Generic;
-using UserInterface.Hangar;
 
 public class ForecasterFacilityActionsMenu : MonoBehaviour
 {

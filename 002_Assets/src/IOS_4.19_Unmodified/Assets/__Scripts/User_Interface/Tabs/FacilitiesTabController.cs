@@ -17,7 +17,6 @@ using UserInterface.Dialogs;
 using UserInterface.Generic;
 using UserInterface.Facility.Timeline;
 using Crosstales.FB;
-using Crosstales.Common.Util;
 using Utility;
 
 namespace UserInterface.Tab

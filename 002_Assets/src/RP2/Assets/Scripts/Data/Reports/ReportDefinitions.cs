@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Data.Json;
 using Data.User;
-using Data.Util;
 using UnityEngine;
 
 namespace Data.Reports
@@ -55,7 +54,7 @@ namespace Data.Reports
             new ListBoxItem(ServicesByTailByDateReport , "Services", "by Tail by Date"),
         };
 
-        public static IEnumerable GetReportTypes()
+        public static IEnumerable<ListBoxItem> GetReportTypes()
         {
             return m_ReportTypes;
         }

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Crosstales.FB;
-using Crosstales.FB.Wrapper;
 using Data.Json;
 using Data.Reports;
 using Data.User;

@@ -41,7 +41,7 @@ namespace UserInterface.Dialogs
             return compInfoDialog;
         }
 
-        public static InfoDialog Create(string prefabPath, string message, string buttonName = "OK", Action onButtonClickedCB = null)
+        public static InfoDialog Create(string prefabPath, string message, string buttonName, Action onButtonClickedCB = null)
         {
             // Instantiate our prefab
             GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));

@@ -1,0 +1,9 @@
+namespace Data.Json
+{
+    public enum EventRecordActionType
+    {
+        AddedToFacility,
+        RemovedFromFacility,
+        UpdatedInFacility,
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in of the Unity engine: UnityEngine.UI.Scrollbar; its value is the scroll position, 0 to 1.
+namespace UnityEngine.UI
+{
+    public class Scrollbar : Selectable
+    {
+        [SerializeField] private float m_Value;
+
+        public float value
+        {
+            get => m_Value;
+            set => m_Value = Mathf.Clamp01(value);
+        }
+    }
+}
