@@ -72,7 +72,7 @@ namespace UnityEngine
             if (type == typeof(Transform))
                 return m_Transform;
 
-            Component component = (Component)Activator.CreateInstance(type, true);
+            Component component = (Component)SerializedFields.Create(type);
             component.m_GameObject = this;
             m_Components.Add(component);
             World.ComponentAdded(component);

@@ -1,6 +1,8 @@
-// Stand-in of the Unity engine: UnityEngine.Application, a Linux player (not the editor, not mobile).
+// Stand-in of the Unity engine: UnityEngine.Application, a Linux player (not the editor, not mobile),
+// or the platform a test sets in UnityStandIn.Player.platform.
 using System;
 using System.IO;
+using UnityStandIn;
 
 namespace UnityEngine
 {
@@ -29,11 +31,11 @@ namespace UnityEngine
 
         internal static bool s_QuitRequested;
 
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => Player.platform;
 
         public static bool isEditor => false;
 
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
 
         /// <summary>The app's version (Unity's bundle version); the stand-in says "1.0.0".</summary>
         public static string version => "1.0.0";

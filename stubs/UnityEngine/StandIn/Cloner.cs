@@ -42,7 +42,7 @@ namespace UnityStandIn
             {
                 if (c is Transform)
                     continue;
-                Component component = (Component)Activator.CreateInstance(c.GetType(), true);
+                Component component = (Component)SerializedFields.Create(c.GetType());
                 component.m_GameObject = copy;
                 copy.m_Components.Add(component);
                 map[c] = component;

@@ -23,10 +23,18 @@ namespace UnityStandIn
         /// <summary>True once Application.Quit() was accepted; PlayerPrefs are saved then.</summary>
         public static bool hasQuit => Application.s_QuitRequested;
 
-        /// <summary>Loads the scene (Scenes/&lt;name&gt;.json) at once: its scripts get Awake and OnEnable;
-        /// Start and Update come with the first frame.</summary>
+        /// <summary>What Application.platform says (a test may play a mobile player); set it before Start.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+
+        /// <summary>Starts the player: ends what an earlier start left (every object, also those kept by
+        /// DontDestroyOnLoad, and a quit), then loads the scene (Scenes/&lt;name&gt;.json) at once: its
+        /// scripts get Awake and OnEnable; Start and Update come with the first frame.</summary>
         public static void Start(string scene)
         {
+            foreach (Transform root in World.s_Roots.ToArray())
+                World.DestroyNow(root.gameObject);
+            World.s_SceneToLoad = null;
+            Application.s_QuitRequested = false;
             Views.LoadScene(scene);
             s_Clock.Restart();
         }

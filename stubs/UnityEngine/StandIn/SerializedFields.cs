@@ -61,11 +61,24 @@ namespace UnityStandIn
             return null;
         }
 
+        /// <summary>A new object by its parameterless constructor; a type without one is made uninitialized,
+        /// as Unity makes it; a script among them (one that declares only constructors with parameters) still
+        /// gets the engine's part: the constructor of its nearest base that has a parameterless one runs.</summary>
         internal static object Create(Type type)
         {
-            return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(type, true)
-                : RuntimeHelpers.GetUninitializedObject(type);
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(type, true);
+            object instance = RuntimeHelpers.GetUninitializedObject(type);
+            for (Type t = type.BaseType; typeof(Object).IsAssignableFrom(t); t = t.BaseType)
+            {
+                ConstructorInfo baseConstructor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (baseConstructor != null)
+                {
+                    baseConstructor.Invoke(instance, null);
+                    break;
+                }
+            }
+            return instance;
         }
 
         /// <summary>Copies the serialized fields, references to objects in the map going to their copies;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
@@ -37,6 +38,12 @@ namespace UnityStandIn
         protected override JsonObjectContract CreateObjectContract(Type objectType)
         {
             JsonObjectContract contract = base.CreateObjectContract(objectType);
+            // Unity never calls a constructor with parameters: without a parameterless one the object is made uninitialized
+            if (!objectType.IsValueType && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            {
+                contract.CreatorParameters.Clear();
+                contract.OverrideCreator = args => RuntimeHelpers.GetUninitializedObject(objectType);
+            }
             if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
             {
                 contract.OnSerializingCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

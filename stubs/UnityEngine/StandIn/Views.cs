@@ -12,7 +12,7 @@
 // reference of an app script that the file leaves out (an explicit null stays null) gets a child
 // named after the field holding a component of the field's type (an empty child for a GameObject),
 // and so on inside it; arrays and lists left out stay empty, strings "". Awake and OnEnable run only
-// once the whole file is built. Scene roots already kept by DontDestroyOnLoad are not made again.
+// once the whole file is built.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,8 +40,7 @@ namespace UnityStandIn
         /// program (where Teldelix.csproj copies the view files); tests may point it at the source tree.</summary>
         public static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "002_Assets", "src", "Assets");
 
-        /// <summary>Builds Scenes/&lt;name&gt;.json into the scene. A root is left out when an object of the
-        /// same name was kept by DontDestroyOnLoad: the persistent objects are made once.</summary>
+        /// <summary>Builds Scenes/&lt;name&gt;.json into the scene.</summary>
         internal static void LoadScene(string name)
         {
             string file = Path.Combine(root, "Scenes", name + ".json");
@@ -50,16 +49,7 @@ namespace UnityStandIn
                 Debug.LogError("Scene '" + name + "' couldn't be loaded: there is no " + file);
                 return;
             }
-            List<GameObject> roots = Build(file, null);
-            foreach (GameObject go in roots.ToArray())
-            {
-                if (World.s_Roots.Any(r => r.m_GameObject.m_DontDestroyOnLoad && r.m_GameObject.m_Name == go.m_Name))
-                {
-                    World.DestroyNow(go);
-                    roots.Remove(go);
-                }
-            }
-            World.Adopt(roots.ToArray());
+            World.Adopt(Build(file, null).ToArray());
         }
 
         /// <summary>The prefab Resources/&lt;path&gt;.json, built once and kept as an asset; null if there is none.</summary>

@@ -58,6 +58,14 @@ public class Logout : MonoBehaviour
     }
 
     /// <summary>
+    /// log off first when the application wants to quit
+    /// </summary>
+    private void Awake()
+    {
+        Application.wantsToQuit += OnApplicationWantsToQuit;
+    }
+
+    /// <summary>
     /// remove the quit callback when the behaviour is destroyed
     /// </summary>
     private void OnDestroy()

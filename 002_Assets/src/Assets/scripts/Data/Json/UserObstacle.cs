@@ -60,13 +60,13 @@ namespace Data.Json
 
         public new void CopyFrom(UserObstacle clone, bool cloneSnapshots = true)
         {
-            base.CopyFrom(clone, cloneSnapshots);
             this.typeID = clone.typeID;
             this.description = clone.description;
             this.Dimensions = new float[clone.Dimensions.Length];
             Array.Copy(clone.Dimensions, this.Dimensions, this.Dimensions.Length);
             this.includeInRevenue = clone.includeInRevenue;
             this.includeInEfficiency = clone.includeInEfficiency;
+            base.CopyFrom(clone, cloneSnapshots);
         }
         #endregion
 

@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using Data.Json;
+using Data.User;
+using TMPro;
+using UnityEngine;
+using UnityStandIn;
+using UserInterface.Dialogs;
+using UserInterface.Generic;
+using Xunit;
+using static Teldelix.Tests.AppFixture;
+
+namespace Teldelix.Tests
+{
+	// J8-J10 (jobs.md) in scene Main: switch sections, the home dashboard, today's operational activity.
+	[Collection(nameof(App))]
+	public class MainTests
+	{
+		private const string Selector = "PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons", Home = "PanelLeftAndCentralPanels/HomePanels/HomeDashboard";
+
+		private readonly AppFixture m_App;
+
+		public MainTests(AppFixture app)
+		{
+			m_App = app;
+		}
+
+		private static void OpenSection(int index)
+		{
+			Run("call " + Selector + " SelectorTabsController.OnClickToggle " + index);
+			Assert.True(Player.RunUntilIdle());
+		}
+
+		private static string Text(string path)
+		{
+			return Commands.Find(path).GetComponent<TMP_Text>().text;
+		}
+
+		private static string[] Labels(string listPath)
+		{
+			return Commands.Find(listPath).GetComponent<ListBox>().GetItems().Select(item => item._textLabel.text).ToArray();
+		}
+
+		[Fact]
+		public void J8_SectionsSwitchAndASectionWithoutPermissionSaysSo()
+		{
+			m_App.AtMain();
+			OpenSection(2);
+			Assert.False(Commands.Find(Home).activeInHierarchy);
+			Assert.True(Commands.Find("PanelLeftAndCentralPanels/Fleet").activeInHierarchy);
+			Assert.Equal(UserProfile.currentUser.userAircraft.Select(a => a.tail).OrderBy(t => t),
+				Labels("PanelLeftAndCentralPanels/Fleet/_listBoxAircraft").OrderBy(t => t));
+			OpenSection(0);
+			Assert.True(Commands.Find(Home).activeInHierarchy);
+			Assert.False(Commands.Find("PanelLeftAndCentralPanels/Fleet").activeInHierarchy);
+
+			// The seeded operator has no Obstacles tab: Home stays, its toggle stays on
+			m_App.AtMain("operator", "operator123");
+			OpenSection(4);
+			Assert.Equal("stx: You do not have permission to access Obstacles", Shown<InfoDialog>().transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.False(Commands.Find("PanelLeftAndCentralPanels/Obstacles").activeInHierarchy);
+			Assert.True(Commands.Find(Home).activeInHierarchy);
+			Assert.Contains("isOn=true", Run("tree " + Selector + "/Home"));
+			Assert.Contains("isOn=false", Run("tree " + Selector + "/Obstacles"));
+			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
+		}
+
+		[Fact]
+		public void J9_TheDashboardGreetsAndShowsTheFiguresOfTheSeed()
+		{
+			m_App.AtMain();
+			OpenSection(0);
+			UserProfile user = UserProfile.currentUser;
+			var hangars = user.userFacilities.Where(f => f.type == UserFacility.FacilityType.Hangar).ToList();
+			var ramps = user.userFacilities.Where(f => f.type != UserFacility.FacilityType.Hangar).ToList();
+
+			Assert.Equal("Hello Admin", Text(Home + "/Greeting"));	// seed: admin's one alias
+			Assert.Equal(hangars.Sum(f => user.GetAircraftInFacilityOnAnyDate(f.id).Length).ToString(), Text(Home + "/AircraftInHangars"));
+			Assert.Equal(ramps.Sum(f => user.GetAircraftInFacilityOnAnyDate(f.id).Length).ToString(), Text(Home + "/AircraftOnRamps"));
+			Assert.Equal((hangars.Sum(f => f.GetAreaEfficiency(DateTime.Today)) / hangars.Count).ToString("F0"), Text(Home + "/Occupancy"));
+			Assert.Equal(user.userFacilities.Sum(f => f.GetAircraftRevenue(DateTime.Today)).ToString("N0"), Text(Home + "/RevenueRunRate"));
+			var moves = m_App.Post("populateDash.php?orgID=" + user.orgID, new { userID = user.userID, sessionToken = user.sessionToken });
+			Assert.Equal(moves["currentTotal"].ToString(), Text(Home + "/Moves30Days"));
+			Assert.Equal(moves["previousTotal"].ToString(), Text(Home + "/MovesYearAgo"));
+		}
+
+		[Fact]
+		public void J10_TodaysActivityCountsMovesAndFlagsCapacity()
+		{
+			m_App.AtMain();
+			OpenSection(0);
+			UserProfile user = UserProfile.currentUser;
+			// An aircraft's arrival or departure is its first one; it counts when it is today
+			Func<int, int> today = type => user.userAircraft.Count(a => a.m_Snapshots.Find(s => s.actionType == type)?.date.Date == DateTime.Today);
+			int arrivals = today((int)UserEntitySnapshot.ActionType.departureStart), departures = today((int)UserEntitySnapshot.ActionType.departureEnd);
+
+			Assert.Equal(new[] { $"{arrivals + departures,2} Movements Today", $"{arrivals,2} Arrivals", $"{departures,2} Departures" },
+				Labels(Home + "/OperationalActivity/Operations"));
+			Assert.Equal(arrivals + departures, Commands.Find(Home + "/OperationalActivity/Movements").GetComponent<ListBox>().count);
+			// Below 50 % is flagged green, 90 % or more orange
+			var flagged = user.userFacilities.Select(f => (name: f.nameA + " " + f.nameB, full: f.GetAreaEfficiency(DateTime.Now)))
+				.Where(f => f.full < 50 || f.full >= 90).OrderBy(f => f.full >= 90).ThenByDescending(f => f.full).ToList();
+			var alerts = Commands.Find(Home + "/OperationalActivity/Alerts").GetComponent<ListBox>().GetItems().Skip(arrivals + departures).ToList();
+			Assert.Equal(flagged.Select(f => $"{f.full,3:F0}% capacity  {f.name}"), alerts.Select(item => item._textLabel.text));
+			Assert.Equal(flagged.Select(f => f.full < 50 ? Color.green : new Color(1, 0.4117647f, 0)), alerts.Select(item => item._textLabel.color));
+		}
+	}
+}
