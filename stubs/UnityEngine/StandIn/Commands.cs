@@ -332,7 +332,9 @@ namespace UnityStandIn
                 Player.RunUntil(() => false, seconds.Value);
                 return "";
             }
-            return Player.RunUntilIdle(k_WaitCap) ? "" : "still busy after " + k_WaitCap + " s";
+            if (Player.RunUntilIdle(k_WaitCap))
+                return "";
+            return Player.hasQuit ? "the application has quit" : "still busy after " + k_WaitCap + " s";
         }
     }
 }
