@@ -61,17 +61,24 @@ namespace UnityStandIn
             return null;
         }
 
+        static ConstructorInfo ParameterlessConstructor(Type type)
+        {
+            return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+        }
+
+        internal static bool HasParameterlessConstructor(Type type) => ParameterlessConstructor(type) != null;
+
         /// <summary>A new object by its parameterless constructor; a type without one is made uninitialized,
         /// as Unity makes it; a script among them (one that declares only constructors with parameters) still
         /// gets the engine's part: the constructor of its nearest base that has a parameterless one runs.</summary>
         internal static object Create(Type type)
         {
-            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (HasParameterlessConstructor(type))
                 return Activator.CreateInstance(type, true);
             object instance = RuntimeHelpers.GetUninitializedObject(type);
             for (Type t = type.BaseType; typeof(Object).IsAssignableFrom(t); t = t.BaseType)
             {
-                ConstructorInfo baseConstructor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                ConstructorInfo baseConstructor = ParameterlessConstructor(t);
                 if (baseConstructor != null)
                 {
                     baseConstructor.Invoke(instance, null);

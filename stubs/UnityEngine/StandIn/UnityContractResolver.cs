@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
@@ -39,10 +38,10 @@ namespace UnityStandIn
         {
             JsonObjectContract contract = base.CreateObjectContract(objectType);
             // Unity never calls a constructor with parameters: without a parameterless one the object is made uninitialized
-            if (!objectType.IsValueType && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            if (!objectType.IsValueType && !SerializedFields.HasParameterlessConstructor(objectType))
             {
                 contract.CreatorParameters.Clear();
-                contract.OverrideCreator = args => RuntimeHelpers.GetUninitializedObject(objectType);
+                contract.OverrideCreator = args => SerializedFields.Create(objectType);
             }
             if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
             {
