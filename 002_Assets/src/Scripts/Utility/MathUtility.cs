@@ -142,6 +142,20 @@ namespace Utility
 			return area;
 		}
 
+		/// <summary>
+		/// The smallest rectangle holding all the vertices.
+		/// </summary>
+		public static Rect GetBounds(Vector2[] vertices)
+		{
+			Vector2 min = vertices[0], max = vertices[0];
+			for (int i = 1; i < vertices.Length; i++)
+			{
+				min = new Vector2(Mathf.Min(min.x, vertices[i].x), Mathf.Min(min.y, vertices[i].y));
+				max = new Vector2(Mathf.Max(max.x, vertices[i].x), Mathf.Max(max.y, vertices[i].y));
+			}
+			return new Rect() { min = min, max = max };
+		}
+
 		private static Vector2 GetClosestPointOnSegment(Vector2 point, Vector2 start, Vector2 end)
 		{
 			Vector2 direction = end - start;

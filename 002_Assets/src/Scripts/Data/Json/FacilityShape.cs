@@ -1,4 +1,5 @@
 using UnityEngine;
+using Utility;
 
 namespace Data.Json
 {
@@ -34,7 +35,7 @@ namespace Data.Json
 
             // Texture coordinates: the default outline in the unit square
             Vector2[] vertices = GetVertices(defaultDimensions);
-            Rect bounds = GetBounds(vertices);
+            Rect bounds = MathUtility.GetBounds(vertices);
             uvs = new Vector2[vertices.Length];
             for (int i = 0; i < vertices.Length; i++)
             {
@@ -63,7 +64,7 @@ namespace Data.Json
                 point += vectors[i] * dimensions[i];
             }
 
-            Rect bounds = GetBounds(vertices);
+            Rect bounds = MathUtility.GetBounds(vertices);
             for (int i = 0; i < vertices.Length; i++)
             {
                 vertices[i] -= bounds.center;
@@ -81,17 +82,6 @@ namespace Data.Json
                 m_DimensionsSprite = Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             return m_DimensionsSprite;
-        }
-
-        private static Rect GetBounds(Vector2[] vertices)
-        {
-            Vector2 min = vertices[0], max = vertices[0];
-            for (int i = 1; i < vertices.Length; i++)
-            {
-                min = new Vector2(Mathf.Min(min.x, vertices[i].x), Mathf.Min(min.y, vertices[i].y));
-                max = new Vector2(Mathf.Max(max.x, vertices[i].x), Mathf.Max(max.y, vertices[i].y));
-            }
-            return new Rect() { min = min, max = max };
         }
     }
 }

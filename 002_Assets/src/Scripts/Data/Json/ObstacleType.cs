@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Utility;
 
 namespace Data.Json
 {
@@ -47,7 +48,7 @@ namespace Data.Json
             }
 
             // Centre the outline on the origin
-            Rect bounds = GetBounds(vertices);
+            Rect bounds = MathUtility.GetBounds(vertices);
             for (int i = 0; i < vertices.Length; i++)
             {
                 vertices[i] -= bounds.center;
@@ -64,7 +65,7 @@ namespace Data.Json
             }
 
             // Stored collision vertices are in the unit range, origin bottom left: scale them to the outline
-            Vector2 size = GetBounds(vertices).size;
+            Vector2 size = MathUtility.GetBounds(vertices).size;
             Vector2[] verts = new Vector2[collisionVertices.Length];
             for (int i = 0; i < verts.Length; i++)
             {
@@ -101,17 +102,6 @@ namespace Data.Json
         public Sprite GetDimensionsSprite()
         {
             return GetSprite();
-        }
-
-        private static Rect GetBounds(Vector2[] vertices)
-        {
-            Vector2 min = vertices[0], max = vertices[0];
-            for (int i = 1; i < vertices.Length; i++)
-            {
-                min = new Vector2(Mathf.Min(min.x, vertices[i].x), Mathf.Min(min.y, vertices[i].y));
-                max = new Vector2(Mathf.Max(max.x, vertices[i].x), Mathf.Max(max.y, vertices[i].y));
-            }
-            return new Rect() { min = min, max = max };
         }
     }
 }
