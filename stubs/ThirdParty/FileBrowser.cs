@@ -1,7 +1,10 @@
 // Stand-in for the Crosstales "File Browser" asset (namespace Crosstales.FB): the native file dialogs.
 // Headless, a dialog prints its title and reads one line from standard input: the chosen path, or an
-// empty line to cancel (then it returns an empty string, as the asset does).
+// empty line to cancel (then it returns an empty string, as the asset does). As a save dialog does, a
+// name goes into the given folder, a folder gets the default name, and a name without an extension
+// gets the first filter's.
 using System;
+using System.IO;
 
 namespace Crosstales.FB
 {
@@ -23,12 +26,20 @@ namespace Crosstales.FB
 
         public string SaveFile(string title, string directory, string defaultName, params ExtensionFilter[] extensions)
         {
-            return AskPath(title);
+            return SaveFile(title, directory, defaultName, extensions.Length > 0 ? extensions[0].Extensions : new string[0]);
         }
 
         public string SaveFile(string title, string directory, string defaultName, params string[] extensions)
         {
-            return AskPath(title);
+            string path = AskPath(title);
+            if (path.Length == 0)
+                return path;
+            path = Path.Combine(directory ?? "", path);
+            if (Directory.Exists(path))
+                path = Path.Combine(path, defaultName);
+            if (!Path.HasExtension(path) && extensions.Length > 0)
+                path += "." + extensions[0];
+            return path;
         }
 
         public string OpenSingleFile(string title, string directory, string defaultName, params ExtensionFilter[] extensions)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -110,6 +111,27 @@ namespace Teldelix.Tests
 		public static T Shown<T>() where T : Object
 		{
 			return Object.FindObjectOfType<T>();
+		}
+
+		// The errors and exceptions that the app logs while the action runs
+		public static List<string> ErrorsDuring(Action action)
+		{
+			var errors = new List<string>();
+			Application.LogCallback log = (condition, stackTrace, type) =>
+			{
+				if (type == LogType.Error || type == LogType.Exception)
+					errors.Add(condition + "\n" + stackTrace);
+			};
+			Application.logMessageReceived += log;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			return errors;
 		}
 
 		public static void WaitFor(Func<bool> condition, float seconds = 30f)

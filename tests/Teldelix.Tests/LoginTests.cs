@@ -155,12 +155,19 @@ namespace Teldelix.Tests
 			m_App.AtMain("operator", "operator123");
 			UserProfile user = UserProfile.currentUser;
 			string token = user.sessionToken;
+			// With a facility open, whose views read the user's preferences every frame
+			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 1");
+			Assert.True(Player.RunUntilIdle());
+			Run("click PanelLeftAndCentralPanels/Facilities/FacilityList/Hangars/m_Container/ListBoxItem(Clone)");
+			Assert.True(Player.RunUntilIdle());
 
 			// As the Options panel saves it: a minute; the save's request starts the time-out's CronJob
 			user.userPrefs.sessionTimeOutInMinutes = 1;
 			user.userPrefs.SavePreferences();
 			WaitFor(() => Shown<InfoDialog>(), 90f);
+			Assert.True(Player.RunUntilIdle());
 			Assert.Contains("Session timed out.", Run("tree InfoDialog(Clone)/Message"));
+			Assert.Single(Run("tree").Split('\n'), line => line.StartsWith("InfoDialog(Clone)"));
 			Assert.False(m_App.HasSession(user.userID, token));
 
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");

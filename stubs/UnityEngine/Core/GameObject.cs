@@ -138,13 +138,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            CollectInChildren(m_Transform, includeInactive, found);
+            CollectInChildren(m_Transform, includeInactive, found, true);
             return found.ToArray();
         }
 
-        static void CollectInChildren<T>(Transform t, bool includeInactive, List<T> found)
+        // As in Unity, the object's own components count even when it is inactive.
+        static void CollectInChildren<T>(Transform t, bool includeInactive, List<T> found, bool self = false)
         {
-            if (!includeInactive && !t.m_GameObject.activeInHierarchy)
+            if (!self && !includeInactive && !t.m_GameObject.activeInHierarchy)
                 return;
             foreach (Component c in t.m_GameObject.m_Components)
                 if (c is T match)

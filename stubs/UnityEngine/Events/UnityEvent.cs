@@ -41,7 +41,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate call in PrepareInvoke())
+            foreach (Delegate call in PrepareInvoke(arg0))
             {
                 ((UnityAction<T0>)call)(arg0);
             }
@@ -63,7 +63,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (Delegate call in PrepareInvoke())
+            foreach (Delegate call in PrepareInvoke(arg0, arg1))
             {
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
             }

@@ -1,5 +1,8 @@
-// Stand-in of the Unity engine: UnityEngine.Input with no keyboard, mouse or touch headless
-// (no key held, no button pressed, no touch, the mouse at the screen's origin).
+// Stand-in of the Unity engine: UnityEngine.Input headless: no touch; the keys, mouse buttons and mouse
+// position are those the host's commands press (key, drag, rclick; a click or a slider's set releases the
+// left button in the next frame). A key or button goes down or up for one frame, as in Unity.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum KeyCode
@@ -30,7 +33,20 @@ namespace UnityEngine
 
     public class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+        internal static readonly bool[] s_Button = new bool[3], s_ButtonDown = new bool[3], s_ButtonUp = new bool[3];
+        internal static Vector3 s_MousePosition;
+
+        /// <summary>After each frame: what went down or up in it is no longer new.</summary>
+        internal static void EndFrame()
+        {
+            s_Down.Clear();
+            System.Array.Clear(s_ButtonDown, 0, 3);
+            System.Array.Clear(s_ButtonUp, 0, 3);
+        }
+
+        public static Vector3 mousePosition => s_MousePosition;
 
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
@@ -40,15 +56,15 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) => touches[index];
 
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
 
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
 
-        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButton(int button) => s_Button[button];
 
-        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonDown(int button) => s_ButtonDown[button];
 
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButtonUp(int button) => s_ButtonUp[button];
     }
 
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }

@@ -3,7 +3,13 @@
 //   tree [path]                          the active hierarchy, components and widget state
 //   set <path> <value>                   types into an input field (then ends the edit), sets a
 //                                        toggle, picks a dropdown option (index or text) or a slider value
-//   click <path>                         clicks the button or toggle at path
+//   click <path>                         clicks the button or toggle at path (the left button goes up
+//                                        in the next frame, as after a slider's set)
+//   rclick <path>                        right-clicks the object: the button goes down for a frame,
+//                                        then up with the click
+//   drag <path> <dx> <dy> [Key+Key]      drags the object by an offset over a few frames, keys held
+//   drag <path> <target path> [Key+Key]  drags it onto the target, which gets the drop
+//   key <Key>[+<Key>...]                 presses the keys together for a frame (e.g. LeftShift+Tab)
 //   call <path> <Component>.<Method> [args]   calls a handler as the Inspector event would; an arg is
 //                                        a number, true/false, a "quoted" or plain string, or a path
 //   wait [seconds]                       runs frames for that long, or until idle
@@ -68,6 +74,15 @@ namespace UnityStandIn
                 case "click":
                     Need(args, 1, "click <path>");
                     return Click(Find(args[0]));
+                case "rclick":
+                    Need(args, 1, "rclick <path>");
+                    return RightClick(Find(args[0]));
+                case "drag":
+                    Need(args, 2, "drag <path> <dx> <dy> [Key+Key] or drag <path> <target path> [Key+Key]");
+                    return Drag(Find(args[0]), args.Skip(1).ToList());
+                case "key":
+                    Need(args, 1, "key <Key>[+<Key>...]");
+                    return Key(Keys(args[0]));
                 case "call":
                     Need(args, 2, "call <path> <Component>.<Method> [args]");
                     return Call(Find(args[0]), args[1], args.Skip(2).ToList());
@@ -78,7 +93,7 @@ namespace UnityStandIn
                     Player.RunUntil(() => Player.hasQuit, k_WaitCap);
                     return "";
                 default:
-                    throw new ArgumentException("unknown command " + command + " (tree, set, click, call, wait, quit)");
+                    throw new ArgumentException("unknown command " + command + " (tree, set, click, rclick, drag, key, call, wait, quit)");
             }
         }
 
@@ -231,6 +246,7 @@ namespace UnityStandIn
                 case Slider slider:
                     float sliderValue = (float)Argument(value, typeof(float));
                     Guarded(() => slider.value = sliderValue);
+                    Input.s_ButtonUp[0] = true;
                     break;
                 case Scrollbar scrollbar:
                     float scrollValue = (float)Argument(value, typeof(float));
@@ -249,11 +265,7 @@ namespace UnityStandIn
         /// handles clicks; nothing under a CanvasGroup that blocks no raycasts.</summary>
         static string Click(GameObject go)
         {
-            if (!go.activeInHierarchy)
-                throw new ArgumentException(go.name + " is not active");
-            for (Transform t = go.transform; t != null; t = t.parent)
-                if (t.GetComponents<CanvasGroup>().Any(g => !g.blocksRaycasts))
-                    throw new ArgumentException(go.name + " does not take clicks (a CanvasGroup on " + t.name + " blocks them)");
+            CheckPointerTarget(go);
             Transform target = go.transform;
             while (target != null && target.GetComponent<IPointerClickHandler>() == null)
                 target = target.parent;
@@ -262,9 +274,125 @@ namespace UnityStandIn
             IPointerClickHandler[] handlers = target.GetComponents<IPointerClickHandler>();
             if (handlers.OfType<Selectable>().Any(s => !s.IsInteractable()))
                 throw new ArgumentException(target.name + " is not interactable");
+            Input.s_MousePosition = go.transform.position;
             foreach (IPointerClickHandler handler in handlers)
                 Guarded(() => handler.OnPointerClick(LeftClick()));
+            Input.s_ButtonUp[0] = true;
             return State(target.gameObject).Trim();
+        }
+
+        static void CheckPointerTarget(GameObject go)
+        {
+            if (!go.activeInHierarchy)
+                throw new ArgumentException(go.name + " is not active");
+            for (Transform t = go.transform; t != null; t = t.parent)
+                if (t.GetComponents<CanvasGroup>().Any(g => !g.blocksRaycasts))
+                    throw new ArgumentException(go.name + " does not take the pointer (a CanvasGroup on " + t.name + " blocks it)");
+        }
+
+        /// <summary>The object from here up that handles T, as ExecuteEvents.GetEventHandler finds it; null if none.</summary>
+        static GameObject Handler<T>(GameObject go)
+        {
+            Transform t = go.transform;
+            while (t != null && !t.GetComponents<T>().Any(h => !(h is Behaviour b) || b.isActiveAndEnabled))
+                t = t.parent;
+            return t?.gameObject;
+        }
+
+        /// <summary>Sends an event to the active and enabled T handlers of the object, as ExecuteEvents does.</summary>
+        static void Send<T>(GameObject go, Action<T> send)
+        {
+            if (go == null)
+                return;
+            foreach (T handler in go.GetComponents<T>())
+                if (!(handler is Behaviour b) || b.isActiveAndEnabled)
+                    Guarded(() => send(handler));
+        }
+
+        /// <summary>The right button goes down on the object for a frame, then up: pointer up and click.</summary>
+        static string RightClick(GameObject go)
+        {
+            CheckPointerTarget(go);
+            PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, clickCount = 1, position = go.transform.position };
+            GameObject pressed = Handler<IPointerDownHandler>(go);
+            GameObject clicked = Handler<IPointerClickHandler>(go);
+            Input.s_MousePosition = go.transform.position;
+            Input.s_Button[1] = Input.s_ButtonDown[1] = true;
+            Send<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
+            Player.RunFrame();
+            Input.s_Button[1] = false;
+            Input.s_ButtonUp[1] = true;
+            Send<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+            Send<IPointerClickHandler>(clicked, h => h.OnPointerClick(data));
+            return State(go).Trim();
+        }
+
+        /// <summary>Drags with the left button over a few frames, keys held: pointer down, begin drag, a drag
+        /// each frame, then pointer up, the drop on the target (if any) and end drag.</summary>
+        static string Drag(GameObject go, List<string> args)
+        {
+            CheckPointerTarget(go);
+            Vector2 start = go.transform.position, end;
+            GameObject dropTarget = null;
+            int keysAt;
+            if (args.Count >= 2 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                && float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy))
+            {
+                end = start + new Vector2(dx, dy);
+                keysAt = 2;
+            }
+            else
+            {
+                dropTarget = Find(args[0]);
+                end = dropTarget.transform.position;
+                keysAt = 1;
+            }
+            KeyCode[] keys = args.Count > keysAt ? Keys(args[keysAt]) : new KeyCode[0];
+            GameObject dragged = Handler<IDragHandler>(go) ?? Handler<IBeginDragHandler>(go);
+            if (dragged == null)
+                throw new ArgumentException(go.name + " can't be dragged");
+            PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = start, pointerDrag = dragged };
+            GameObject pressed = Handler<IPointerDownHandler>(go);
+
+            Input.s_Held.UnionWith(keys);
+            Input.s_Down.UnionWith(keys);
+            Input.s_MousePosition = start;
+            Input.s_Button[0] = Input.s_ButtonDown[0] = true;
+            Send<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
+            Player.RunFrame();
+            Send<IBeginDragHandler>(dragged, h => h.OnBeginDrag(data));
+            const int steps = 5;
+            for (int i = 1; i <= steps; i++)
+            {
+                data.position = start + (end - start) * ((float)i / steps);
+                Input.s_MousePosition = data.position;
+                Send<IDragHandler>(dragged, h => h.OnDrag(data));
+                Player.RunFrame();
+            }
+            Input.s_Button[0] = false;
+            Input.s_ButtonUp[0] = true;
+            Send<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+            if (dropTarget != null)
+                Send<IDropHandler>(Handler<IDropHandler>(dropTarget), h => h.OnDrop(data));
+            Send<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
+            Player.RunFrame();
+            Input.s_Held.ExceptWith(keys);
+            return State(go).Trim();
+        }
+
+        static KeyCode[] Keys(string text)
+        {
+            return text.Split('+').Select(k => Enum.TryParse(k, true, out KeyCode key) ? key : throw new ArgumentException("no key " + k)).ToArray();
+        }
+
+        /// <summary>The keys go down together, are held for a frame, then come up.</summary>
+        static string Key(KeyCode[] keys)
+        {
+            Input.s_Held.UnionWith(keys);
+            Input.s_Down.UnionWith(keys);
+            Player.RunFrame();
+            Input.s_Held.ExceptWith(keys);
+            return "";
         }
 
         /// <summary>Calls Component.Method on the object with the arguments converted to its parameters.</summary>

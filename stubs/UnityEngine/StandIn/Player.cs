@@ -49,6 +49,7 @@ namespace UnityStandIn
             Time.s_Time += Time.s_DeltaTime;
             s_Clock.Restart();
             World.RunFrame();
+            Input.EndFrame();
             if (Application.s_QuitRequested)
                 PlayerPrefs.Save();
         }

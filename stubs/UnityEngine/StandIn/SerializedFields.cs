@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.Events;
 using Object = UnityEngine.Object;
 
 namespace UnityStandIn
@@ -49,7 +50,7 @@ namespace UnityStandIn
             return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && t.Assembly != typeof(object).Assembly;
         }
 
-        static bool IsUnityEvent(Type t) => typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(t);
+        static bool IsUnityEvent(Type t) => typeof(UnityEventBase).IsAssignableFrom(t);
 
         /// <summary>The element type of an array or a List&lt;T&gt;, else null.</summary>
         internal static Type ElementType(Type t)
@@ -89,7 +90,7 @@ namespace UnityStandIn
         }
 
         /// <summary>Copies the serialized fields, references to objects in the map going to their copies;
-        /// a UnityEvent is copied empty (its listeners are added at run time, not in the Inspector).</summary>
+        /// a UnityEvent keeps only its persistent calls (the Inspector's), not its runtime listeners.</summary>
         internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in Fields(from.GetType()))
@@ -105,7 +106,18 @@ namespace UnityStandIn
             if (value is string || type.IsValueType)
                 return value;
             if (IsUnityEvent(type))
-                return Create(value.GetType());
+            {
+                UnityEventBase copy = (UnityEventBase)Create(value.GetType());
+                foreach (UnityEventBase.PersistentCall call in ((UnityEventBase)value).m_PersistentCalls)
+                    copy.m_PersistentCalls.Add(new UnityEventBase.PersistentCall
+                    {
+                        m_Target = map.TryGetValue(call.m_Target, out Object target) ? target : call.m_Target,
+                        m_Method = call.m_Method,
+                        m_Dynamic = call.m_Dynamic,
+                        m_Arguments = Array.ConvertAll(call.m_Arguments, a => a is Object o && map.TryGetValue(o, out Object c) ? c : a),
+                    });
+                return copy;
+            }
             Type element = ElementType(type);
             if (type.IsArray)
             {

@@ -8,11 +8,14 @@
 // "UnityEngine.RectTransform" component. A field of a GameObject or component type takes a path
 // inside the file ("A/B" from the object's file root, "" for that root; in a scene also "Root/A/B"),
 // or "@Path" for a Resources prefab; arrays and lists take JSON arrays; other values are plain JSON
-// (enum names, colours and vectors as arrays of numbers). After the file is built, each serialized
-// reference of an app script that the file leaves out (an explicit null stays null) gets a child
-// named after the field holding a component of the field's type (an empty child for a GameObject),
-// and so on inside it; arrays and lists left out stay empty, strings "". Awake and OnEnable run only
-// once the whole file is built.
+// (enum names, colours and vectors as arrays of numbers; an AudioClip as its name: a blank clip).
+// A UnityEvent takes its persistent calls, as the Inspector wires them: [{ "target": path, "method":
+// "Component.Method" or "GameObject.SetActive", "arg": value }]; without "arg" a method with a
+// parameter gets the event's own value. After the file is built, each serialized reference of an app
+// script that the file leaves out (an explicit null stays null) gets a child named after the field
+// holding a component of the field's type (an empty child for a GameObject), and so on inside it;
+// arrays and lists left out stay empty, strings "". Awake and OnEnable run only once the whole file
+// is built.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +25,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using Object = UnityEngine.Object;
 
 namespace UnityStandIn
@@ -163,6 +167,10 @@ namespace UnityStandIn
         {
             if (value.Type == JTokenType.Null)
                 return null;
+            if (typeof(UnityEventBase).IsAssignableFrom(type))
+                return Listeners((JArray)value, type, fileRoot, roots, file);
+            if (type == typeof(AudioClip))
+                return new AudioClip { name = (string)value };
             Type element = SerializedFields.ElementType(type);
             if (element != null)
             {
@@ -193,6 +201,41 @@ namespace UnityStandIn
                 return instance;
             }
             return value.ToObject(type, s_Serializer);
+        }
+
+        /// <summary>A UnityEvent with its persistent calls: [{ "target": path, "method": "Component.Method" or
+        /// "GameObject.SetActive", "arg": value }]; without "arg" a method with a parameter gets the event's own
+        /// value (dynamic), with it that fixed value (a path for an object).</summary>
+        static UnityEventBase Listeners(JArray calls, Type type, Transform fileRoot, List<GameObject> roots, string file)
+        {
+            UnityEventBase unityEvent = (UnityEventBase)SerializedFields.Create(type);
+            Type eventArgs = type;
+            while (eventArgs != null && !(eventArgs.IsGenericType && eventArgs.Namespace == "UnityEngine.Events"))
+                eventArgs = eventArgs.BaseType;
+            Type[] dynamicTypes = eventArgs == null ? Type.EmptyTypes : eventArgs.GetGenericArguments();
+            foreach (JObject call in calls)
+            {
+                string method = (string)call["method"];
+                int dot = method.LastIndexOf('.');
+                string typeName = method.Substring(0, dot), methodName = method.Substring(dot + 1);
+                GameObject go = (GameObject)Reference((string)call["target"], typeof(GameObject), fileRoot, roots, file);
+                Object target = typeName == "GameObject" ? go : (Object)go.m_Components.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+                if (target == null)
+                    throw new InvalidDataException(file + ": no " + typeName + " at \"" + (string)call["target"] + "\"");
+                JToken arg = call["arg"];
+                MethodInfo info = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == methodName &&
+                    (arg != null ? m.GetParameters().Length == 1 : m.GetParameters().Select(p => p.ParameterType).SequenceEqual(dynamicTypes) || m.GetParameters().Length == 0));
+                if (info == null)
+                    throw new InvalidDataException(file + ": " + typeName + " has no public " + methodName + " for this event");
+                unityEvent.m_PersistentCalls.Add(new UnityEventBase.PersistentCall
+                {
+                    m_Target = target,
+                    m_Method = info,
+                    m_Dynamic = arg == null && info.GetParameters().Length > 0,
+                    m_Arguments = arg == null ? new object[0] : new[] { Convert(arg, info.GetParameters()[0].ParameterType, fileRoot, roots, file) },
+                });
+            }
+            return unityEvent;
         }
 
         /// <summary>The GameObject or component at a path of the file, or of a prefab ("@Path").</summary>

@@ -1,5 +1,8 @@
 // Stand-in of the Unity engine: UnityEngine.UI.InputField, the legacy uGUI text field.
-// Text set by code or typed by the user goes through onValidateInput character by character, as in uGUI.
+// Text set by code or typed by the user goes through onValidateInput character by character, as in uGUI;
+// a change fires onValueChanged (not SetTextWithoutNotify), leaving the field after typing fires onEndEdit.
+using System;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -14,6 +17,18 @@ namespace UnityEngine.UI
 
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private InputType m_InputType = InputType.Standard;
         [SerializeField] protected string m_Text = string.Empty;
@@ -23,15 +38,19 @@ namespace UnityEngine.UI
         public string text
         {
             get => m_Text;
-            set => SetText(value);
+            set => SetText(value, true);
         }
+
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
+
+        public SubmitEvent onEndEdit => m_OnEndEdit;
 
         public void SetTextWithoutNotify(string input)
         {
-            SetText(input);
+            SetText(input, false);
         }
 
-        private void SetText(string value)
+        private void SetText(string value, bool sendCallback)
         {
             if (m_Text == value)
                 return;
@@ -51,6 +70,8 @@ namespace UnityEngine.UI
                 m_Text = value;
             }
             UpdateLabel();
+            if (sendCallback)
+                m_OnValueChanged.Invoke(m_Text);
         }
 
         public OnValidateInput onValidateInput
@@ -86,7 +107,8 @@ namespace UnityEngine.UI
         /// <summary>
         /// The user's typing, for the host's set command: when active and interactable, the field is selected
         /// with its whole text, the value is typed character by character through onValidateInput (the first
-        /// accepted character replaces the selection; an empty value erases it) and the field is left.
+        /// accepted character replaces the selection, each fires onValueChanged; an empty value erases it) and
+        /// the field is left, which fires onEndEdit.
         /// </summary>
         internal bool TypeText(string value)
         {
@@ -102,11 +124,16 @@ namespace UnityEngine.UI
                     continue;
                 m_Text = current + added;
                 selectionReplaced = true;
+                m_OnValueChanged.Invoke(m_Text);
             }
-            if (value.Length == 0)
+            if (value.Length == 0 && m_Text.Length != 0)
+            {
                 m_Text = string.Empty;
+                m_OnValueChanged.Invoke(m_Text);
+            }
             UpdateLabel();
             EventSystem.current.SetSelectedGameObject(null);
+            m_OnEndEdit.Invoke(m_Text);
             return true;
         }
     }

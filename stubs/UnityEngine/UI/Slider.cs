@@ -1,8 +1,18 @@
-// Stand-in of the Unity engine: UnityEngine.UI.Slider; its value stays between minValue and maxValue.
+// Stand-in of the Unity engine: UnityEngine.UI.Slider; its value stays between minValue and maxValue,
+// and a change fires onValueChanged.
+using System;
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
     public class Slider : Selectable
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
         [SerializeField] private float m_MinValue = 0f;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] protected float m_Value;
@@ -33,9 +43,15 @@ namespace UnityEngine.UI
             set => Set(value);
         }
 
+        public SliderEvent onValueChanged => m_OnValueChanged;
+
         private void Set(float input)
         {
-            m_Value = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            float value = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_Value == value)
+                return;
+            m_Value = value;
+            m_OnValueChanged.Invoke(value);
         }
     }
 }

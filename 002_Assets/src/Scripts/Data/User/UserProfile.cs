@@ -134,7 +134,6 @@ namespace Data.User
 
 			CoroutineBehaviour.CreateAndStartCoroutine(OnGetLogOutResponse(request, onLogOutCompleteCB));
 
-			userPrefs = null;
 			ReleaseSessionTimeOutCronJob();
 			ReleaseReportCronJobs();
 		}

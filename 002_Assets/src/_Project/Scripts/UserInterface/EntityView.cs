@@ -169,7 +169,7 @@ namespace UserInterface.Facility
         {
             m_LabelTransform.position = this.transform.position;
 
-            if (UserProfile.currentUser == null)
+            if (UserProfile.currentUser.userPrefs == null)
             {
                 return;
             }
