@@ -26,6 +26,15 @@ app.MapGet("/images/aircraft/{file}", (string file) =>
     }
 });
 
+// Stand-in of the outside form-mail service of the contact form (EmailFormController.formUrl): prints the
+// message and answers the plain "OK" the form expects.
+app.MapPost("/unity/send_form_email.php", async (HttpContext http) =>
+{
+    var form = await http.Request.ReadFormAsync();
+    Console.WriteLine("Form mail: " + string.Join(" | ", form.Select(f => f.Key + "=" + f.Value)));
+    return Results.Text("OK");
+});
+
 app.Run();
 
 // The caller's session and org, and the request, for one endpoint call.

@@ -132,6 +132,13 @@ namespace Teldelix.Tests
 			Assert.DoesNotContain("ListBoxItem", Run("tree UserInboxDialog(Clone)"));
 			var relogin = m_App.Post("login.php", new { userName = "supervisor", password = "supervisor123" });
 			Assert.Empty(relogin["messages"].AsArray());
+
+			// Nor listed on the home screen
+			Run("call UserInboxDialog(Clone) UserInboxDialog.OnClick_Button");
+			m_App.WaitForAnswerOrMain();
+			m_App.AnswerUntilMain();
+			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 0");
+			Assert.DoesNotContain("Two organisations", Run("tree PanelLeftAndCentralPanels/HomePanels/HomeDashboard/Messages/List"));
 		}
 
 		[Fact]

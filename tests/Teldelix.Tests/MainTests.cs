@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Data.Json;
 using Data.User;
 using TMPro;
@@ -12,7 +13,8 @@ using static Teldelix.Tests.AppFixture;
 
 namespace Teldelix.Tests
 {
-	// J8-J10 (jobs.md) in scene Main: switch sections, the home dashboard, today's operational activity.
+	// J8-J10, J71, J72 (jobs.md) in scene Main: switch sections, the home dashboard, today's operational activity,
+	// the user guide, the contact form.
 	[Collection(nameof(App))]
 	public class MainTests
 	{
@@ -45,7 +47,9 @@ namespace Teldelix.Tests
 		public void J8_SectionsSwitchAndASectionWithoutPermissionSaysSo()
 		{
 			m_App.AtMain();
+			Run("click " + Selector + "/Fleet");
 			OpenSection(2);
+			Assert.Contains("Fleet", Assert.Single(Run("tree " + Selector).Split('\n'), line => line.Contains("isOn=true")));
 			Assert.False(Commands.Find(Home).activeInHierarchy);
 			Assert.True(Commands.Find("PanelLeftAndCentralPanels/Fleet").activeInHierarchy);
 			Assert.Equal(UserProfile.currentUser.userAircraft.Select(a => a.tail).OrderBy(t => t),
@@ -63,6 +67,37 @@ namespace Teldelix.Tests
 			Assert.Contains("isOn=true", Run("tree " + Selector + "/Home"));
 			Assert.Contains("isOn=false", Run("tree " + Selector + "/Obstacles"));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
+		}
+
+		[Fact]
+		public void J71_SectionEightShowsTheUserGuide()
+		{
+			m_App.AtMain();
+			OpenSection(8);
+			Assert.True(Commands.Find("PanelLeftAndCentralPanels/UserGuide").activeInHierarchy);
+			Assert.NotEmpty(Text("PanelLeftAndCentralPanels/UserGuide/Text"));
+		}
+
+		[Fact]
+		public void J72_TheContactFormWantsEveryFieldThenSends()
+		{
+			const string Form = "PanelLeftAndCentralPanels/ContactForm";
+			m_App.AtMain();
+			// As the scene's file does for port 5080: the form-mail stand-in of the server
+			typeof(EmailFormController).GetField("formUrl", BindingFlags.Instance | BindingFlags.NonPublic)
+				.SetValue(Commands.Find(Form).GetComponent<EmailFormController>(), m_App.serverUrl + "unity/send_form_email.php");
+			Run("click " + Form + "/Open");
+			for (int i = 1; i <= 3; i++)
+				Run("set " + Form + "/Modal/Field" + i + " Field" + i);
+			Run("click " + Form + "/Modal/Send");
+			Assert.Equal("Please fill in all fields.", Text(Form + "/Modal/Status"));
+
+			Run("set " + Form + "/Modal/Field4 \"The east door sticks.\"");
+			Run("click " + Form + "/Modal/Send");
+			WaitFor(() => Text(Form + "/Modal/Status") == "Sent successfully.");
+			Assert.Contains("text=\"\"", Run("tree " + Form + "/Modal/Field4"));
+			Run("click " + Form + "/Modal/Close");
+			Assert.False(Commands.Find(Form + "/Modal").activeInHierarchy);
 		}
 
 		[Fact]

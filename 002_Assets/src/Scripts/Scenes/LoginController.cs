@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UserInterface.Dialogs;
+using UserInterface.Generic;
 
 namespace Scenes
 {
@@ -94,7 +95,9 @@ namespace Scenes
 			if (response.messages.Length > 0)
 			{
 				bool closed = false;
-				UserInboxDialog.Create(response.messages, () => closed = true);
+				UserInboxDialog inbox = null;
+				// The messages read in the inbox have left its list: keep only the unread ones
+				inbox = UserInboxDialog.Create(response.messages, () => { user.userMessages = inbox.GetComponentInChildren<ListBox>().Items.Select(item => (UserMessage)item.userData).ToList(); closed = true; });
 				yield return new WaitUntil(() => closed);
 
 				// A message that denies the login ends the session here
