@@ -32,7 +32,7 @@ public static class AdminEndpoints
             var user = Users(c).FirstOrDefault(u => Num(u["id"]) == c.Req("targetUserID"));
             if (user == null)
             {
-                return Error(0, "User not found.");
+                return Error(2, "User not found.");
             }
             var alias = new JsonObject { ["id"] = store.NewId(), ["name"] = Str(c.Request["aliasName"]) };
             Json.Arr(user, "aliases").Add(alias);
@@ -49,7 +49,7 @@ public static class AdminEndpoints
             var user = Users(c).FirstOrDefault(u => Num(u["id"]) == c.Req("targetUserID"));
             if (user == null)
             {
-                return Error(0, "User not found.");
+                return Error(2, "User not found.");
             }
             user["password"] = Str(c.Request["newPassword"]);
             return Ok();
@@ -62,13 +62,13 @@ public static class AdminEndpoints
             var user = Users(c).FirstOrDefault(u => Num(u["id"]) == c.Req("targetUserID"));
             if (user == null || user == c.User)
             {
-                return Error(0, "User not found.");
+                return Error(2, "User not found.");
             }
             var masks = new[] { "stufe", "tabAccess", "writeAccess" };
             if (((c.Req("stufe") ^ Num(user["stufe"])) & Admin) != 0
                 || masks.Any(m => (c.Req(m) & ~Num(user[m]) & ~Num(c.User[m])) != 0))
             {
-                return Error(0, "Permission denied.");
+                return Error(2, "Permission denied.");
             }
             foreach (var m in masks)
             {
@@ -78,7 +78,7 @@ public static class AdminEndpoints
         });
 
         void Post(string path, Func<Call, JsonObject> handler) =>
-            api.Post("admin/" + path, c => c.Has("stufe", Admin) ? handler(c) : Error(0, "Permission denied."));
+            api.Post("admin/" + path, c => c.Has("stufe", Admin) ? handler(c) : Error(2, "Permission denied."));
 
         IEnumerable<JsonObject> Users(Call c) => store.Users.OfType<JsonObject>().Where(u => Num(u["orgID"]) == Num(c.Org["id"]));
 
@@ -92,7 +92,7 @@ public static class AdminEndpoints
                     return Ok();
                 }
             }
-            return Error(0, "Alias not found.");
+            return Error(2, "Alias not found.");
         }
     }
 }

@@ -107,15 +107,15 @@ public class GridsUnitsController : MonoBehaviour
 
         if (float.TryParse(_majorGridInputField.text, out parsedValue))
         {
-            Data.User.UserProfile.currentUser.userPrefs.majorGrid = parsedValue;
+            Data.User.UserProfile.currentUser.userPrefs.majorGrid = _userPrefs.ConvertPreferredUnitToFeet(parsedValue);
         }
         if (float.TryParse(_minorGridInputField.text, out parsedValue))
         {
-            Data.User.UserProfile.currentUser.userPrefs.minorGrid = parsedValue;
+            Data.User.UserProfile.currentUser.userPrefs.minorGrid = _userPrefs.ConvertPreferredUnitToFeet(parsedValue);
         }
         if (float.TryParse(_rampGridInputField.text, out parsedValue))
         {
-            Data.User.UserProfile.currentUser.userPrefs.rampGrid = parsedValue;
+            Data.User.UserProfile.currentUser.userPrefs.rampGrid = _userPrefs.ConvertPreferredUnitToFeet(parsedValue);
         }
         
         Data.User.UserProfile.currentUser.userPrefs.SavePreferences();
