@@ -42,6 +42,7 @@ namespace UserInterface.Tab
         [SerializeField] Toggle m_ToggleIsTypeHangar, m_ToggleIsTypeRamp;
         [SerializeField] Toggle m_ToggleNotesEnabled;
         [SerializeField] Help.HelpButton m_btnHelp;
+        [SerializeField] UtilitiesDetailsPanel m_DetailsPanel;
 
         UserFacility m_CurrentFacility;
         UserFacility m_ModifiedFacility;
@@ -206,6 +207,9 @@ namespace UserInterface.Tab
             m_PreviewButtonAnim.SetBool("IsOpen", false);
 
             RefreshUI();
+            if (m_DetailsPanel != null) {
+                m_DetailsPanel.InitializePanel();
+            }
         }
 
         string GetDimensionString(float dimension, bool showSymbol)
@@ -569,6 +573,9 @@ namespace UserInterface.Tab
             m_PreviewDoors.enabled = false;
             m_txtFacilityNameA.text = "";
             m_txtFacilityNameB.text = "";
+            if (m_DetailsPanel != null) {
+                m_DetailsPanel.ClearPanel();
+            }
 
             RefreshUI();
         }
