@@ -441,6 +441,9 @@ namespace UserInterface.Tab
             m_PreviewDoors.enabled = false;
             m_txtFacilityNameA.text = "";
             m_txtFacilityNameB.text = "";
+            if (m_DetailsPanel != null) {
+                m_DetailsPanel.ClearPanel();
+            }
         }
 
         public void OnClick_Edit()
