@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         // The active selectables, for navigation.
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
@@ -90,6 +90,15 @@ namespace UnityEngine.UI
                 }
             }
             return bestPick;
+        }
+
+        // A press ends here, as in Unity, and doesn't go on to a parent's handler; no press state is drawn.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
         }
 
         public virtual void OnSelect(BaseEventData eventData)
