@@ -147,7 +147,7 @@ public class ForecasterController : MonoBehaviour
                         {
                             Debug.Log("Setting Out Date to max value");
                         }
-                        _outDates[userAircraft.tail] = DateTime.MaxValue;
+                        _outDates[userAircraft.tail] = dateOutTime.ConsolidatedDateTime;
                     }
                 }
                 else
@@ -535,7 +535,7 @@ public class ForecasterController : MonoBehaviour
 
     public UserEntitySnapshot GetDateIn(UserEntity plane, uint facilityID)
     {
-        var userSnapshot = plane.m_Snapshots.Find(x => (x.actionType == (int)EUserAircraftActions.ARRIVED) && (x.FacilityID == facilityID));
+        var userSnapshot = plane.m_Snapshots.FindLast(x => (x.actionType == (int)EUserAircraftActions.ARRIVED) && (x.FacilityID == facilityID));
 
         return userSnapshot;
     }

@@ -601,7 +601,7 @@ namespace Data.Reports
                                     var priorSnapshot = userAircraft.GetSnapshot(snapshot.date.AddDays(-1));
                                     if (priorSnapshot.FacilityID > 0)
                                     {
-                                        movementScheduleRows.Add(new MovementScheduleRow(userAircraft, snapshot.date, snapshot.FacilityID, snapshot.TimeIn, snapshot.TimeOut));
+                                        movementScheduleRows.Add(new MovementScheduleRow(userAircraft, snapshot.date, priorSnapshot.FacilityID, snapshot.TimeIn, snapshot.TimeOut));
                                     }
                                 }
                                 else if (snapshot.TimeIn.HasValue || snapshot.TimeOut.HasValue) // Only Move In

@@ -1,0 +1,167 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Data.Json;
+using Data.User;
+using TMPro;
+using UnityStandIn;
+using UserInterface.Generic;
+using Xunit;
+using static Teldelix.Tests.AppFixture;
+
+namespace Teldelix.Tests
+{
+	// I. The forecaster (jobs.md J59, and its versions of J20 and J32): the Gantt by day, its date strip,
+	// removing an aircraft and opening a child facility from the actions menu.
+	[Collection(nameof(App))]
+	public class ForecasterTests
+	{
+		private const string Forecaster = "PanelLeftAndCentralPanels/Forecaster", Gantt = Forecaster + "/Gantt",
+			Renderer = Forecaster + "/Screen/FacilityRenderer", Menu = Forecaster + "/ActionsMenu";
+
+		private readonly AppFixture m_App;
+
+		public ForecasterTests(AppFixture app)
+		{
+			m_App = app;
+		}
+
+		// A snapshot as the server keeps it: the day from today, the time, arrival (1) or departure (2), the facility
+		internal static object Snapshot(int day, string time, int actionType, uint facilityID)
+		{
+			return new
+			{
+				snapshotDate = DateTime.Today.AddDays(day).ToString("yyyy-MM-dd"), attime = time, actionType, facilityID,
+				position = new { x = 0, y = 0, z = 0 }, rotation = 0,
+				timeIn = actionType == UserEntity.EnterFacilityActionType ? time : "", timeOut = actionType == UserEntity.ExitFacilityActionType ? time : "",
+			};
+		}
+
+		// A new aircraft of the org on the server (the app learns of it when it next fetches); its id
+		internal static uint AddAircraft(AppFixture app, string tail, params object[] snapshots)
+		{
+			UserProfile user = UserProfile.currentUser;
+			var aircraft = new { tail, typeID = 1, owner = "Test", status = 0, rate = 1.0, snapshots };
+			return (uint)app.Post("addAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, aircraft = new[] { aircraft } })["aircraft"][0]["id"];
+		}
+
+		// Deletes what the test added on the server and starts the app afresh at Main, so that it holds what the server holds
+		private void DeleteAndRestart(string api, uint id)
+		{
+			UserProfile user = UserProfile.currentUser;
+			m_App.Post(api, new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			m_App.Restart();
+			m_App.AtMain();
+		}
+
+		private static string Text(string path)
+		{
+			return Commands.Find(path).GetComponent<TMP_Text>().text;
+		}
+
+		// The forecaster open on the first facility of the list
+		private static void OpenOnFirstFacility()
+		{
+			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 7");
+			Assert.True(Player.RunUntilIdle());
+			Run("click \"" + Forecaster + "/Facilities/m_Container/ListBoxItem(Clone)\"");
+			Assert.True(Player.RunUntilIdle());
+		}
+
+		// Selects the entity's view and opens the actions menu beside it, as a right click on it does
+		private static void OpenMenuOn(string view, string type)
+		{
+			Run("call \"" + view + "\" " + type + ".OnValueChanged_Toggle true");
+			Run("call \"" + Forecaster + "/Hangar Rendering\" ForecasterHangarController.ToggleAircraftActionsMenu");
+			Assert.True(Commands.Find(Menu).activeInHierarchy);
+		}
+
+		[Fact]
+		public void J59_DraggingTheDateStripMovesTheGanttByDays()
+		{
+			m_App.AtMain();
+			OpenOnFirstFacility();
+			Assert.Equal(45, Commands.Find(Gantt + "/Days/Strip").transform.childCount);
+			Assert.Equal(DateTime.Today.ToString("MMM dd"), Commands.Find(Gantt + "/Days/Strip").transform.GetChild(22).Find("Date").GetComponent<TMP_Text>().text);
+			Func<DateTime> shown = () => DateTime.ParseExact(Text(Gantt + "/_currentDayText"), "MMM dd yyyy", CultureInfo.CurrentCulture);
+			DateTime before = shown();
+
+			// Dragged to the right, the strip goes back in time
+			Run("drag " + Gantt + "/Days/Strip 100 0");
+			Assert.True(Player.RunUntilIdle());
+			Assert.True(shown() < before);
+			Assert.Equal(shown().Day.ToString(), Text(Gantt + "/Days/3/Date"));
+			Run("call " + Gantt + " ForecasterController.OnClickToday");
+		}
+
+		[Fact]
+		public void J59_TheGanttShowsTheCurrentStayAndEndsItsBarAtAMoveToAnotherFacility()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			string tail = "G" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			uint id = AddAircraft(m_App, tail, Snapshot(-370, "09:00:00", 1, facilities[0].id), Snapshot(-362, "17:00:00", 2, 0),
+				Snapshot(-10, "08:00:00", 1, facilities[0].id), Snapshot(2, "09:00:00", 1, facilities[1].id));
+			OpenOnFirstFacility();
+
+			int row = Enumerable.Range(0, 25).Single(r => Commands.Find(Gantt + "/Rows/" + r).activeInHierarchy && Text(Gantt + "/Rows/" + r) == tail);
+			Func<int, bool> bar = column => Commands.Find(Gantt + "/Columns/" + column + "/" + row + "/_background").activeInHierarchy;
+			Assert.True(bar(0));
+			Assert.False(bar(6));
+			DeleteAndRestart("deleteAircraft.php", id);
+		}
+
+		[Fact]
+		public void J20_TheForecasterRemovesAnAircraftAndStaysOpen()
+		{
+			m_App.AtMain();
+			uint facilityID = UserProfile.currentUser.userFacilities[0].id;
+			string tail = "R" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			uint id = AddAircraft(m_App, tail, Snapshot(-1, "10:00:00", 1, facilityID));
+			OpenOnFirstFacility();
+			OpenMenuOn(Renderer + "/Consolidated Entity Container/" + tail, "AircraftView");
+
+			Run("click " + Menu + "/Toggles/Remove");
+			Assert.Equal("Confirm:  Remove selected aircraft from hangar?", Shown<UserInterface.Dialogs.ConfirmDialog>().transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
+			Run("call ConfirmDialog(Clone) ConfirmDialog.OnClick_Submit");
+			Assert.True(Player.RunUntilIdle());
+			Assert.True(Commands.Find(Gantt).activeInHierarchy);
+			Assert.False(Commands.Find(Menu).activeSelf);
+			Assert.DoesNotContain(tail, Run("tree \"" + Renderer + "\""));
+			UserProfile user = UserProfile.currentUser;
+			var inFacility = m_App.Post("getFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilityID })["aircraft"].AsArray();
+			Assert.DoesNotContain(inFacility, aircraft => (string)aircraft["tail"] == tail);
+			DeleteAndRestart("deleteAircraft.php", id);
+		}
+
+		[Fact]
+		public void J32_TheForecasterOpensAChildFacilityFromTheMenuAndFromItsRemoveToggle()
+		{
+			m_App.AtMain();
+			UserProfile user = UserProfile.currentUser;
+			string name = "C" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			var segments = new[] { 40, 30, 40, 30 }.Select(dimension => new { id = 0, dimension, safetyZoneWidth = 0, doors = new object[0] });
+			var child = new { nameA = name, nameB = "Child", shape = 0, type = 1, rate = 1.0, segments, snapshots = new[] { Snapshot(-1, "00:00:00", 1, user.userFacilities[0].id) } };
+			uint id = (uint)m_App.Post("addFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilities = new[] { child } })["facilities"][0]["id"];
+			m_App.Restart();
+			m_App.AtMain();
+			ListBox list = Commands.Find(Forecaster + "/Facilities").GetComponent<ListBox>();
+
+			OpenOnFirstFacility();
+			OpenMenuOn(Renderer + "/Facility Container/" + name + " Child", "FacilityView");
+			Run("call " + Menu + " ForecasterFacilityActionsMenu.OnClick_OpenFacility");
+			Assert.True(Player.RunUntilIdle());
+			Assert.Equal(id, ((UserFacility)list.selectedItem.userData).id);
+			Assert.Equal(name, list.selectedItem._textLabel.text);
+
+			Run("click \"" + Forecaster + "/Facilities/m_Container/ListBoxItem(Clone)\"");
+			Assert.True(Player.RunUntilIdle());
+			OpenMenuOn(Renderer + "/Facility Container/" + name + " Child", "FacilityView");
+			Run("click " + Menu + "/Toggles/Remove");
+			Assert.True(Player.RunUntilIdle());
+			Assert.Equal(id, ((UserFacility)list.selectedItem.userData).id);
+			Assert.True(Commands.Find(Gantt).activeInHierarchy);
+			DeleteAndRestart("deleteFacility.php", id);
+		}
+	}
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Data.Json;
+using Data.Reports;
+using Data.User;
+using UnityEngine.UI;
+using UnityStandIn;
+using UserInterface.Generic;
+using Xunit;
+using static Teldelix.Tests.AppFixture;
+
+namespace Teldelix.Tests
+{
+	// H. Reports (jobs.md J53, J55, J56) in the new Reports section and the old ReportsTab.
+	[Collection(nameof(App))]
+	public class ReportTests
+	{
+		private const string NewTab = "PanelLeftAndCentralPanels/Reports", OldTab = "MainMenu/ReportsTab";
+
+		private readonly AppFixture m_App;
+
+		public ReportTests(AppFixture app)
+		{
+			m_App = app;
+		}
+
+		private static void Open(string tab)
+		{
+			if (tab == NewTab)
+				Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 6");
+			else
+				Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
+			Assert.True(Player.RunUntilIdle());
+		}
+
+		private static ListBoxItem[] Items(string list)
+		{
+			return Commands.Find(list).GetComponent<ListBox>().GetItems();
+		}
+
+		private static string[] Labels(ListBoxItem item)
+		{
+			return item.GetComponentsInChildren<Text>().Select(text => text.text).ToArray();
+		}
+
+		// The scheduled-report row of the list that the test works on, named so that host commands reach it
+		private static string Row(string tab, Func<UserReport, bool> which)
+		{
+			Items(tab + "/m_ListBoxReportTypes").Single(item => item.userData is UserReport report && which(report)).name = "TestRow";
+			return tab + "/m_ListBoxReportTypes/m_Container/TestRow";
+		}
+
+		private JsonArray ServerReports()
+		{
+			UserProfile user = UserProfile.currentUser;
+			return m_App.Post("getUserData.php", new { userID = user.userID, sessionToken = user.sessionToken, dataToFetch = 16 })["reports"].AsArray();
+		}
+
+		private void ShowsEveryReportAndFiltersTheEventLog(string tab)
+		{
+			Open(tab);
+			ListBoxItem[] types = Items(tab + "/m_ListBoxReportTypes");
+			Assert.Equal(ReportDefinitions.GetReportTypes().Count(), types.Length);
+			for (int i = 0; i < types.Length; i++)
+			{
+				Run("call " + tab + "/m_ListBoxReportTypes ListBox.set_selectedIndex " + i);
+				Assert.True(Player.RunUntilIdle());
+				Report report = ReportDefinitions.GetReport((int)types[i].userData, DateTime.Now, ReportDetail.Partial, "");
+				ListBoxItem header = Commands.Find(tab + "/m_ReportHeaderContainer").GetComponentsInChildren<ListBoxItem>().Last();
+				Assert.Equal(report.tables[0].columnLabels, Labels(header));
+				Assert.True(Items(tab + "/m_ListBoxReport").Length >= report.tables.Sum(table => table.rows.Count));
+			}
+
+			int eventLog = Array.FindIndex(types, item => (int)item.userData == (int)ReportType.ActivityLog);
+			Run("call " + tab + "/m_ListBoxReportTypes ListBox.set_selectedIndex " + eventLog);
+			Assert.True(Player.RunUntilIdle());
+			int unfiltered = Items(tab + "/m_ListBoxReport").Length;
+			Assert.Equal("Tail", Commands.Find(tab + "/Filter/Placeholder").GetComponent<Text>().text);
+			Run("set " + tab + "/Filter n650ga");
+			Assert.True(Player.RunUntilIdle());
+			Assert.Equal("N650GA", Commands.Find(tab + "/Filter").GetComponent<InputField>().text);
+			List<string[]> shown = Items(tab + "/m_ListBoxReport").Select(Labels).ToList();
+			Assert.True(shown.Count < unfiltered);
+			foreach (var row in ReportDefinitions.GetReport((int)ReportType.ActivityLog, DateTime.Now, ReportDetail.Partial, "N650GA").tables.SelectMany(table => table.rows))
+				Assert.Contains(row.labels, shown);
+		}
+
+		// The Scheduled and Regular toggles switch the list; a report type's schedule button adds a row, whose
+		// time, format, Save and Delete add, change and delete the scheduled report on the server.
+		private void SchedulesChangesAndDeletesAReport(string tab, string scheduledToggle, string regularToggle)
+		{
+			Open(tab);
+			Run("click " + scheduledToggle);
+			Assert.True(Player.RunUntilIdle());
+			Assert.Equal(UserProfile.currentUser.userReports, Items(tab + "/m_ListBoxReportTypes").Select(item => item.userData));
+			Run("click " + regularToggle);
+			Assert.True(Player.RunUntilIdle());
+			ListBoxItem[] types = Items(tab + "/m_ListBoxReportTypes");
+			Assert.Equal(ReportDefinitions.GetReportTypes().Select(type => (object)type.id), types.Select(item => item.userData));
+
+			var before = ServerReports().Select(report => (uint)report["id"]).ToList();
+			Run("click \"" + tab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)/Schedule\"");
+			Assert.True(Player.RunUntilIdle());
+			string row = Row(tab, report => report.id == 0);
+			Run("set " + row + "/Time 0930");
+			Run("click " + row + "/Format/PDF");
+			Run("click " + row + "/Save");
+			Assert.True(Player.RunUntilIdle());
+			JsonNode added = ServerReports().Single(report => !before.Contains((uint)report["id"]));
+			uint id = (uint)added["id"];
+			Assert.Equal((int)types[0].userData, (int)added["reportTypeID"]);
+			Assert.Equal("0930", (string)added["scheduledTime"]);
+			Assert.Equal((int)UserReport.OutputType.PDF, (int)added["outputTypeID"]);
+
+			row = Row(tab, report => report.id == id);
+			Run("set " + row + "/Time 1015");
+			Run("click " + row + "/Format/CSV");
+			Run("click " + row + "/Save");
+			Assert.True(Player.RunUntilIdle());
+			JsonNode changed = ServerReports().Single(report => (uint)report["id"] == id);
+			Assert.Equal("1015", (string)changed["scheduledTime"]);
+			Assert.Equal((int)UserReport.OutputType.CSV, (int)changed["outputTypeID"]);
+
+			Run("click " + Row(tab, report => report.id == id) + "/Delete");
+			Assert.True(Player.RunUntilIdle());
+			Assert.DoesNotContain(ServerReports(), report => (uint)report["id"] == id);
+			Assert.DoesNotContain(Items(tab + "/m_ListBoxReportTypes"), item => item.userData is UserReport report && report.id == id);
+		}
+
+		[Fact]
+		public void J53_EveryReportShowsItsTableAndTheEventLogFiltersByTailInBothGenerations()
+		{
+			m_App.AtMain();
+			ShowsEveryReportAndFiltersTheEventLog(NewTab);
+			ShowsEveryReportAndFiltersTheEventLog(OldTab);
+		}
+
+		[Fact]
+		public void J53_MovementScheduleNamesTheFacilityThatAnAircraftLeaves()
+		{
+			m_App.AtMain();
+			UserFacility facility = UserProfile.currentUser.userFacilities[0];
+			string tail = "M" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			uint id = ForecasterTests.AddAircraft(m_App, tail, ForecasterTests.Snapshot(1, "10:00:00", 1, facility.id), ForecasterTests.Snapshot(3, "11:00:00", 2, 0));
+			Open(OldTab);	// fetches the org's aircraft
+			Open(NewTab);
+			ListBoxItem[] types = Items(NewTab + "/m_ListBoxReportTypes");
+			Run("call " + NewTab + "/m_ListBoxReportTypes ListBox.set_selectedIndex " + Array.FindIndex(types, item => (int)item.userData == (int)ReportType.AddFunds));
+			Assert.True(Player.RunUntilIdle());
+			string[][] rows = Items(NewTab + "/m_ListBoxReport").Select(Labels).Where(row => row.Length == 5 && row[2] == tail).ToArray();
+			Assert.Equal(new[] { "In", "Out" }, rows.Select(row => row[3]));
+			Assert.All(rows, row => Assert.Equal(facility.nameA + " " + facility.nameB, row[4]));
+
+			UserProfile user = UserProfile.currentUser;
+			m_App.Post("deleteAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			Open(OldTab);
+		}
+
+		[Fact]
+		public void J55_J56_TheReportsSectionSchedulesChangesAndDeletesAReport()
+		{
+			m_App.AtMain();
+			SchedulesChangesAndDeletesAReport(NewTab, NewTab + "/RegularScheduled/Scheduled", NewTab + "/RegularScheduled/Regular");
+		}
+
+		[Fact]
+		public void J55_J56_TheOldReportsTabSchedulesChangesAndDeletesAReport()
+		{
+			m_App.AtMain();
+			SchedulesChangesAndDeletesAReport(OldTab, OldTab + "/Tabs/Scheduled", OldTab + "/Tabs/Regular");
+		}
+	}
+}
