@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler, IPointerDownHandler, IPointerUpHandler
     {
         // The active selectables, for navigation.
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
@@ -97,6 +97,15 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnDeselect(BaseEventData eventData)
+        {
+        }
+
+        // The press takes the pointer, so it goes to no handler above the widget
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
         {
         }
     }

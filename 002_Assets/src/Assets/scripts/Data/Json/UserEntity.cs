@@ -1051,10 +1051,10 @@ namespace Data.Json
             }
         }
 
-        // Ends the stay that the entity is in at newDateOut, at newDateOut
+        // Sets the entity's out date (dateOut, as its details panel writes it) to newDateOut; its stays are left as they are
         public void SetDateOut(DateTime newDateOut)
         {
-            SetDateOut(newDateOut, newDateOut);
+            dateOut = newDateOut.ToString("MM-dd-yyyy");
         }
 
         /// <summary>
@@ -1219,7 +1219,7 @@ namespace Data.Json
                 {
                     if (TimeSpan.TryParse(snapshot.attime, out time))
                     {
-                        snapshot.ConsolidatedDateTime = snapshot.date + time;
+                        snapshot.ConsolidatedDateTime = snapshot.date.Date + time;
                     } else
                     {
                         snapshot.ConsolidatedDateTime = snapshot.date;

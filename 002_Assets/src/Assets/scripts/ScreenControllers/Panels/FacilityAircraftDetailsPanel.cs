@@ -196,7 +196,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 
 	public UserEntitySnapshot GetDateIn(UserEntity plane)
 	{
-		UserEntitySnapshot inSnap = plane.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft);
+		UserEntitySnapshot inSnap = plane.m_Snapshots.FindLast(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft && x.date <= DateTime.Now);
 
 		if (inSnap != null)
 		{
@@ -208,7 +208,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 
 	public UserEntitySnapshot GetDateOut(UserEntity plane)
 	{
-		return plane.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateOutAircraft);
+		return plane.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateOutAircraft && x.date > DateTime.Now);
 	}
 
 	public void NewDateTimePicked(DateTime newDate)
