@@ -8,7 +8,8 @@
 // "UnityEngine.RectTransform" component. A field of a GameObject or component type takes a path
 // inside the file ("A/B" from the object's file root, "" for that root; in a scene also "Root/A/B"),
 // or "@Path" for a Resources prefab; arrays and lists take JSON arrays; other values are plain JSON
-// (enum names, colours and vectors as arrays of numbers; an AudioClip as its name: a blank clip).
+// (enum names, colours and vectors as arrays of numbers; an AudioClip or a Texture2D as its name: a
+// blank clip or a blank 1x1 texture).
 // A UnityEvent takes its persistent calls, as the Inspector wires them: [{ "target": path, "method":
 // "Component.Method" or "GameObject.SetActive", "arg": value }]; without "arg" a method with a
 // parameter gets the event's own value. After the file is built, each serialized reference of an app
@@ -171,6 +172,8 @@ namespace UnityStandIn
                 return Listeners((JArray)value, type, fileRoot, roots, file);
             if (type == typeof(AudioClip))
                 return new AudioClip { name = (string)value };
+            if (type == typeof(Texture2D))
+                return new Texture2D(1, 1) { name = (string)value };
             Type element = SerializedFields.ElementType(type);
             if (element != null)
             {

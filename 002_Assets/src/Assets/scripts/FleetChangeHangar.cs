@@ -94,7 +94,7 @@ public class FleetChangeHangar : MonoBehaviour
         {
             _facilityList.m_ToggleGroup.SetAllTogglesOff( false );
 
-            for( int i = 0; i < _fleetController.CurrentAircraft.m_Snapshots.Count; i++ )
+            for( int i = _fleetController.CurrentAircraft.m_Snapshots.Count - 1; i >= 0; i-- )
             {
                 _fleetController.CurrentAircraft.RemoveSnapshot( _fleetController.CurrentAircraft.m_Snapshots[ i ] );
             }
@@ -123,7 +123,7 @@ public class FleetChangeHangar : MonoBehaviour
             }
 
 
-            for( int i = 0; i < _fleetController.CurrentAircraft.m_Snapshots.Count; i++ )
+            for( int i = _fleetController.CurrentAircraft.m_Snapshots.Count - 1; i >= 0; i-- )
             {
                 _fleetController.CurrentAircraft.RemoveSnapshot( _fleetController.CurrentAircraft.m_Snapshots[ i ] );
             }

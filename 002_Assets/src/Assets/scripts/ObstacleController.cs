@@ -61,7 +61,8 @@ public class ObstacleController : MonoBehaviour
 		CurrentObstacle = null;
 
 		_facilitiesList.gameObject.SetActive(false);
-		_facilitiesList.Clear();
+		PopulateFacilitiesList();
+		_facilitiesList.onSelectedItemCB -= OnClick_MoveOrPlaceItem;
 		_facilitiesList.onSelectedItemCB += OnClick_MoveOrPlaceItem;
 		_moveButton.gameObject.SetActive(false);
 

@@ -216,7 +216,7 @@ namespace Order66
 				                                  _currentAircraftFacility.nameB;
 			}
 
-			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.Find(x => x.actionType == 2);
+			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.FindLast(x => x.actionType == 1 || x.actionType == 2);
 			if (snapshot != null)
 			{
 				if(snapshot.TimeOut.HasValue)
@@ -252,7 +252,7 @@ namespace Order66
 				return;
 			}
 
-			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.Find(x => x.actionType == 1);
+			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.FindLast(x => x.actionType == 1);
 			uint currentFacilityId = 0;
 			if(snapshot != null)
 			{

@@ -987,12 +987,12 @@ namespace Data.Json
 
             if (fleetScreen)
             {
-                dateOutSnapshot = m_Snapshots.Find(x => x.actionType == EnterFacilityActionType);
-                inSnapshot = m_Snapshots.Find(x => x.actionType == EnterFacilityActionType);
+                dateOutSnapshot = m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                inSnapshot = m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             } else
             {
                 inSnapshot = GetSnapshot(referenceDate);
-                dateOutSnapshot = m_Snapshots.Find(x => x.actionType == EnterFacilityActionType);
+                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             }
 
             Debug.Log($"snapshotin: {dateOutSnapshot}");
@@ -1187,7 +1187,7 @@ namespace Data.Json
 
             if (DateTime.TryParseExact(
                     date + " " + time,
-                    "MM-dd-yyyy HHmm",
+                    new[] { "MM-dd-yyyy HHmm", "MM-dd-yy HHmm" },
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.AssumeLocal,
                     out var newTime))

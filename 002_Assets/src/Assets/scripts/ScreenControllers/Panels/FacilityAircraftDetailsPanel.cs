@@ -300,6 +300,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		}
 
 		_addingToFleet = true;
+		_currentAircraft.inFleet = true;
 		Save();
 
 	}
@@ -513,7 +514,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 					else if (isFleetScreen)
 					{
 						//Date in could be be past, current or future, so we just want to find the date in snapshot.
-						UserEntitySnapshot inSnapshot = _currentAircraft.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft);
+						UserEntitySnapshot inSnapshot = GetDateIn(_currentAircraft);
 						if (inSnapshot != null)
 						{
 							_currentAircraft.SetDateIn(inSnapshot.date, inDate.Value, false);
@@ -555,7 +556,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 				}
 				else if(isFleetScreen)
 				{
-					UserEntitySnapshot inSnapshot = _currentAircraft.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft);
+					UserEntitySnapshot inSnapshot = GetDateIn(_currentAircraft);
 
 					//If there is an in Snapshot, then get the snapshot.TimeIn ... this becomes the date for the SetDateIn method.
 					if (inSnapshot != null)

@@ -1,0 +1,240 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Data.Json;
+using Data.User;
+using Lorderen.DateTimePicker;
+using UnityStandIn;
+using UserInterface.Dialogs;
+using UserInterface.Generic;
+using Xunit;
+using static Teldelix.Tests.AppFixture;
+
+namespace Teldelix.Tests
+{
+	// E and F. Aircraft and fleet (jobs.md J39-J44) in both generations, with dates typed or picked in the
+	// date-time picker (J74).
+	[Collection(nameof(App))]
+	public class AircraftTests
+	{
+		private const string Screen = "PanelLeftAndCentralPanels/Aircraft", Details = Screen + "/AircraftDetails",
+			Fleet = "PanelLeftAndCentralPanels/Fleet", FleetDetails = Fleet + "/AircraftDetails",
+			OldAircraftTab = "MainMenu/AircraftTab", OldFleetTab = "MainMenu/FleetTab";
+
+		private readonly AppFixture m_App;
+
+		public AircraftTests(AppFixture app)
+		{
+			m_App = app;
+		}
+
+		private static void Idle()
+		{
+			Assert.True(Player.RunUntilIdle());
+		}
+
+		private static void OpenSection(int index)
+		{
+			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
+			Idle();
+		}
+
+		private static void ToggleOldTab(string tab)
+		{
+			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + tab);
+			Idle();
+		}
+
+		// Opens the first category and make of the type list and clicks the first model
+		private static void PickFirstModel(string types)
+		{
+			Run("call " + types + "/m_Container/AircraftCategoryItem(Clone) UserInterface.Tab.ListBoxItem_AircraftCategory.OnClick_Item true");
+			Run("call " + types + "/m_Container/AircraftMakeItem(Clone) UserInterface.Tab.ListBoxItem_AircraftMake.OnClick_Item true");
+			Run("click " + types + "/m_Container/AircraftModelItem(Clone)");
+			Idle();
+		}
+
+		// Brings the picker up with its button, types the month into its title and picks the month's first day
+		private static DateTime PickFirstDay(string button, string picker, DateTime month)
+		{
+			Run("click " + button);
+			Idle();
+			Run("set " + picker + "/Month/Title \"" + month.ToString("MMMM yyyy", Config.Instance.DateTimeFormat) + "\"");
+			Run("call " + picker + "/Month/Items/Item(Clone) Lorderen.DateTimePicker.DateTimeView.Select");
+			return new DateTime(month.Year, month.Month, 1);
+		}
+
+		private static void PickRow(string list, string label)
+		{
+			int index = Array.FindIndex(Commands.Find(list).GetComponent<ListBox>().GetItems(), item => item._textLabel.text == label);
+			Run("call " + list + " ListBox.set_selectedIndex " + index);
+			Idle();
+		}
+
+		private static string Text(string path)
+		{
+			return Run("tree " + path);
+		}
+
+		private JsonObject ServerAircraft(string tail)
+		{
+			UserProfile user = UserProfile.currentUser;
+			JsonObject reply = m_App.Post("getUserData.php", new { userID = user.userID, sessionToken = user.sessionToken, dataToFetch = 8 });
+			return reply["aircraft"].AsArray().Select(a => a.AsObject()).Single(a => (string)a["tail"] == tail);
+		}
+
+		private static string Day(int days)
+		{
+			return DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
+		}
+
+		private static object Stay(int days, string time, int actionType, uint facilityID)
+		{
+			return new { snapshotDate = Day(days), attime = time, actionType, facilityID, position = new { x = 0, y = 0, z = 0 }, rotation = 0,
+				timeIn = actionType == 1 ? time : "", timeOut = actionType == 1 ? "" : time };
+		}
+
+		// An aircraft of the first model, stored by the server as another user would, then the app started again to load it
+		private void AddAircraftAndRestart(string tail, params object[] snapshots)
+		{
+			UserProfile user = UserProfile.currentUser;
+			var aircraft = new { tail, typeID = Data.AppData.aircraftModels[0].id, inFleet = true, snapshots };
+			Assert.Equal(1, (int)m_App.Post("addAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, aircraft = new[] { aircraft } })["error"]["err_numb"]);
+			m_App.Restart();
+			m_App.LogIn(Admin, AdminPassword);
+		}
+
+		[Fact]
+		public void J39_AfterATakenTailTheCorrectedTailJoinsTheFleet()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			Run("set " + Details + "/_tail N172SK");
+			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Idle();
+			Assert.Contains("Aircraft tail already exists.", Text("InfoDialog(Clone)/Message"));
+			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
+
+			Run("set " + Details + "/_tail N39RT");
+			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Idle();
+			Assert.True((bool)ServerAircraft("N39RT")["inFleet"]);
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J40_TheAircraftScreenAddsANewAircraftIntoAFacilityOnAPickedDay()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			Run("set " + Details + "/_tail N40NW");
+			DateTime day = PickFirstDay(Details + "/OpenInPicker", Details + "/InPicker", DateTime.Today.AddMonths(2));
+			Assert.Contains(day.ToString("MM-dd-yyyy"), Text(Details + "/_dateIn"));
+
+			Run("click " + Screen + "/AddToFacility");
+			Idle();
+			Run("call " + Screen + "/MoveToFacility/Facilities ListBox.set_selectedIndex 1");
+			Idle();
+
+			UserFacility facility = UserProfile.currentUser.userFacilities[0];
+			Assert.Contains("Future Facility: " + facility.nameA, Text(Screen + "/Location"));
+			JsonNode arrival = ServerAircraft("N40NW")["snapshots"].AsArray().Single(s => (int)s["actionType"] == 1);
+			Assert.Equal(facility.id, (uint)arrival["facilityID"]);
+			Assert.Equal(day.ToString("yyyy-MM-dd"), (string)arrival["snapshotDate"]);
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J40_TheOldTabAddsANewAircraftOnTheDayPickedInItsTwoDigitYearFormat()
+		{
+			m_App.AtMain();
+			ToggleOldTab(OldAircraftTab);
+			PickFirstModel(OldAircraftTab + "/AircraftTypes");
+			Run("set " + OldAircraftTab + "/m_InputTail N40OT");
+			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnValueChanged_InputField " + OldAircraftTab + "/m_InputTail");
+			DateTime day = PickFirstDay(OldAircraftTab + "/OpenInPicker", OldAircraftTab + "/InPicker", DateTime.Today.AddMonths(3));
+			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Text(OldAircraftTab + "/m_InputInDate"));
+
+			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnClick_AddToFacility");
+			Run("call " + OldAircraftTab + "/m_ListBoxFacilities ListBox.set_selectedIndex 0");
+			Idle();
+
+			JsonNode arrival = ServerAircraft("N40OT")["snapshots"].AsArray().Single(s => (int)s["actionType"] == 1);
+			Assert.Equal(day.ToString("yyyy-MM-dd"), (string)arrival["snapshotDate"]);
+			ToggleOldTab(OldAircraftTab);
+		}
+
+		[Fact]
+		public void J42_TheFleetShowsTheCurrentFacilityOfAnAircraftWithAnEarlierStay()
+		{
+			m_App.AtMain();
+			UserFacility facility = UserProfile.currentUser.userFacilities[0];
+			AddAircraftAndRestart("N42ES", Stay(-300, "09:00:00", 1, facility.id), Stay(-290, "17:00:00", 2, 0), Stay(-3, "08:00:00", 1, facility.id));
+			OpenSection(2);
+			PickRow(Fleet + "/_listBoxAircraft", "N42ES");
+
+			Assert.Contains("Current Facility:  " + facility.nameA + " " + facility.nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J43_TheOldFleetTabMovesTheCurrentArrivalAndKeepsLastYearsStay()
+		{
+			m_App.AtMain();
+			uint facilityID = UserProfile.currentUser.userFacilities[0].id;
+			AddAircraftAndRestart("N43OF", Stay(-300, "09:00:00", 1, facilityID), Stay(-290, "17:00:00", 2, 0), Stay(-3, "08:00:00", 1, facilityID));
+			ToggleOldTab(OldFleetTab);
+			PickRow(OldFleetTab + "/m_ListBoxAircraft", "N43OF");
+			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Text(OldFleetTab + "/m_InputInDate"));
+
+			Run("set " + OldFleetTab + "/m_InputInTime 1000");
+			Run("call " + OldFleetTab + " UserInterface.Tab.FleetTabController.OnValueChanged_InputField " + OldFleetTab + "/m_InputInTime");
+			ToggleOldTab(OldFleetTab);
+
+			JsonArray stays = ServerAircraft("N43OF")["snapshots"].AsArray();
+			Assert.Contains(stays, s => (string)s["snapshotDate"] == Day(-300) && (int)s["actionType"] == 1);
+			Assert.Contains(stays, s => (string)s["snapshotDate"] == Day(-290) && (int)s["actionType"] == 2);
+			Assert.Contains(stays, s => (string)s["snapshotDate"] == Day(-3) && (string)s["attime"] == "10:00:00");
+		}
+
+		[Fact]
+		public void J43_TheFleetScreenSavesAnOutDayPickedInItsPicker()
+		{
+			m_App.AtMain();
+			AddAircraftAndRestart("N43FS", Stay(-2, "08:00:00", 1, UserProfile.currentUser.userFacilities[0].id));
+			OpenSection(2);
+			PickRow(Fleet + "/_listBoxAircraft", "N43FS");
+			DateTime day = PickFirstDay(FleetDetails + "/OpenOutPicker", FleetDetails + "/OutPicker", DateTime.Today.AddMonths(1));
+			Assert.Contains(day.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateOut"));
+
+			Run("call " + FleetDetails + " FacilityAircraftDetailsPanel.OnClick_Save");
+			Idle();
+			Assert.Contains(ServerAircraft("N43FS")["snapshots"].AsArray(), s => (int)s["actionType"] == 2 && (string)s["snapshotDate"] == day.ToString("yyyy-MM-dd"));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J44_TheFleetScreensMoveMenuPutsTheAircraftIntoAnotherFacility()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			AddAircraftAndRestart("N44MV", Stay(-2, "08:00:00", 1, facilities[0].id), Stay(-1, "08:00:00", 1, facilities[1].id));
+			OpenSection(2);
+			PickRow(Fleet + "/_listBoxAircraft", "N44MV");
+			Run("set " + FleetDetails + "/_dateIn " + DateTime.Today.AddDays(5).ToString("MM-dd-yy"));
+			Run("set " + FleetDetails + "/_timeIn 0900");
+			Run("click " + Fleet + "/Move");
+			Idle();
+			Assert.Equal(facilities.Count + 1, Commands.Find(Fleet + "/ChangeHangar/Facilities").GetComponent<ListBox>().count);
+
+			Run("call " + Fleet + "/ChangeHangar/Facilities ListBox.set_selectedIndex 3");
+			Idle();
+			JsonNode stay = Assert.Single(ServerAircraft("N44MV")["snapshots"].AsArray());
+			Assert.Equal(facilities[2].id, (uint)stay["facilityID"]);
+			Assert.Equal(Day(5), (string)stay["snapshotDate"]);
+			OpenSection(0);
+		}
+	}
+}
