@@ -350,6 +350,9 @@ namespace Teldelix.Tests
 				Assert.Equal("J32 Hangar", Text(New + "/NewFacilities/_facilityScreenName"));
 				Assert.Equal(child, ((UserFacility)Commands.Find(New + "/FacilityList/Hangars").GetComponent<ListBox>().selectedItem.userData).id);
 			}
+			Post("deleteFacility.php", Request(new JsonObject { ["ids"] = new JsonArray(child, campus) }));
+			m_App.Restart();
+			m_App.LogIn(Admin, AdminPassword);
 		}
 	}
 }
