@@ -43,10 +43,9 @@ namespace Teldelix.Tests
 		}
 
 		// Section 10 with the panel that the top panel's toggle (Permissions, Aliases, Passwords) brings up
-		private static void OpenSection(string panel)
+		private static void OpenAdminPanel(string panel)
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 10");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(10);
 			Run("click " + Admin + "/TopPanel/" + panel);
 			Assert.True(Player.RunUntilIdle());
 			Assert.True(Commands.Find(Admin + "/Panels/" + panel).activeInHierarchy);
@@ -54,8 +53,7 @@ namespace Teldelix.Tests
 
 		private static void LeaveSection()
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 0");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(0);
 		}
 
 		// Toggle i of the view-access rows shows bit 1 << i; the Fleet toggle grants it on the server, and takes it back
@@ -94,7 +92,7 @@ namespace Teldelix.Tests
 		public void J68_TheAdminSectionShowsAndSetsAnotherUsersPermissions()
 		{
 			m_App.AtMain();
-			OpenSection("Permissions");
+			OpenAdminPanel("Permissions");
 			Select(Admin + "/UserList/Users", Former);
 			AssertTabAccessShownAndSet(Admin + "/Panels/Permissions/TabAccess");
 			LeaveSection();
@@ -104,7 +102,7 @@ namespace Teldelix.Tests
 		public void J69_TheAliasesPanelAddsAliasesUpToItsMaximum()
 		{
 			m_App.AtMain();
-			OpenSection("Aliases");
+			OpenAdminPanel("Aliases");
 			Select(Admin + "/UserList/Users", Former);
 			var before = ServerUser(Former)["aliases"].AsArray().Select(a => (uint)a["id"]).ToList();
 			ListBox list = Commands.Find(Admin + "/Panels/Aliases/m_ListBoxAliases").GetComponent<ListBox>();
@@ -135,7 +133,7 @@ namespace Teldelix.Tests
 		public void J70_ThePasswordsPanelSetsAnotherUsersPassword()
 		{
 			m_App.AtMain();
-			OpenSection("Passwords");
+			OpenAdminPanel("Passwords");
 			Select(Admin + "/UserList/Users", Former);
 			Run("set " + Admin + "/Panels/Passwords/_newPassword Hangar2024");
 			Run("set " + Admin + "/Panels/Passwords/_confirmPassword Hangar2024");

@@ -28,17 +28,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static void Idle()
-		{
-			Assert.True(Player.RunUntilIdle());
-		}
-
-		private static void OpenSection(int index)
-		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
-			Idle();
-		}
-
 		private static void ToggleOldTab(string tab)
 		{
 			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + tab);

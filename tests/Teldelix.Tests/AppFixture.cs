@@ -113,6 +113,19 @@ namespace Teldelix.Tests
 			return Object.FindObjectOfType<T>();
 		}
 
+		// Runs frames until the app has nothing left to do
+		public static void Idle()
+		{
+			Assert.True(Player.RunUntilIdle(), "Still busy; the screen:\n" + Run("tree"));
+		}
+
+		// Switches the new UI's section (0 home ... 10 admin) as its selector bar does
+		public static void OpenSection(int index)
+		{
+			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
+			Idle();
+		}
+
 		// The errors and exceptions that the app logs while the action runs
 		public static List<string> ErrorsDuring(Action action)
 		{

@@ -51,8 +51,7 @@ namespace Teldelix.Tests
 		// Opens the facility from the new section's hangar or ramp list, fetching it afresh
 		private static void OpenNewFacility(uint facilityID)
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 1");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(1);
 			UserFacility facility = UserProfile.currentUser.GetUserFacilityByID(facilityID);
 			string list = New + "/FacilityList/" + (facility.type == UserFacility.FacilityType.Hangar ? "Hangars" : "Ramps");
 			int index = Array.FindIndex(Commands.Find(list).GetComponent<ListBox>().GetItems(), item => ((UserFacility)item.userData).id == facilityID);

@@ -62,8 +62,7 @@ namespace Teldelix.Tests
 		// The forecaster open on the first facility of the list
 		private static void OpenOnFirstFacility()
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 7");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(7);
 			Run("click \"" + Forecaster + "/Facilities/m_Container/ListBoxItem(Clone)\"");
 			Assert.True(Player.RunUntilIdle());
 		}

@@ -163,8 +163,7 @@ namespace Teldelix.Tests
 			UserProfile user = UserProfile.currentUser;
 			string token = user.sessionToken;
 			// With a facility open, whose views read the user's preferences every frame
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 1");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(1);
 			Run("click PanelLeftAndCentralPanels/Facilities/FacilityList/Hangars/m_Container/ListBoxItem(Clone)");
 			Assert.True(Player.RunUntilIdle());
 

@@ -27,12 +27,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static void OpenSection(int index)
-		{
-			Run("call " + Selector + " SelectorTabsController.OnClickToggle " + index);
-			Assert.True(Player.RunUntilIdle());
-		}
-
 		private static string Text(string path)
 		{
 			return Commands.Find(path).GetComponent<TMP_Text>().text;

@@ -27,17 +27,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static void Idle()
-		{
-			Assert.True(Player.RunUntilIdle());
-		}
-
-		private static void OpenSection(int index)
-		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
-			Idle();
-		}
-
 		private static void ToggleOldTab()
 		{
 			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);

@@ -68,8 +68,7 @@ namespace Teldelix.Tests
 		// To Home; the open panel closes and saves
 		private static void LeaveOptions()
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 0");
-			Assert.True(Player.RunUntilIdle());
+			OpenSection(0);
 		}
 
 		[Fact]
