@@ -72,7 +72,6 @@ namespace Teldelix.Tests
 		{
 			OpenActionsMenu(tail);
 			Run("set " + Menu + "/Toggles/Details true");
-			Run("call " + Menu + " AircraftActionsMenu.OnClickDetailsToggle");
 			Assert.True(Player.RunUntilIdle());
 		}
 
@@ -188,7 +187,6 @@ namespace Teldelix.Tests
 			OpenNewFacility(Hangar1);
 			OpenActionsMenu("N20RMV");
 			Run("set " + Menu + "/Toggles/Delete true");
-			Run("call " + Menu + "/Toggles/Delete AircraftDeleteButton.OnClick_Remove_Entity");
 			Assert.Equal("Confirm:  Remove selected aircraft from hangar?", Text("ConfirmDialog(Clone)/Message"));
 			Run("call ConfirmDialog(Clone) ConfirmDialog.OnClick_Submit");
 			Assert.True(Player.RunUntilIdle());
@@ -334,7 +332,7 @@ namespace Teldelix.Tests
 			m_App.LogIn(Admin, AdminPassword);
 
 			// The Delete toggle reads "Open Facility" for a facility; the menu also has an Open Facility button
-			foreach (string[] open in new[] { new[] { "set " + Menu + "/Toggles/Delete true", "call " + Menu + "/Toggles/Delete AircraftDeleteButton.OnClick_Remove_Entity" },
+			foreach (string[] open in new[] { new[] { "set " + Menu + "/Toggles/Delete true" },
 				new[] { "call " + Menu + " AircraftActionsMenu.OnClick_OpenFacility" } })
 			{
 				OpenNewFacility(campus);
