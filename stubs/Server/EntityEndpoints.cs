@@ -185,12 +185,19 @@ public static class EntityEndpoints
     static bool NameTaken(JsonArray list, JsonObject sent, long exceptID) => Objs(list).Any(e => Num(e["id"]) != exceptID
         && string.Equals(Str(e["nameA"]) + "\n" + Str(e["nameB"]), Str(sent["nameA"]) + "\n" + Str(sent["nameB"]), StringComparison.OrdinalIgnoreCase));
 
+    // A facility's walls and their doors.
+    static IEnumerable<JsonObject> Parts(JsonObject entity) => Objs(entity["segments"]).Concat(Objs(entity["segments"]).SelectMany(s => Objs(s["doors"])));
+
     // A new entity with a new id (and new segment/door ids) from what the client sent.
     static JsonObject Add(Call c, string list, JsonObject sent, Dictionary<long, uint>? facilityIDs)
     {
         var entity = new JsonObject { ["id"] = c.Store.NewId(), ["snapshots"] = new JsonArray() };
         c.List(list).Add(entity);
         Apply(c, list, entity, sent, facilityIDs);
+        foreach (var part in Parts(entity))
+        {
+            part["id"] = c.Store.NewId();
+        }
         return (JsonObject)entity.DeepClone();
     }
 
@@ -228,7 +235,7 @@ public static class EntityEndpoints
         {
             entity[name] = value?.DeepClone();
         }
-        foreach (var item in Objs(entity["segments"]).Concat(Objs(entity["segments"]).SelectMany(s => Objs(s["doors"]))))
+        foreach (var item in Parts(entity))
         {
             if (Num(item["id"]) == 0) item["id"] = c.Store.NewId();
         }
