@@ -35,13 +35,6 @@ namespace Teldelix.Tests
 			return users.First(u => (string)u["userName"] == userName);
 		}
 
-		private static void Select(string listPath, string userName)
-		{
-			ListBox list = Commands.Find(listPath).GetComponent<ListBox>();
-			Run("call " + listPath + " ListBox.set_selectedIndex " + Array.FindIndex(list.GetItems(), item => item._textLabel.text == userName));
-			Assert.True(Player.RunUntilIdle());
-		}
-
 		// Section 10 with the panel that the top panel's toggle (Permissions, Aliases, Passwords) brings up
 		private static void OpenAdminPanel(string panel)
 		{
@@ -78,7 +71,7 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
 			Assert.True(Player.RunUntilIdle());
-			Select(OldTab + "/Users", Former);
+			PickRow(OldTab + "/Users", Former);
 
 			string facilities = AppData.tabAccessPermissions.First(p => p.PermissionIndex == 0).DisplayName;
 			Assert.Equal(facilities, Commands.Find(OldTab + "/Permissions/TabAccess/Facilities").GetComponent<Text>().text);
@@ -93,7 +86,7 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenAdminPanel("Permissions");
-			Select(Admin + "/UserList/Users", Former);
+			PickRow(Admin + "/UserList/Users", Former);
 			AssertTabAccessShownAndSet(Admin + "/Panels/Permissions/TabAccess");
 			LeaveSection();
 		}
@@ -103,7 +96,7 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenAdminPanel("Aliases");
-			Select(Admin + "/UserList/Users", Former);
+			PickRow(Admin + "/UserList/Users", Former);
 			var before = ServerUser(Former)["aliases"].AsArray().Select(a => (uint)a["id"]).ToList();
 			ListBox list = Commands.Find(Admin + "/Panels/Aliases/m_ListBoxAliases").GetComponent<ListBox>();
 			string addRow = Admin + "/Panels/Aliases/m_ListBoxAliases/m_Container/NewAliasItem(Clone)";
@@ -134,7 +127,7 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenAdminPanel("Passwords");
-			Select(Admin + "/UserList/Users", Former);
+			PickRow(Admin + "/UserList/Users", Former);
 			Run("set " + Admin + "/Panels/Passwords/_newPassword Hangar2024");
 			Run("set " + Admin + "/Panels/Passwords/_confirmPassword Hangar2024");
 			Run("call " + Admin + "/Panels/Passwords AdminPasswordPanel.OnClickSubmit");

@@ -28,12 +28,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static void ToggleOldTab(string tab)
-		{
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + tab);
-			Idle();
-		}
-
 		// Opens the first category and make of the type list and clicks the first model
 		private static void PickFirstModel(string types)
 		{
@@ -51,18 +45,6 @@ namespace Teldelix.Tests
 			Run("set " + picker + "/Month/Title \"" + month.ToString("MMMM yyyy", Config.Instance.DateTimeFormat) + "\"");
 			Run("call " + picker + "/Month/Items/Item(Clone) Lorderen.DateTimePicker.DateTimeView.Select");
 			return new DateTime(month.Year, month.Month, 1);
-		}
-
-		private static void PickRow(string list, string label)
-		{
-			int index = Array.FindIndex(Commands.Find(list).GetComponent<ListBox>().GetItems(), item => item._textLabel.text == label);
-			Run("call " + list + " ListBox.set_selectedIndex " + index);
-			Idle();
-		}
-
-		private static string Text(string path)
-		{
-			return Run("tree " + path);
 		}
 
 		private JsonObject ServerAircraft(string tail)
@@ -102,7 +84,7 @@ namespace Teldelix.Tests
 			Run("set " + Details + "/_tail N172SK");
 			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
 			Idle();
-			Assert.Contains("Aircraft tail already exists.", Text("InfoDialog(Clone)/Message"));
+			Assert.Contains("Aircraft tail already exists.", Run("tree InfoDialog(Clone)/Message"));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
 
 			Run("set " + Details + "/_tail N39RT");
@@ -120,7 +102,7 @@ namespace Teldelix.Tests
 			PickFirstModel(Screen + "/AircraftTypes");
 			Run("set " + Details + "/_tail N40NW");
 			DateTime day = PickFirstDay(Details + "/OpenInPicker", Details + "/InPicker", DateTime.Today.AddMonths(2));
-			Assert.Contains(day.ToString("MM-dd-yyyy"), Text(Details + "/_dateIn"));
+			Assert.Contains(day.ToString("MM-dd-yyyy"), Run("tree " + Details + "/_dateIn"));
 
 			Run("click " + Screen + "/AddToFacility");
 			Idle();
@@ -128,7 +110,7 @@ namespace Teldelix.Tests
 			Idle();
 
 			UserFacility facility = UserProfile.currentUser.userFacilities[0];
-			Assert.Contains("Future Facility: " + facility.nameA, Text(Screen + "/Location"));
+			Assert.Contains("Future Facility: " + facility.nameA, Run("tree " + Screen + "/Location"));
 			JsonNode arrival = ServerAircraft("N40NW")["snapshots"].AsArray().Single(s => (int)s["actionType"] == 1);
 			Assert.Equal(facility.id, (uint)arrival["facilityID"]);
 			Assert.Equal(day.ToString("yyyy-MM-dd"), (string)arrival["snapshotDate"]);
@@ -144,7 +126,7 @@ namespace Teldelix.Tests
 			Run("set " + OldAircraftTab + "/m_InputTail N40OT");
 			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnValueChanged_InputField " + OldAircraftTab + "/m_InputTail");
 			DateTime day = PickFirstDay(OldAircraftTab + "/OpenInPicker", OldAircraftTab + "/InPicker", DateTime.Today.AddMonths(3));
-			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Text(OldAircraftTab + "/m_InputInDate"));
+			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Run("tree " + OldAircraftTab + "/m_InputInDate"));
 
 			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnClick_AddToFacility");
 			Run("call " + OldAircraftTab + "/m_ListBoxFacilities ListBox.set_selectedIndex 0");
@@ -164,7 +146,7 @@ namespace Teldelix.Tests
 			OpenSection(2);
 			PickRow(Fleet + "/_listBoxAircraft", "N42ES");
 
-			Assert.Contains("Current Facility:  " + facility.nameA + " " + facility.nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
+			Assert.Contains("Current Facility:  " + facility.nameA + " " + facility.nameB, Run("tree " + Fleet + "/_aircraftCurrentHangarText"));
 			OpenSection(0);
 		}
 
@@ -176,7 +158,7 @@ namespace Teldelix.Tests
 			AddAircraftAndRestart("N43OF", Stay(-300, "09:00:00", 1, facilityID), Stay(-290, "17:00:00", 2, 0), Stay(-3, "08:00:00", 1, facilityID));
 			ToggleOldTab(OldFleetTab);
 			PickRow(OldFleetTab + "/m_ListBoxAircraft", "N43OF");
-			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Text(OldFleetTab + "/m_InputInDate"));
+			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Run("tree " + OldFleetTab + "/m_InputInDate"));
 
 			Run("set " + OldFleetTab + "/m_InputInTime 1000");
 			Run("call " + OldFleetTab + " UserInterface.Tab.FleetTabController.OnValueChanged_InputField " + OldFleetTab + "/m_InputInTime");
@@ -196,7 +178,7 @@ namespace Teldelix.Tests
 			OpenSection(2);
 			PickRow(Fleet + "/_listBoxAircraft", "N43FS");
 			DateTime day = PickFirstDay(FleetDetails + "/OpenOutPicker", FleetDetails + "/OutPicker", DateTime.Today.AddMonths(1));
-			Assert.Contains(day.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateOut"));
+			Assert.Contains(day.ToString("MM-dd-yyyy"), Run("tree " + FleetDetails + "/_dateOut"));
 
 			Run("call " + FleetDetails + " FacilityAircraftDetailsPanel.OnClick_Save");
 			Idle();

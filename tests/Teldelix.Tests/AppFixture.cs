@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -11,9 +12,11 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Data.User;
 using Scenes;
+using TMPro;
 using UnityEngine;
 using UnityStandIn;
 using UserInterface.Dialogs;
+using UserInterface.Generic;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -123,6 +126,33 @@ namespace Teldelix.Tests
 		public static void OpenSection(int index)
 		{
 			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
+			Idle();
+		}
+
+		// Opens or closes an older tab (MainMenu/...) as its button in the main menu does
+		public static void ToggleOldTab(string tab)
+		{
+			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + tab);
+			Idle();
+		}
+
+		// The text that a label or an input field shows
+		public static string Text(string path)
+		{
+			GameObject go = Commands.Find(path);
+			return go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<UnityEngine.UI.Text>().text;
+		}
+
+		// The labels of a list's rows
+		public static string[] Labels(string list)
+		{
+			return Commands.Find(list).GetComponent<ListBox>().GetItems().Select(item => item._textLabel.text).ToArray();
+		}
+
+		// Picks the row of the list that shows the label
+		public static void PickRow(string list, string label)
+		{
+			Run("call " + list + " ListBox.set_selectedIndex " + Array.IndexOf(Labels(list), label));
 			Idle();
 		}
 

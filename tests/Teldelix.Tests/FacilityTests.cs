@@ -75,12 +75,6 @@ namespace Teldelix.Tests
 			Assert.True(Player.RunUntilIdle());
 		}
 
-		private static string Text(string path)
-		{
-			GameObject go = Commands.Find(path);
-			return go.GetComponent<TMP_InputField>()?.text ?? go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<UnityEngine.UI.Text>().text;
-		}
-
 		private JsonObject Post(string api, object request)
 		{
 			JsonObject reply = m_App.Post(api, request);

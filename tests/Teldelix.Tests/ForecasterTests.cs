@@ -54,11 +54,6 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 		}
 
-		private static string Text(string path)
-		{
-			return Commands.Find(path).GetComponent<TMP_Text>().text;
-		}
-
 		// The forecaster open on the first facility of the list
 		private static void OpenOnFirstFacility()
 		{

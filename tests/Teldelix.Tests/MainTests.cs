@@ -27,16 +27,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static string Text(string path)
-		{
-			return Commands.Find(path).GetComponent<TMP_Text>().text;
-		}
-
-		private static string[] Labels(string listPath)
-		{
-			return Commands.Find(listPath).GetComponent<ListBox>().GetItems().Select(item => item._textLabel.text).ToArray();
-		}
-
 		[Fact]
 		public void J8_SectionsSwitchAndASectionWithoutPermissionSaysSo()
 		{

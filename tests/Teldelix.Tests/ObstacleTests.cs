@@ -27,29 +27,6 @@ namespace Teldelix.Tests
 			m_App = app;
 		}
 
-		private static void ToggleOldTab()
-		{
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
-			Idle();
-		}
-
-		private static string[] Labels(string list)
-		{
-			return Commands.Find(list).GetComponent<ListBox>().GetItems().Select(item => item._textLabel.text).ToArray();
-		}
-
-		// Clicks the row of the list that shows the label
-		private static void Pick(string list, string label)
-		{
-			Run("call " + list + " ListBox.set_selectedIndex " + Array.IndexOf(Labels(list), label));
-			Idle();
-		}
-
-		private static string Text(string path)
-		{
-			return Run("tree " + path);
-		}
-
 		// The obstacles the server holds for the user's org
 		private JsonObject ServerObstacle(string description)
 		{
@@ -62,12 +39,12 @@ namespace Teldelix.Tests
 		public void J47_TheOldTabListsTheObstaclesAndSavesANewOne()
 		{
 			m_App.AtMain();
-			ToggleOldTab();
+			ToggleOldTab(OldTab);
 			Assert.Equal(UserProfile.currentUser.userObstacles.Select(o => o.description), Labels(OldTab + "/m_ListBoxObstacles"));
 
 			Run("click " + OldTab + "/Tabs/New");
 			Idle();
-			Pick(OldTab + "/m_ListBoxObstacles", "Triangle");
+			PickRow(OldTab + "/m_ListBoxObstacles", "Triangle");
 			Run("set " + OldTab + "/m_InputDescription Old tab cone");
 			Run("set " + OldTab + "/Dimensions/0 4");
 			Run("set " + OldTab + "/Dimensions/1 5");
@@ -75,22 +52,22 @@ namespace Teldelix.Tests
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnClick_Save");
 			Idle();
 
-			Assert.Contains("isOn=true", Text(OldTab + "/Tabs/Existing"));
+			Assert.Contains("isOn=true", Run("tree " + OldTab + "/Tabs/Existing"));
 			Assert.Equal("Old tab cone", Commands.Find(OldTab + "/m_ListBoxObstacles").GetComponent<ListBox>().selectedItem._textLabel.text);
 			Assert.Equal(1, (int)ServerObstacle("Old tab cone")["typeID"]);
-			ToggleOldTab();
+			ToggleOldTab(OldTab);
 		}
 
 		[Fact]
 		public void J51_TheOldTabCopiesAnObstacleIntoTheNewTab()
 		{
 			m_App.AtMain();
-			ToggleOldTab();
-			Pick(OldTab + "/m_ListBoxObstacles", "Fuel truck");
+			ToggleOldTab(OldTab);
+			PickRow(OldTab + "/m_ListBoxObstacles", "Fuel truck");
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnClick_Copy");
 			Idle();
 
-			Assert.Contains("isOn=true", Text(OldTab + "/Tabs/New"));
+			Assert.Contains("isOn=true", Run("tree " + OldTab + "/Tabs/New"));
 			Run("set " + OldTab + "/m_InputDescription Second fuel truck");
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnValueChanged_InputField");
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnClick_Save");
@@ -100,7 +77,7 @@ namespace Teldelix.Tests
 			Assert.Equal((int)source["typeID"], (int)copy["typeID"]);
 			Assert.Equal(source["dimensions"].AsArray().Select(d => (float)d), copy["dimensions"].AsArray().Select(d => (float)d));
 			Assert.NotEqual((string)source["tail"], (string)copy["tail"]);
-			ToggleOldTab();
+			ToggleOldTab(OldTab);
 		}
 
 		[Fact]
@@ -142,7 +119,7 @@ namespace Teldelix.Tests
 			Run("call " + Screen + "/_facilitiesList ListBox.set_selectedIndex 1");
 			Idle();
 
-			Assert.Contains("text=\"" + facility.nameA + "\"", Text(Screen + "/_obstacleLocation"));
+			Assert.Contains("text=\"" + facility.nameA + "\"", Run("tree " + Screen + "/_obstacleLocation"));
 			Assert.Equal(facility.id, (uint)ServerObstacle("Placed cone")["snapshots"][0]["facilityID"]);
 			OpenSection(0);
 		}
@@ -151,10 +128,10 @@ namespace Teldelix.Tests
 		public void J41_TheDeveloperAddsAVertexToAnObstacleTypesOutline()
 		{
 			m_App.AtMain("developer", "developer123");
-			ToggleOldTab();
+			ToggleOldTab(OldTab);
 			Run("click " + OldTab + "/Tabs/New");
 			Idle();
-			Pick(OldTab + "/m_ListBoxObstacles", AppData.GetObstacleTypeByID(0).name);
+			PickRow(OldTab + "/m_ListBoxObstacles", AppData.GetObstacleTypeByID(0).name);
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnValueChanged_InputField");
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnClick_Save");
 			Idle();
@@ -181,7 +158,7 @@ namespace Teldelix.Tests
 			UserProfile user = UserProfile.currentUser;
 			JsonObject type = m_App.Post("getAppData.php", new { userID = user.userID, sessionToken = user.sessionToken })["obstacleTypes"].AsArray().Single(t => (int)t["id"] == 0).AsObject();
 			Assert.Equal(AppData.GetObstacleTypeByID(0).vectors.Length + 1, type["collisionVertices"].AsArray().Count);
-			ToggleOldTab();
+			ToggleOldTab(OldTab);
 		}
 	}
 }
