@@ -402,7 +402,7 @@ namespace UnityStandIn
             if (dot < 0)
                 throw new ArgumentException("expected <Component>.<Method>, got " + target);
             string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-            Component component = go.m_Components.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+            Component component = ComponentNamed(go, typeName);
             if (component == null)
                 throw new ArgumentException(go.name + " has no component " + typeName);
             MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
@@ -414,6 +414,12 @@ namespace UnityStandIn
             object result = null;
             Guarded(() => result = method.Invoke(component, values));
             return result == null ? "" : result.ToString();
+        }
+
+        /// <summary>The object's component whose type has the name or the full name, as `call` and a view's listeners name it.</summary>
+        internal static Component ComponentNamed(GameObject go, string typeName)
+        {
+            return go.m_Components.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
         }
 
         static object Argument(string text, Type type)

@@ -222,7 +222,7 @@ namespace UnityStandIn
                 int dot = method.LastIndexOf('.');
                 string typeName = method.Substring(0, dot), methodName = method.Substring(dot + 1);
                 GameObject go = (GameObject)Reference((string)call["target"], typeof(GameObject), fileRoot, roots, file);
-                Object target = typeName == "GameObject" ? go : (Object)go.m_Components.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+                Object target = typeName == "GameObject" ? go : Commands.ComponentNamed(go, typeName);
                 if (target == null)
                     throw new InvalidDataException(file + ": no " + typeName + " at \"" + (string)call["target"] + "\"");
                 JToken arg = call["arg"];
