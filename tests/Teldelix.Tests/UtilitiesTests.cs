@@ -101,6 +101,24 @@ namespace Teldelix.Tests
 			DeleteInApp(New, id);
 		}
 
+		// The details panel alone holds names, rate and doors: a wall typed after them keeps them
+		[Fact]
+		public void J34_TheNewSectionKeepsThePanelsNameRateAndDoorWhenAWallChangesAfterThem()
+		{
+			m_App.AtMain();
+			Do("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 5");
+			Do("click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Create", "click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Shapes/A",
+				"set " + Panel + "/NameA Bay", "set " + Panel + "/NameB Order33", "set " + Panel + "/Rate 2.5",
+				"set " + Panel + "/Doors/Main/Offset 10", "set " + Panel + "/Doors/Main/Width 60",
+				"set " + New + "/FacilityTab/Dimensions/0/Input 100", "set " + New + "/FacilityTab/Dimensions/1/Input 140", "click " + Panel + "/Save");
+
+			uint id = ((UserFacility)List(New).selectedItem.userData).id;
+			JsonNode held = Held(id)["facilities"][0];
+			Assert.Equal("Bay Order33 2.5", (string)held["nameA"] + " " + (string)held["nameB"] + " " + (double)held["rate"]);
+			Assert.Equal("100:60*|140:|100:|140:", Walls(Held(id)));
+			DeleteInApp(New, id);
+		}
+
 		[Fact]
 		public void J34_TheOldTabEditsWallsAndDoors()
 		{

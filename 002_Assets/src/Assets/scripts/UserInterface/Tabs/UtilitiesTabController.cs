@@ -489,15 +489,15 @@ namespace UserInterface.Tab
                 return;
             }
 
-            if (m_InputNameA.interactable) {
+            if (m_InputNameA.interactable && m_DetailsPanel == null) {
                 m_ModifiedFacility.nameA = m_InputNameA.text;
             }
 
-            if (m_InputNameB.interactable) {
+            if (m_InputNameB.interactable && m_DetailsPanel == null) {
                 m_ModifiedFacility.nameB = m_InputNameB.text;
             }
 
-            if (m_InputRate.interactable && float.TryParse(m_InputRate.text, out var rate)) {
+            if (m_InputRate.interactable && m_DetailsPanel == null && float.TryParse(m_InputRate.text, out var rate)) {
                 m_ModifiedFacility.rate = rate;
             }
 
@@ -518,7 +518,7 @@ namespace UserInterface.Tab
                 }
             }
 
-            for (var i = 0; i < m_ModifiedFacility.segments.Length; i++) {
+            for (var i = 0; i < m_ModifiedFacility.segments.Length && m_DetailsPanel == null; i++) {
                 var assignedDoors = 0;
 
                 foreach (var row in m_DoorRows.Where(d => d.SegmentIndex == i)) {
