@@ -31,8 +31,8 @@ namespace Teldelix.Tests
 		// Opens the first category and make of the type list and clicks the first model
 		private static void PickFirstModel(string types)
 		{
-			Run("call " + types + "/m_Container/AircraftCategoryItem(Clone) UserInterface.Tab.ListBoxItem_AircraftCategory.OnClick_Item true");
-			Run("call " + types + "/m_Container/AircraftMakeItem(Clone) UserInterface.Tab.ListBoxItem_AircraftMake.OnClick_Item true");
+			Run("click " + types + "/m_Container/AircraftCategoryItem(Clone)");
+			Run("click " + types + "/m_Container/AircraftMakeItem(Clone)");
 			Run("click " + types + "/m_Container/AircraftModelItem(Clone)");
 			Idle();
 		}
@@ -82,13 +82,13 @@ namespace Teldelix.Tests
 			OpenSection(3);
 			PickFirstModel(Screen + "/AircraftTypes");
 			Run("set " + Details + "/_tail N172SK");
-			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Run("click " + Details + "/AddToFleet");
 			Idle();
 			Assert.Contains("Aircraft tail already exists.", Run("tree InfoDialog(Clone)/Message"));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
 
 			Run("set " + Details + "/_tail N39RT");
-			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Run("click " + Details + "/AddToFleet");
 			Idle();
 			Assert.True((bool)ServerAircraft("N39RT")["inFleet"]);
 			OpenSection(0);
@@ -123,12 +123,11 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 			ToggleOldTab(OldAircraftTab);
 			PickFirstModel(OldAircraftTab + "/AircraftTypes");
-			Run("set " + OldAircraftTab + "/m_InputTail N40OT");
-			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnValueChanged_InputField " + OldAircraftTab + "/m_InputTail");
+			Run("set " + OldAircraftTab + "/Details/m_InputTail N40OT");
 			DateTime day = PickFirstDay(OldAircraftTab + "/OpenInPicker", OldAircraftTab + "/InPicker", DateTime.Today.AddMonths(3));
-			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Run("tree " + OldAircraftTab + "/m_InputInDate"));
+			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Run("tree " + OldAircraftTab + "/Details/m_InputInDate"));
 
-			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnClick_AddToFacility");
+			Run("click " + OldAircraftTab + "/AddToFacility");
 			Run("call " + OldAircraftTab + "/m_ListBoxFacilities ListBox.set_selectedIndex 0");
 			Idle();
 
@@ -158,10 +157,9 @@ namespace Teldelix.Tests
 			AddAircraftAndRestart("N43OF", Stay(-300, "09:00:00", 1, facilityID), Stay(-290, "17:00:00", 2, 0), Stay(-3, "08:00:00", 1, facilityID));
 			ToggleOldTab(OldFleetTab);
 			PickRow(OldFleetTab + "/m_ListBoxAircraft", "N43OF");
-			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Run("tree " + OldFleetTab + "/m_InputInDate"));
+			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Run("tree " + OldFleetTab + "/Details/m_InputInDate"));
 
-			Run("set " + OldFleetTab + "/m_InputInTime 1000");
-			Run("call " + OldFleetTab + " UserInterface.Tab.FleetTabController.OnValueChanged_InputField " + OldFleetTab + "/m_InputInTime");
+			Run("set " + OldFleetTab + "/Details/m_InputInTime 1000");
 			ToggleOldTab(OldFleetTab);
 
 			JsonArray stays = ServerAircraft("N43OF")["snapshots"].AsArray();
@@ -180,7 +178,7 @@ namespace Teldelix.Tests
 			DateTime day = PickFirstDay(FleetDetails + "/OpenOutPicker", FleetDetails + "/OutPicker", DateTime.Today.AddMonths(1));
 			Assert.Contains(day.ToString("MM-dd-yyyy"), Run("tree " + FleetDetails + "/_dateOut"));
 
-			Run("call " + FleetDetails + " FacilityAircraftDetailsPanel.OnClick_Save");
+			Run("click " + FleetDetails + "/Save");
 			Idle();
 			Assert.Contains(ServerAircraft("N43FS")["snapshots"].AsArray(), s => (int)s["actionType"] == 2 && (string)s["snapshotDate"] == day.ToString("yyyy-MM-dd"));
 			OpenSection(0);
