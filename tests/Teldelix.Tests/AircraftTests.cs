@@ -4,6 +4,8 @@ using System.Text.Json.Nodes;
 using Data.Json;
 using Data.User;
 using Lorderen.DateTimePicker;
+using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
@@ -73,6 +75,21 @@ namespace Teldelix.Tests
 			Assert.Equal(1, (int)m_App.Post("addAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, aircraft = new[] { aircraft } })["error"]["err_numb"]);
 			m_App.Restart();
 			m_App.LogIn(Admin, AdminPassword);
+		}
+
+		// Finds the tail with the fleet screen's search field and clicks its row
+		private static void OpenFleetAircraft(string tail)
+		{
+			OpenSection(2);
+			Run("set " + Fleet + "/Search " + tail);
+			Idle();
+			Run("click " + Fleet + "/_listBoxAircraft/m_Container/ListBoxItem(Clone)");
+			Idle();
+		}
+
+		private static string[] Stays(JsonObject aircraft)
+		{
+			return aircraft["snapshots"].AsArray().Select(s => $"{s["snapshotDate"]} {s["attime"]} {s["actionType"]} {s["facilityID"]}").ToArray();
 		}
 
 		[Fact]
@@ -182,6 +199,23 @@ namespace Teldelix.Tests
 			Idle();
 			Assert.Contains(ServerAircraft("N43FS")["snapshots"].AsArray(), s => (int)s["actionType"] == 2 && (string)s["snapshotDate"] == day.ToString("yyyy-MM-dd"));
 			OpenSection(0);
+		}
+
+		[Fact]
+		public void J41_TheOutlineEditorShowsAHandleOnEachVertex()
+		{
+			m_App.AtMain("developer", "developer123");
+			ToggleOldTab(OldAircraftTab);
+			PickFirstModel(OldAircraftTab + "/AircraftTypes");
+			Run("key LeftShift+Tab");
+			Idle();
+
+			Transform editor = Commands.Find(OldAircraftTab + "/VertexMaker").transform;
+			Transform[] handles = Enumerable.Range(0, editor.childCount).Select(editor.GetChild).Where(t => t.name.EndsWith("(Clone)")).ToArray();
+			Assert.True(handles.Length > 2);
+			Assert.All(handles, handle => Assert.True(handle.gameObject.activeInHierarchy && handle.GetComponent<Image>() != null));
+			Run("key LeftShift+Tab");
+			ToggleOldTab(OldAircraftTab);
 		}
 
 		[Fact]
