@@ -154,6 +154,31 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J40_TheAircraftScreenStoresTheOutDateOfAFutureStayAndTheFleetShowsIt()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			DateTime dateIn = DateTime.Today.AddMonths(2), dateOut = dateIn.AddDays(4);
+			Run("set " + Details + "/_tail N40NA");
+			Run("set " + Details + "/_dateIn " + dateIn.ToString("MM-dd-yyyy"));
+			Run("set " + Details + "/_timeIn 0900");
+			Run("set " + Details + "/_dateOut " + dateOut.ToString("MM-dd-yy"));
+			Run("set " + Details + "/_timeOut 1200");
+			Run("click " + Screen + "/AddToFacility");
+			Idle();
+			PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA);
+
+			string[] stays = Stays(ServerAircraft("N40NA"));
+			Assert.Contains(dateIn.ToString("yyyy-MM-dd") + " 09:00:00 1 " + UserProfile.currentUser.userFacilities[0].id, stays);
+			Assert.Contains(dateOut.ToString("yyyy-MM-dd") + " 12:00:00 2 0", stays);
+			OpenFleetAircraft("N40NA");
+			Assert.Equal(dateIn.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateIn"));
+			Assert.Equal(dateOut.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateOut"));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J42_TheFleetShowsTheCurrentFacilityOfAnAircraftWithAnEarlierStay()
 		{
 			m_App.AtMain();

@@ -196,7 +196,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 
 	public UserEntitySnapshot GetDateIn(UserEntity plane)
 	{
-		UserEntitySnapshot inSnap = plane.m_Snapshots.FindLast(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft && x.date <= DateTime.Now);
+		UserEntitySnapshot inSnap = plane.m_Snapshots.FindLast(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft && x.date <= DateTime.Now) ?? plane.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft);
 
 		if (inSnap != null)
 		{
