@@ -192,6 +192,22 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J43_TheFleetScreenMovesTheArrivalLaterAndStoresTheNewOutDate()
+		{
+			m_App.AtMain();
+			AddAircraftAndRestart("N43LT", Stay(-2, "08:00:00", 1, UserProfile.currentUser.userFacilities[0].id), Stay(3, "10:00:00", 2, 0));
+			OpenFleetAircraft("N43LT");
+			Run("set " + FleetDetails + "/_timeIn 1000");
+			Run("set " + FleetDetails + "/_dateOut " + DateTime.Today.AddDays(4).ToString("MM-dd-yyyy"));
+			Run("set " + FleetDetails + "/_timeOut 1200");
+			Run("click " + FleetDetails + "/Save");
+			Idle();
+
+			Assert.Equal(new[] { Day(-2) + " 10:00:00 1 " + UserProfile.currentUser.userFacilities[0].id, Day(4) + " 12:00:00 2 0" }, Stays(ServerAircraft("N43LT")));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J43_TheOldFleetTabMovesTheCurrentArrivalAndKeepsLastYearsStay()
 		{
 			m_App.AtMain();

@@ -518,7 +518,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 						if (inSnapshot != null)
 						{
 							_currentAircraft.SetDateIn(inSnapshot.date, inDate.Value, false);
-							_currentAircraft.SetDateOut(inSnapshot.date, outDate.Value);
+							_currentAircraft.SetDateOut(inDate.Value, outDate.Value);
 						}
 						else
 						{
