@@ -208,6 +208,25 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J43_SavingTheFleetDetailsWithoutADateChangeKeepsTheStays()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			AddAircraftAndRestart("N43KP", Stay(-300, "09:00:00", 1, facilities[0].id), Stay(-290, "17:00:00", 2, 0),
+				Stay(-1, "14:00:00", 1, facilities[2].id), Stay(1, "09:00:00", 1, facilities[1].id));
+			string[] stays = Stays(ServerAircraft("N43KP"));
+			OpenFleetAircraft("N43KP");
+			Run("set " + FleetDetails + "/_owner \"Summit Leasing\"");
+			Run("click " + FleetDetails + "/Save");
+			Idle();
+
+			JsonObject saved = ServerAircraft("N43KP");
+			Assert.Equal("Summit Leasing", (string)saved["owner"]);
+			Assert.Equal(stays, Stays(saved));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J43_TheOldFleetTabMovesTheCurrentArrivalAndKeepsLastYearsStay()
 		{
 			m_App.AtMain();

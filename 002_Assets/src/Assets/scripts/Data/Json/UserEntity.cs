@@ -987,8 +987,8 @@ namespace Data.Json
 
             if (fleetScreen)
             {
-                dateOutSnapshot = m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
-                inSnapshot = m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                inSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             } else
             {
                 inSnapshot = GetSnapshot(referenceDate);

@@ -575,10 +575,10 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 							_currentAircraft.SetDateIn(DateTime.Now, inDate.Value, true);
 					}
 					//Delete Out Snapshots
-					UserEntitySnapshot outSnapshot = _currentAircraft.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateOutAircraft);
-					if (outSnapshot != null)
+					UserEntitySnapshot outSnapshot = _currentAircraft.GetDateOutSnapshotForDate(inDate.Value);
+					if (outSnapshot != null && outSnapshot.actionType == UserEntitySnapshot.Type.DateOutAircraft)
 					{
-						_currentAircraft.RemoveSnapshotsForFacility(0);
+						_currentAircraft.RemoveSnapshot(outSnapshot);
 					}
 				}
 
