@@ -192,6 +192,18 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J42_TheFleetShowsTheFacilityThatTheAircraftIsInNowNotItsNextOne()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			AddAircraftAndRestart("N42RE", Stay(-1, "14:00:00", 1, facilities[2].id), Stay(1, "09:00:00", 1, facilities[1].id));
+			OpenFleetAircraft("N42RE");
+
+			Assert.Equal("Current Facility:  " + facilities[2].nameA + " " + facilities[2].nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J43_TheFleetScreenMovesTheArrivalLaterAndStoresTheNewOutDate()
 		{
 			m_App.AtMain();

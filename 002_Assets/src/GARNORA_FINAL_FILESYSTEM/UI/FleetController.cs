@@ -252,7 +252,7 @@ namespace Order66
 				return;
 			}
 
-			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.FindLast(x => x.actionType == 1);
+			UserEntitySnapshot snapshot = CurrentAircraft.GetDateInSnapshotForDate(DateTime.Now) ?? CurrentAircraft.m_Snapshots.Find(x => x.actionType == 1 && x.date >= DateTime.Now);
 			uint currentFacilityId = 0;
 			if(snapshot != null)
 			{
