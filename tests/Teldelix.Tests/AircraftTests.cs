@@ -4,6 +4,8 @@ using System.Text.Json.Nodes;
 using Data.Json;
 using Data.User;
 using Lorderen.DateTimePicker;
+using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using UserInterface.Dialogs;
 using UserInterface.Generic;
@@ -31,8 +33,8 @@ namespace Teldelix.Tests
 		// Opens the first category and make of the type list and clicks the first model
 		private static void PickFirstModel(string types)
 		{
-			Run("call " + types + "/m_Container/AircraftCategoryItem(Clone) UserInterface.Tab.ListBoxItem_AircraftCategory.OnClick_Item true");
-			Run("call " + types + "/m_Container/AircraftMakeItem(Clone) UserInterface.Tab.ListBoxItem_AircraftMake.OnClick_Item true");
+			Run("click " + types + "/m_Container/AircraftCategoryItem(Clone)");
+			Run("click " + types + "/m_Container/AircraftMakeItem(Clone)");
 			Run("click " + types + "/m_Container/AircraftModelItem(Clone)");
 			Idle();
 		}
@@ -75,6 +77,21 @@ namespace Teldelix.Tests
 			m_App.LogIn(Admin, AdminPassword);
 		}
 
+		// Finds the tail with the fleet screen's search field and clicks its row
+		private static void OpenFleetAircraft(string tail)
+		{
+			OpenSection(2);
+			Run("set " + Fleet + "/Search " + tail);
+			Idle();
+			Run("click " + Fleet + "/_listBoxAircraft/m_Container/ListBoxItem(Clone)");
+			Idle();
+		}
+
+		private static string[] Stays(JsonObject aircraft)
+		{
+			return aircraft["snapshots"].AsArray().Select(s => $"{s["snapshotDate"]} {s["attime"]} {s["actionType"]} {s["facilityID"]}").ToArray();
+		}
+
 		[Fact]
 		public void J39_AfterATakenTailTheCorrectedTailJoinsTheFleet()
 		{
@@ -82,13 +99,13 @@ namespace Teldelix.Tests
 			OpenSection(3);
 			PickFirstModel(Screen + "/AircraftTypes");
 			Run("set " + Details + "/_tail N172SK");
-			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Run("click " + Details + "/AddToFleet");
 			Idle();
 			Assert.Contains("Aircraft tail already exists.", Run("tree InfoDialog(Clone)/Message"));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
 
 			Run("set " + Details + "/_tail N39RT");
-			Run("call " + Details + " FacilityAircraftDetailsPanel.OnClick_AddToFleet");
+			Run("click " + Details + "/AddToFleet");
 			Idle();
 			Assert.True((bool)ServerAircraft("N39RT")["inFleet"]);
 			OpenSection(0);
@@ -123,18 +140,42 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 			ToggleOldTab(OldAircraftTab);
 			PickFirstModel(OldAircraftTab + "/AircraftTypes");
-			Run("set " + OldAircraftTab + "/m_InputTail N40OT");
-			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnValueChanged_InputField " + OldAircraftTab + "/m_InputTail");
+			Run("set " + OldAircraftTab + "/Details/m_InputTail N40OT");
 			DateTime day = PickFirstDay(OldAircraftTab + "/OpenInPicker", OldAircraftTab + "/InPicker", DateTime.Today.AddMonths(3));
-			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Run("tree " + OldAircraftTab + "/m_InputInDate"));
+			Assert.Contains(day.ToString("MM-dd-yy") + "\"", Run("tree " + OldAircraftTab + "/Details/m_InputInDate"));
 
-			Run("call " + OldAircraftTab + " UserInterface.Tab.AircraftTabController.OnClick_AddToFacility");
+			Run("click " + OldAircraftTab + "/AddToFacility");
 			Run("call " + OldAircraftTab + "/m_ListBoxFacilities ListBox.set_selectedIndex 0");
 			Idle();
 
 			JsonNode arrival = ServerAircraft("N40OT")["snapshots"].AsArray().Single(s => (int)s["actionType"] == 1);
 			Assert.Equal(day.ToString("yyyy-MM-dd"), (string)arrival["snapshotDate"]);
 			ToggleOldTab(OldAircraftTab);
+		}
+
+		[Fact]
+		public void J40_TheAircraftScreenStoresTheOutDateOfAFutureStayAndTheFleetShowsIt()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			DateTime dateIn = DateTime.Today.AddMonths(2), dateOut = dateIn.AddDays(4);
+			Run("set " + Details + "/_tail N40NA");
+			Run("set " + Details + "/_dateIn " + dateIn.ToString("MM-dd-yyyy"));
+			Run("set " + Details + "/_timeIn 0900");
+			Run("set " + Details + "/_dateOut " + dateOut.ToString("MM-dd-yy"));
+			Run("set " + Details + "/_timeOut 1200");
+			Run("click " + Screen + "/AddToFacility");
+			Idle();
+			PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA);
+
+			string[] stays = Stays(ServerAircraft("N40NA"));
+			Assert.Contains(dateIn.ToString("yyyy-MM-dd") + " 09:00:00 1 " + UserProfile.currentUser.userFacilities[0].id, stays);
+			Assert.Contains(dateOut.ToString("yyyy-MM-dd") + " 12:00:00 2 0", stays);
+			OpenFleetAircraft("N40NA");
+			Assert.Equal(dateIn.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateIn"));
+			Assert.Equal(dateOut.ToString("MM-dd-yyyy"), Text(FleetDetails + "/_dateOut"));
+			OpenSection(0);
 		}
 
 		[Fact]
@@ -151,6 +192,53 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J42_TheFleetShowsTheFacilityThatTheAircraftIsInNowNotItsNextOne()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			AddAircraftAndRestart("N42RE", Stay(-1, "14:00:00", 1, facilities[2].id), Stay(1, "09:00:00", 1, facilities[1].id));
+			OpenFleetAircraft("N42RE");
+
+			Assert.Equal("Current Facility:  " + facilities[2].nameA + " " + facilities[2].nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J43_TheFleetScreenMovesTheArrivalLaterAndStoresTheNewOutDate()
+		{
+			m_App.AtMain();
+			AddAircraftAndRestart("N43LT", Stay(-2, "08:00:00", 1, UserProfile.currentUser.userFacilities[0].id), Stay(3, "10:00:00", 2, 0));
+			OpenFleetAircraft("N43LT");
+			Run("set " + FleetDetails + "/_timeIn 1000");
+			Run("set " + FleetDetails + "/_dateOut " + DateTime.Today.AddDays(4).ToString("MM-dd-yyyy"));
+			Run("set " + FleetDetails + "/_timeOut 1200");
+			Run("click " + FleetDetails + "/Save");
+			Idle();
+
+			Assert.Equal(new[] { Day(-2) + " 10:00:00 1 " + UserProfile.currentUser.userFacilities[0].id, Day(4) + " 12:00:00 2 0" }, Stays(ServerAircraft("N43LT")));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J43_SavingTheFleetDetailsWithoutADateChangeKeepsTheStays()
+		{
+			m_App.AtMain();
+			var facilities = UserProfile.currentUser.userFacilities;
+			AddAircraftAndRestart("N43KP", Stay(-300, "09:00:00", 1, facilities[0].id), Stay(-290, "17:00:00", 2, 0),
+				Stay(-1, "14:00:00", 1, facilities[2].id), Stay(1, "09:00:00", 1, facilities[1].id));
+			string[] stays = Stays(ServerAircraft("N43KP"));
+			OpenFleetAircraft("N43KP");
+			Run("set " + FleetDetails + "/_owner \"Summit Leasing\"");
+			Run("click " + FleetDetails + "/Save");
+			Idle();
+
+			JsonObject saved = ServerAircraft("N43KP");
+			Assert.Equal("Summit Leasing", (string)saved["owner"]);
+			Assert.Equal(stays, Stays(saved));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J43_TheOldFleetTabMovesTheCurrentArrivalAndKeepsLastYearsStay()
 		{
 			m_App.AtMain();
@@ -158,10 +246,9 @@ namespace Teldelix.Tests
 			AddAircraftAndRestart("N43OF", Stay(-300, "09:00:00", 1, facilityID), Stay(-290, "17:00:00", 2, 0), Stay(-3, "08:00:00", 1, facilityID));
 			ToggleOldTab(OldFleetTab);
 			PickRow(OldFleetTab + "/m_ListBoxAircraft", "N43OF");
-			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Run("tree " + OldFleetTab + "/m_InputInDate"));
+			Assert.Contains(DateTime.Today.AddDays(-3).ToString("MM-dd-yy") + "\"", Run("tree " + OldFleetTab + "/Details/m_InputInDate"));
 
-			Run("set " + OldFleetTab + "/m_InputInTime 1000");
-			Run("call " + OldFleetTab + " UserInterface.Tab.FleetTabController.OnValueChanged_InputField " + OldFleetTab + "/m_InputInTime");
+			Run("set " + OldFleetTab + "/Details/m_InputInTime 1000");
 			ToggleOldTab(OldFleetTab);
 
 			JsonArray stays = ServerAircraft("N43OF")["snapshots"].AsArray();
@@ -180,10 +267,27 @@ namespace Teldelix.Tests
 			DateTime day = PickFirstDay(FleetDetails + "/OpenOutPicker", FleetDetails + "/OutPicker", DateTime.Today.AddMonths(1));
 			Assert.Contains(day.ToString("MM-dd-yyyy"), Run("tree " + FleetDetails + "/_dateOut"));
 
-			Run("call " + FleetDetails + " FacilityAircraftDetailsPanel.OnClick_Save");
+			Run("click " + FleetDetails + "/Save");
 			Idle();
 			Assert.Contains(ServerAircraft("N43FS")["snapshots"].AsArray(), s => (int)s["actionType"] == 2 && (string)s["snapshotDate"] == day.ToString("yyyy-MM-dd"));
 			OpenSection(0);
+		}
+
+		[Fact]
+		public void J41_TheOutlineEditorShowsAHandleOnEachVertex()
+		{
+			m_App.AtMain("developer", "developer123");
+			ToggleOldTab(OldAircraftTab);
+			PickFirstModel(OldAircraftTab + "/AircraftTypes");
+			Run("key LeftShift+Tab");
+			Idle();
+
+			Transform editor = Commands.Find(OldAircraftTab + "/VertexMaker").transform;
+			Transform[] handles = Enumerable.Range(0, editor.childCount).Select(editor.GetChild).Where(t => t.name.EndsWith("(Clone)")).ToArray();
+			Assert.True(handles.Length > 2);
+			Assert.All(handles, handle => Assert.True(handle.gameObject.activeInHierarchy && handle.GetComponent<Image>() != null));
+			Run("key LeftShift+Tab");
+			ToggleOldTab(OldAircraftTab);
 		}
 
 		[Fact]

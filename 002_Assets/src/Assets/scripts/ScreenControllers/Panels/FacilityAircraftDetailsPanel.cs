@@ -196,7 +196,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 
 	public UserEntitySnapshot GetDateIn(UserEntity plane)
 	{
-		UserEntitySnapshot inSnap = plane.m_Snapshots.FindLast(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft && x.date <= DateTime.Now);
+		UserEntitySnapshot inSnap = plane.m_Snapshots.FindLast(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft && x.date <= DateTime.Now) ?? plane.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateInAircraft);
 
 		if (inSnap != null)
 		{
@@ -518,7 +518,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 						if (inSnapshot != null)
 						{
 							_currentAircraft.SetDateIn(inSnapshot.date, inDate.Value, false);
-							_currentAircraft.SetDateOut(inSnapshot.date, outDate.Value);
+							_currentAircraft.SetDateOut(inDate.Value, outDate.Value);
 						}
 						else
 						{
@@ -575,10 +575,10 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 							_currentAircraft.SetDateIn(DateTime.Now, inDate.Value, true);
 					}
 					//Delete Out Snapshots
-					UserEntitySnapshot outSnapshot = _currentAircraft.m_Snapshots.Find(x => x.actionType == UserEntitySnapshot.Type.DateOutAircraft);
-					if (outSnapshot != null)
+					UserEntitySnapshot outSnapshot = _currentAircraft.GetDateOutSnapshotForDate(inDate.Value);
+					if (outSnapshot != null && outSnapshot.actionType == UserEntitySnapshot.Type.DateOutAircraft)
 					{
-						_currentAircraft.RemoveSnapshotsForFacility(0);
+						_currentAircraft.RemoveSnapshot(outSnapshot);
 					}
 				}
 
