@@ -57,12 +57,12 @@ namespace Teldelix.Tests
 		}
 
 		// Section 9, then the panel of the menu toggle (Labels, GridsUnits, System)
-		private static void OpenPanel(string panel, string handler)
+		private static void OpenPanel(string panel)
 		{
 			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 9");
 			Run("set " + Options + "/Menu/" + panel + " true");
-			Run("call " + Options + " OptionsMenu." + handler);
 			Assert.True(Player.RunUntilIdle());
+			Assert.True(Commands.Find(Options + "/" + panel).activeInHierarchy);
 		}
 
 		// To Home; the open panel closes and saves
@@ -131,7 +131,7 @@ namespace Teldelix.Tests
 			{
 				UserProfile.currentUser.userPrefs.useMetric = true;	// as the old tab's Metric toggle leaves it
 				float majorGrid = UserProfile.currentUser.userPrefs.majorGrid;
-				OpenPanel("GridsUnits", "OnClickGridsUnitsToggle");
+				OpenPanel("GridsUnits");
 				Assert.Empty(ErrorsDuring(() =>
 				{
 					Run("click " + Options + "/GridsUnits/MajorGridColor");
@@ -149,7 +149,7 @@ namespace Teldelix.Tests
 		{
 			using (AtMainKeepingPrefs())
 			{
-				OpenPanel("Labels", "OnClickLabelsToggle");
+				OpenPanel("Labels");
 				Run("set " + Options + "/Labels/Tagline2 Status");
 				Run("set " + Options + "/Labels/Size Large");
 				Assert.True(Player.RunUntilIdle());
@@ -164,7 +164,7 @@ namespace Teldelix.Tests
 		{
 			using (AtMainKeepingPrefs())
 			{
-				OpenPanel("System", "OnClickSystemsToggle");
+				OpenPanel("System");
 				Run("set " + Options + "/System/Sound 0.25");
 				LeaveOptions();
 				Assert.Equal(0.25f, (float)ServerPrefs()["soundLevel"]);
