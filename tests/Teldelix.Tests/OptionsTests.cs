@@ -47,8 +47,7 @@ namespace Teldelix.Tests
 		// Opens or closes the old tab; closing saves
 		private static void ClickOldTab()
 		{
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
-			Assert.True(Player.RunUntilIdle());
+			ToggleOldTab(OldTab);
 		}
 
 		private static string Label(string path)
@@ -99,6 +98,25 @@ namespace Teldelix.Tests
 				Assert.Equal("25", Label(OldTab + "/MaxDistance/Label"));
 				ClickOldTab();
 				Assert.Equal(prefs.ConvertPreferredUnitToFeet(25), (float)ServerPrefs()["collisionMaxDistance"], 3);
+			}
+		}
+
+		// A look-out of 60 ft, switched to metric and back in one visit, stays 60 ft
+		[Fact]
+		public void J63_TheOldTabKeepsTheLookOutThroughMetricAndBack()
+		{
+			using (AtMainKeepingPrefs())
+			{
+				ClickOldTab();
+				Run("set " + OldTab + "/MaxDistance 60");
+				ClickOldTab();
+				ClickOldTab();
+				Run("click " + OldTab + "/Measurement/Metric");
+				Assert.Equal("18", Label(OldTab + "/MaxDistance/Label"));
+				Run("click " + OldTab + "/Measurement/Imperial");
+				Assert.Equal("60", Label(OldTab + "/MaxDistance/Label"));
+				ClickOldTab();
+				Assert.Equal(60f, (float)ServerPrefs()["collisionMaxDistance"], 3);
 			}
 		}
 

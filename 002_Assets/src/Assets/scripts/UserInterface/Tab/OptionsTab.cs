@@ -254,9 +254,9 @@ public class OptionsTabController : TabController {
 
 		//	Initialize collision
 		m_InputCollisionBuffer.text = prefs.ConvertFeetToPreferredUnit(prefs.collisionBuffer).ToString();
-		m_SliderMaxDistance.value = prefs.ConvertFeetToPreferredUnit(prefs.collisionMaxDistance);
 		m_SliderMaxDistance.minValue = prefs.ConvertFeetToPreferredUnit(m_SliderMaxDistanceMin);
 		m_SliderMaxDistance.maxValue = prefs.ConvertFeetToPreferredUnit(m_SliderMaxDistanceMax);
+		m_SliderMaxDistance.value = prefs.ConvertFeetToPreferredUnit(prefs.collisionMaxDistance);
 
 		//	Initialize display options
 		m_ToggleSnapshotBackgroundGray.isOn = prefs.useGrayBackground;
