@@ -69,8 +69,7 @@ namespace Teldelix.Tests
 		public void J68_TheOldTabShowsAndSetsAnotherUsersPermissionsAndAliases()
 		{
 			m_App.AtMain();
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
-			Assert.True(Player.RunUntilIdle());
+			ToggleOldTab(OldTab);
 			PickRow(OldTab + "/Users", Former);
 
 			string facilities = AppData.tabAccessPermissions.First(p => p.PermissionIndex == 0).DisplayName;
@@ -78,7 +77,7 @@ namespace Teldelix.Tests
 			AssertTabAccessShownAndSet(OldTab + "/Permissions/TabAccess");
 			Assert.Equal(ServerUser(Former)["aliases"].AsArray().Select(a => (string)a["name"]),
 				Commands.Find(OldTab + "/Aliases/List").GetComponent<ListBox>().GetItems().Select(item => item.GetComponent<ListBoxItem_Alias>().aliasName).Where(name => name != ""));
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
+			ToggleOldTab(OldTab);
 		}
 
 		[Fact]
@@ -105,7 +104,7 @@ namespace Teldelix.Tests
 				for (int n = 1; n <= 5 && list.GetItems().Any(item => item.GetComponent<NewListboxItem_NewAlias>()); n++)
 				{
 					Run("set " + addRow + "/AliasNameInput \"Shift " + n + "\"");
-					Run("call " + addRow + " NewListboxItem_NewAlias.OnClick_Save");
+					Run("click " + addRow + "/Save");
 					Assert.True(Player.RunUntilIdle());
 				}
 				var aliases = ServerUser(Former)["aliases"].AsArray().Select(a => (string)a["name"]).ToList();
@@ -130,7 +129,7 @@ namespace Teldelix.Tests
 			PickRow(Admin + "/UserList/Users", Former);
 			Run("set " + Admin + "/Panels/Passwords/_newPassword Hangar2024");
 			Run("set " + Admin + "/Panels/Passwords/_confirmPassword Hangar2024");
-			Run("call " + Admin + "/Panels/Passwords AdminPasswordPanel.OnClickSubmit");
+			Run("click " + Admin + "/Panels/Passwords/_submitButton");
 			Assert.True(Player.RunUntilIdle());
 			Assert.Contains("Password for 'former' changed!", Shown<InfoDialog>().transform.Find("Message").GetComponent<Text>().text);
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");

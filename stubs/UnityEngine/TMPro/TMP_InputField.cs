@@ -1,6 +1,6 @@
 // Stand-in of the Unity engine: TMPro.TMP_InputField (TextMeshPro), a text field.
-// Changing the text fires onValueChanged; leaving the field after editing (deselecting it, disabling it)
-// fires onEndEdit, as in TextMeshPro.
+// Changing the text fires onValueChanged; selecting the field fires its onSelect (m_OnSelect); leaving the
+// field after editing (deselecting it, disabling it) fires onEndEdit, as in TextMeshPro.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -21,9 +21,15 @@ namespace TMPro
         {
         }
 
+        [Serializable]
+        public class SelectionEvent : UnityEvent<string>
+        {
+        }
+
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
 
         // Whether the field is being edited.
         private bool m_AllowInput;
@@ -83,6 +89,7 @@ namespace TMPro
         {
             base.OnSelect(eventData);
             ActivateInputField();
+            m_OnSelect.Invoke(m_Text);
         }
 
         public override void OnDeselect(BaseEventData eventData)
