@@ -47,8 +47,7 @@ namespace Teldelix.Tests
 		// Opens or closes the old tab; closing saves
 		private static void ClickOldTab()
 		{
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
-			Assert.True(Player.RunUntilIdle());
+			ToggleOldTab(OldTab);
 		}
 
 		private static string Label(string path)
@@ -57,12 +56,12 @@ namespace Teldelix.Tests
 		}
 
 		// Section 9, then the panel of the menu toggle (Labels, GridsUnits, System)
-		private static void OpenPanel(string panel, string handler)
+		private static void OpenPanel(string panel)
 		{
 			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 9");
 			Run("set " + Options + "/Menu/" + panel + " true");
-			Run("call " + Options + " OptionsMenu." + handler);
 			Assert.True(Player.RunUntilIdle());
+			Assert.True(Commands.Find(Options + "/" + panel).activeInHierarchy);
 		}
 
 		// To Home; the open panel closes and saves
@@ -102,6 +101,25 @@ namespace Teldelix.Tests
 			}
 		}
 
+		// A look-out of 60 ft, switched to metric and back in one visit, stays 60 ft
+		[Fact]
+		public void J63_TheOldTabKeepsTheLookOutThroughMetricAndBack()
+		{
+			using (AtMainKeepingPrefs())
+			{
+				ClickOldTab();
+				Run("set " + OldTab + "/MaxDistance 60");
+				ClickOldTab();
+				ClickOldTab();
+				Run("click " + OldTab + "/Measurement/Metric");
+				Assert.Equal("18", Label(OldTab + "/MaxDistance/Label"));
+				Run("click " + OldTab + "/Measurement/Imperial");
+				Assert.Equal("60", Label(OldTab + "/MaxDistance/Label"));
+				ClickOldTab();
+				Assert.Equal(60f, (float)ServerPrefs()["collisionMaxDistance"], 3);
+			}
+		}
+
 		[Fact]
 		public void J65_TheOldTabAsksBeforeReducingTheTimeOut()
 		{
@@ -131,7 +149,7 @@ namespace Teldelix.Tests
 			{
 				UserProfile.currentUser.userPrefs.useMetric = true;	// as the old tab's Metric toggle leaves it
 				float majorGrid = UserProfile.currentUser.userPrefs.majorGrid;
-				OpenPanel("GridsUnits", "OnClickGridsUnitsToggle");
+				OpenPanel("GridsUnits");
 				Assert.Empty(ErrorsDuring(() =>
 				{
 					Run("click " + Options + "/GridsUnits/MajorGridColor");
@@ -149,7 +167,7 @@ namespace Teldelix.Tests
 		{
 			using (AtMainKeepingPrefs())
 			{
-				OpenPanel("Labels", "OnClickLabelsToggle");
+				OpenPanel("Labels");
 				Run("set " + Options + "/Labels/Tagline2 Status");
 				Run("set " + Options + "/Labels/Size Large");
 				Assert.True(Player.RunUntilIdle());
@@ -164,7 +182,7 @@ namespace Teldelix.Tests
 		{
 			using (AtMainKeepingPrefs())
 			{
-				OpenPanel("System", "OnClickSystemsToggle");
+				OpenPanel("System");
 				Run("set " + Options + "/System/Sound 0.25");
 				LeaveOptions();
 				Assert.Equal(0.25f, (float)ServerPrefs()["soundLevel"]);
