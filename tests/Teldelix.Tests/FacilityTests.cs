@@ -253,7 +253,7 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 			OpenOldTabOnFirstFacility();
 			Assert.False(Commands.Find(OldTab + "/StatusLegend").activeInHierarchy);
-			Run("call " + OldTab + " FacilitiesTabController.OnClick_ShowStatusLegend");
+			Run("click " + OldTab + "/Legend");
 			Assert.True(Commands.Find(OldTab + "/StatusLegend").activeInHierarchy);
 			Assert.Equal(UserProfile.currentUser.userPrefs.statusCategories[0].statusName, Text(OldTab + "/StatusLegend/0/Label"));
 			CloseOldTab();
@@ -298,8 +298,8 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenOldTabOnFirstFacility();
-			Run("set " + OldTab + "/m_Facility_Folder_Name_Input \"J31 Hangars\"");
-			Run("call " + OldTab + " FacilitiesTabController.OnClick_CreateFolder");
+			Run("set " + OldTab + "/FolderName \"J31 Hangars\"");
+			Run("click " + OldTab + "/CreateFolder");
 			Assert.True(Player.RunUntilIdle());
 			GameObject row = Commands.Find(OldRows + "/DraggableFacilityItem(Clone)");
 			Run("drag " + OldRows + "/DraggableFacilityItem(Clone) " + OldRows + "/FacilityFolderItem(Clone)");
