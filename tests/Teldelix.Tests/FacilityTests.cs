@@ -147,6 +147,25 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J12_TheOldTimelineKeepsOneMonthAndOneHourOnAndNamesThem()
+		{
+			m_App.AtMain();
+			OpenOldTabOnFirstFacility();
+			Run("set " + OldTab + "/Calendar true");
+			Run("click " + OldTab + "/Timeline/Years/1");
+			Run("click " + OldTab + "/Timeline/Hours/05");
+			Run("click " + OldTab + "/Timeline/Months/Mar");	// back at 00:00 on the 1st
+			Run("click " + OldTab + "/Timeline/Hours/05");
+			Assert.True(Player.RunUntilIdle());
+
+			Assert.Equal(new DateTime(DateTime.Now.Year + 1, 3, 1, 5, 0, 0), Commands.Find(OldTab + "/Timeline").GetComponent<TimelineController>().selectedDate);
+			string[] TogglesOn(string row) => Commands.Find(OldTab + "/Timeline/" + row).GetComponentsInChildren<UnityEngine.UI.Toggle>().Where(t => t.isOn).Select(t => Text(OldTab + "/Timeline/" + row + "/" + t.name + "/Label")).ToArray();
+			Assert.Equal(new[] { "Mar" }, TogglesOn("Months"));
+			Assert.Equal(new[] { "05" }, TogglesOn("Hours"));
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void AClickOnAnEntitySelectsIt()
 		{
 			m_App.AtMain();
