@@ -279,6 +279,24 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J11_TheOldTabOpensAnotherFacilityWhileAnAircraftIsSelected()
+		{
+			m_App.AtMain();
+			AddAircraft("N11SEL", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(-30, -40)));
+			OpenOldTabOnFirstFacility();
+			Run("click \"" + OldEntities + "/N11SEL\"");
+			ListBox list = Commands.Find(OldTab + "/m_ListBoxFacilities").GetComponent<ListBox>();
+			Assert.Empty(ErrorsDuring(() =>
+			{
+				Run("call " + OldTab + "/m_ListBoxFacilities ListBox.set_selectedIndex " + Array.FindIndex(list.GetItems(), item => ((UserFacility)item.userData).id == Hangar2));
+				Assert.True(Player.RunUntilIdle());
+			}));
+			Assert.StartsWith(UserProfile.currentUser.GetUserFacilityByID(Hangar2).GetWidth().ToString("0.##") + " x ", Text(OldTab + "/m_txtScreenshotSubText"));
+			Assert.DoesNotContain("N11SEL", Run("tree \"" + OldEntities + "\""));
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void J29_ABackgroundImageIsUploadedInBothGenerations()
 		{
 			m_App.AtMain();

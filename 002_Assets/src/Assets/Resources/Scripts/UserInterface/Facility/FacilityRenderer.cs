@@ -820,7 +820,7 @@ namespace UserInterface.Facility
                     _forecasterFacilityController.ToggleAircraftActionsMenu();
                     _forecasterFacilityController.TurnOffAircraftActionsMenu();
                 }
-                else
+                else if (_facilityController != null)
                 {
                     _facilityController.ToggleAircraftActionsMenu();
                 }
