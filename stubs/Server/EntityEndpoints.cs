@@ -172,7 +172,7 @@ public static class EntityEndpoints
                 ? Results.Bytes(image, image.Length > 0 && image[0] == 0x89 ? "image/png" : "image/jpeg")
                 : Results.NotFound());
 
-        // CreateVertexRequest {id, vertices}: the collision outline (unit range, origin bottom left).
+        // CreateVertexRequest {id, vertices}: the collision outline (unit range, origin at the centre).
         api.Post("updateAircraftVertices.php", c => SetVertices(c, Objs(store.AppData["aircraftTypes"]).SelectMany(m => Objs(m["models"]))));
         api.Post("updateObstacleVertices.php", c => SetVertices(c, Objs(store.AppData["obstacleTypes"])));
     }

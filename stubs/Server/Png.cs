@@ -9,7 +9,7 @@ public static class Png
 {
     const int Size = 128;
 
-    // A grey fill of the outline (unit range, origin bottom left, x along the body), transparent around
+    // A grey fill of the outline (unit range, origin at the centre, x along the body), transparent around
     // it; a full grey square when there is no outline.
     public static byte[] Silhouette((float x, float y)[] outline)
     {
@@ -17,10 +17,10 @@ public static class Png
         var raw = new byte[Size * stride];
         for (int row = 0; row < Size; row++)
         {
-            float y = 1f - (row + 0.5f) / Size;
+            float y = 0.5f - (row + 0.5f) / Size;
             for (int col = 0; col < Size; col++)
             {
-                if (outline.Length < 3 || Inside(outline, (col + 0.5f) / Size, y))
+                if (outline.Length < 3 || Inside(outline, (col + 0.5f) / Size - 0.5f, y))
                 {
                     int i = row * stride + 1 + col * 4;
                     raw[i] = raw[i + 1] = raw[i + 2] = 160;

@@ -267,6 +267,22 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J27_TheCollisionOutlineCoversTheAircraftImage()
+		{
+			m_App.AtMain();
+			Rect walls = UserProfile.currentUser.GetUserFacilityByID(Hangar1).GetBounds();
+			float bodyLength = Data.AppData.GetAircraftTypeByID(1).bodyLength;
+			AddAircraft("N27OUT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(walls.xMin + bodyLength / 2 - 8, walls.center.y)));	// 8 ft through the west wall
+
+			OpenOldTabOnFirstFacility();
+			Run("set " + OldTab + "/CAD true");
+			Run("click \"" + OldEntities + "/N27OUT\"");
+			Player.RunFrame();
+			Assert.True(Commands.Find(OldTab + "/FacilityScreen/FacilityRenderer/ContactPoints/0").activeInHierarchy);
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void J28_TheOldStatusLegendShowsTheStatusesOnRequest()
 		{
 			m_App.AtMain();

@@ -64,12 +64,12 @@ namespace Data.Json
                 return vertices;
             }
 
-            // Stored collision vertices are in the unit range, origin bottom left: scale them to the outline
+            // Stored collision vertices are in the unit range, origin at the centre: scale them to the outline
             Vector2 size = MathUtility.GetBounds(vertices).size;
             Vector2[] verts = new Vector2[collisionVertices.Length];
             for (int i = 0; i < verts.Length; i++)
             {
-                verts[i] = (collisionVertices[i] - new Vector2(0.5f, 0.5f)) * size;
+                verts[i] = collisionVertices[i] * size;
             }
             return verts;
         }
