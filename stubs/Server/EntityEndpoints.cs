@@ -104,7 +104,7 @@ public static class EntityEndpoints
         api.Post("updateFacility.php", c => Update(c, "facilities", "Facility", 2, "Facility name already exists."));
 
         // Deletes the facility and its background; snapshots in it become "in no facility"; aircraft not in
-        // the fleet and obstacles that were only ever in it go with it.
+        // the fleet and obstacles that were only ever in it go with it (a stay in no facility is another place).
         api.Post("deleteFacility.php", c =>
         {
             foreach (var id in (c.Request["ids"] as JsonArray ?? []).Select(n => (uint)Num(n)))
@@ -113,7 +113,7 @@ public static class EntityEndpoints
                 c.List("facilityBackgroundMeta").RemoveAll(b => Num(b!["facilityID"]) == id);
                 store.BackgroundImages.Remove(id);
                 bool OnlyIn(JsonObject e) => Objs(e["snapshots"]).Any(s => Num(s["facilityID"]) == id)
-                                             && Objs(e["snapshots"]).All(s => Num(s["facilityID"]) is 0 || Num(s["facilityID"]) == id);
+                                             && Objs(e["snapshots"]).All(s => Num(s["facilityID"]) == id);
                 c.List("aircraft").RemoveAll(a => !Bool(a!["inFleet"]) && OnlyIn(a.AsObject()));
                 c.List("obstacles").RemoveAll(o => OnlyIn(o!.AsObject()));
                 foreach (var s in new[] { "aircraft", "obstacles", "facilities" }.SelectMany(l => Objs(c.List(l)))

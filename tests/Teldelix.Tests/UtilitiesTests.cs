@@ -146,6 +146,23 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J36_DeletingAFacilityKeepsAnAircraftOutsideTheFleetThatLeftIt()
+		{
+			m_App.AtMain();
+			OpenOld();
+			uint id = CreateInOld("J36 stay").id;
+			UserProfile user = UserProfile.currentUser;
+			JsonObject Stay(int day, uint facilityID, int actionType) => new JsonObject { ["snapshotDate"] = DateTime.Today.AddDays(day).ToString("yyyy-MM-dd"), ["attime"] = "10:00:00",
+				["actionType"] = actionType, ["facilityID"] = facilityID, ["position"] = new JsonObject { ["x"] = 0, ["y"] = 0, ["z"] = 0 }, ["rotation"] = 0 };
+			var aircraft = new JsonObject { ["tail"] = "N36OUT", ["typeID"] = 1, ["inFleet"] = false, ["snapshots"] = new JsonArray(Stay(1, id, 1), Stay(3, 0, 2)) };
+			m_App.Post("addAircraft.php", new JsonObject { ["userID"] = user.userID, ["sessionToken"] = user.sessionToken, ["aircraft"] = new JsonArray(aircraft) });
+
+			DeleteInApp(Old, id);
+			JsonObject held = m_App.Post("getUserData.php", new { userID = user.userID, sessionToken = user.sessionToken, dataToFetch = 8 });
+			Assert.Contains(held["aircraft"].AsArray(), a => (string)a["tail"] == "N36OUT");
+		}
+
+		[Fact]
 		public void J36_TheOldTabDeletesAFacilityAfterItsConfirm()
 		{
 			m_App.AtMain();
