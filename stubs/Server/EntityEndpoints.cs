@@ -104,7 +104,7 @@ public static class EntityEndpoints
         api.Post("updateFacility.php", c => Update(c, "facilities", "Facility", 2, "Facility name already exists."));
 
         // Deletes the facility and its background; snapshots in it become "in no facility"; aircraft not in
-        // the fleet and obstacles that were only ever in it go with it.
+        // the fleet and obstacles that were only ever in it go with it (a stay in no facility is another place).
         api.Post("deleteFacility.php", c =>
         {
             foreach (var id in (c.Request["ids"] as JsonArray ?? []).Select(n => (uint)Num(n)))
@@ -113,7 +113,7 @@ public static class EntityEndpoints
                 c.List("facilityBackgroundMeta").RemoveAll(b => Num(b!["facilityID"]) == id);
                 store.BackgroundImages.Remove(id);
                 bool OnlyIn(JsonObject e) => Objs(e["snapshots"]).Any(s => Num(s["facilityID"]) == id)
-                                             && Objs(e["snapshots"]).All(s => Num(s["facilityID"]) is 0 || Num(s["facilityID"]) == id);
+                                             && Objs(e["snapshots"]).All(s => Num(s["facilityID"]) == id);
                 c.List("aircraft").RemoveAll(a => !Bool(a!["inFleet"]) && OnlyIn(a.AsObject()));
                 c.List("obstacles").RemoveAll(o => OnlyIn(o!.AsObject()));
                 foreach (var s in new[] { "aircraft", "obstacles", "facilities" }.SelectMany(l => Objs(c.List(l)))
@@ -172,7 +172,7 @@ public static class EntityEndpoints
                 ? Results.Bytes(image, image.Length > 0 && image[0] == 0x89 ? "image/png" : "image/jpeg")
                 : Results.NotFound());
 
-        // CreateVertexRequest {id, vertices}: the collision outline (unit range, origin bottom left).
+        // CreateVertexRequest {id, vertices}: the collision outline (unit range, origin at the centre).
         api.Post("updateAircraftVertices.php", c => SetVertices(c, Objs(store.AppData["aircraftTypes"]).SelectMany(m => Objs(m["models"]))));
         api.Post("updateObstacleVertices.php", c => SetVertices(c, Objs(store.AppData["obstacleTypes"])));
     }

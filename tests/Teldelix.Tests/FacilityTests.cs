@@ -147,6 +147,25 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J12_TheOldTimelineKeepsOneMonthAndOneHourOnAndNamesThem()
+		{
+			m_App.AtMain();
+			OpenOldTabOnFirstFacility();
+			Run("set " + OldTab + "/Calendar true");
+			Run("click " + OldTab + "/Timeline/Years/1");
+			Run("click " + OldTab + "/Timeline/Hours/05");
+			Run("click " + OldTab + "/Timeline/Months/Mar");	// back at 00:00 on the 1st
+			Run("click " + OldTab + "/Timeline/Hours/05");
+			Assert.True(Player.RunUntilIdle());
+
+			Assert.Equal(new DateTime(DateTime.Now.Year + 1, 3, 1, 5, 0, 0), Commands.Find(OldTab + "/Timeline").GetComponent<TimelineController>().selectedDate);
+			string[] TogglesOn(string row) => Commands.Find(OldTab + "/Timeline/" + row).GetComponentsInChildren<UnityEngine.UI.Toggle>().Where(t => t.isOn).Select(t => Text(OldTab + "/Timeline/" + row + "/" + t.name + "/Label")).ToArray();
+			Assert.Equal(new[] { "Mar" }, TogglesOn("Months"));
+			Assert.Equal(new[] { "05" }, TogglesOn("Hours"));
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void AClickOnAnEntitySelectsIt()
 		{
 			m_App.AtMain();
@@ -248,14 +267,48 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J27_TheCollisionOutlineCoversTheAircraftImage()
+		{
+			m_App.AtMain();
+			Rect walls = UserProfile.currentUser.GetUserFacilityByID(Hangar1).GetBounds();
+			float bodyLength = Data.AppData.GetAircraftTypeByID(1).bodyLength;
+			AddAircraft("N27OUT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(walls.xMin + bodyLength / 2 - 8, walls.center.y)));	// 8 ft through the west wall
+
+			OpenOldTabOnFirstFacility();
+			Run("set " + OldTab + "/CAD true");
+			Run("click \"" + OldEntities + "/N27OUT\"");
+			Player.RunFrame();
+			Assert.True(Commands.Find(OldTab + "/FacilityScreen/FacilityRenderer/ContactPoints/0").activeInHierarchy);
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void J28_TheOldStatusLegendShowsTheStatusesOnRequest()
 		{
 			m_App.AtMain();
 			OpenOldTabOnFirstFacility();
 			Assert.False(Commands.Find(OldTab + "/StatusLegend").activeInHierarchy);
-			Run("call " + OldTab + " FacilitiesTabController.OnClick_ShowStatusLegend");
+			Run("click " + OldTab + "/Legend");
 			Assert.True(Commands.Find(OldTab + "/StatusLegend").activeInHierarchy);
 			Assert.Equal(UserProfile.currentUser.userPrefs.statusCategories[0].statusName, Text(OldTab + "/StatusLegend/0/Label"));
+			CloseOldTab();
+		}
+
+		[Fact]
+		public void J11_TheOldTabOpensAnotherFacilityWhileAnAircraftIsSelected()
+		{
+			m_App.AtMain();
+			AddAircraft("N11SEL", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(-30, -40)));
+			OpenOldTabOnFirstFacility();
+			Run("click \"" + OldEntities + "/N11SEL\"");
+			ListBox list = Commands.Find(OldTab + "/m_ListBoxFacilities").GetComponent<ListBox>();
+			Assert.Empty(ErrorsDuring(() =>
+			{
+				Run("call " + OldTab + "/m_ListBoxFacilities ListBox.set_selectedIndex " + Array.FindIndex(list.GetItems(), item => ((UserFacility)item.userData).id == Hangar2));
+				Assert.True(Player.RunUntilIdle());
+			}));
+			Assert.StartsWith(UserProfile.currentUser.GetUserFacilityByID(Hangar2).GetWidth().ToString("0.##") + " x ", Text(OldTab + "/m_txtScreenshotSubText"));
+			Assert.DoesNotContain("N11SEL", Run("tree \"" + OldEntities + "\""));
 			CloseOldTab();
 		}
 
@@ -298,8 +351,8 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenOldTabOnFirstFacility();
-			Run("set " + OldTab + "/m_Facility_Folder_Name_Input \"J31 Hangars\"");
-			Run("call " + OldTab + " FacilitiesTabController.OnClick_CreateFolder");
+			Run("set " + OldTab + "/FolderName \"J31 Hangars\"");
+			Run("click " + OldTab + "/CreateFolder");
 			Assert.True(Player.RunUntilIdle());
 			GameObject row = Commands.Find(OldRows + "/DraggableFacilityItem(Clone)");
 			Run("drag " + OldRows + "/DraggableFacilityItem(Clone) " + OldRows + "/FacilityFolderItem(Clone)");
