@@ -30,7 +30,7 @@ namespace Teldelix.Tests
 		{
 			if (Shown<UserInboxDialog>())
 			{
-				Run("call UserInboxDialog(Clone) UserInboxDialog.OnClick_Button");
+				Run("click UserInboxDialog(Clone)/Button");
 				m_App.WaitForAnswerOrMain();
 			}
 		}
@@ -134,10 +134,10 @@ namespace Teldelix.Tests
 			Assert.Empty(relogin["messages"].AsArray());
 
 			// Nor listed on the home screen
-			Run("call UserInboxDialog(Clone) UserInboxDialog.OnClick_Button");
+			Run("click UserInboxDialog(Clone)/Button");
 			m_App.WaitForAnswerOrMain();
 			m_App.AnswerUntilMain();
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 0");
+			OpenSection(0);
 			Assert.DoesNotContain("Two organisations", Run("tree PanelLeftAndCentralPanels/HomePanels/HomeDashboard/Messages/List"));
 		}
 
@@ -149,7 +149,7 @@ namespace Teldelix.Tests
 			uint userID = user.userID;
 			string token = user.sessionToken;
 
-			Shown<Logout>().OnClickLogout();
+			Run("click PanelLeftAndCentralPanels/Profile/Logout");
 			WaitFor(() => Player.hasQuit);
 
 			Assert.False(UserProfile.currentUser.isLoggedIn);
@@ -227,7 +227,7 @@ namespace Teldelix.Tests
 			UserProfile user = UserProfile.currentUser;
 			string token = user.sessionToken;
 
-			Run("call UserInboxDialog(Clone) UserInboxDialog.OnClick_Button");
+			Run("click UserInboxDialog(Clone)/Button");
 			WaitFor(() => !UserProfile.currentUser.isLoggedIn);
 			Assert.True(Player.RunUntilIdle());
 
