@@ -122,17 +122,21 @@ namespace Teldelix.Tests
 			Assert.True(Player.RunUntilIdle(), "Still busy; the screen:\n" + Run("tree"));
 		}
 
-		// Switches the new UI's section (0 home ... 10 admin) as its selector bar does
+		// The toggles of the new UI's selector bar, by section
+		private static readonly string[] s_Sections = { "Home", "Facilities", "Fleet", "Aircraft", "Obstacles", "Utilities", "Reports", "Forecaster", "UserGuide", "Options", "Admin" };
+
+		// Switches the new UI's section (0 home ... 10 admin): clicks its toggle in the selector bar
 		public static void OpenSection(int index)
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle " + index);
+			Run("click PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons/" + s_Sections[index]);
 			Idle();
 		}
 
-		// Opens or closes an older tab (MainMenu/...) as its button in the main menu does
+		// Opens or closes an older tab (MainMenu/...Tab): clicks its button in the main menu (MainMenu/TabButtons/...)
 		public static void ToggleOldTab(string tab)
 		{
-			Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + tab);
+			string name = Path.GetFileName(tab);
+			Run("click MainMenu/TabButtons/" + name.Substring(0, name.Length - "Tab".Length));
 			Idle();
 		}
 
