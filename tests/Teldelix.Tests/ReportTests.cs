@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Data.Json;
@@ -156,6 +157,45 @@ namespace Teldelix.Tests
 			UserProfile user = UserProfile.currentUser;
 			m_App.Post("deleteAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
 			Open(OldTab);
+		}
+
+		// J54: after a switch of the Regular/Scheduled tabs no report is chosen, and PDF and CSV take no click (the
+		// export threw); once one is chosen, the save dialog's path gets it, in both generations
+		[Fact]
+		public void J54_ExportWaitsForAChosenReportAndSavesItAsPdfAndCsvInBothGenerations()
+		{
+			m_App.AtMain();
+			string folder = Path.Combine(Path.GetTempPath(), "j54-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			TextReader stdin = Console.In;
+			try
+			{
+				foreach (string tab in new[] { NewTab, OldTab })
+				{
+					Open(tab);
+					string tabs = tab + (tab == NewTab ? "/RegularScheduled" : "/Tabs");
+					Run("set " + tabs + "/Scheduled true");
+					Run("set " + tabs + "/Regular true");
+					Idle();
+					Console.SetIn(new StringReader(Path.Combine(folder, "none.csv") + "\n"));
+					Assert.Empty(ErrorsDuring(() => Assert.Throws<ArgumentException>(() => Run("click " + tab + "/CSV"))));
+					Assert.Throws<ArgumentException>(() => Run("click " + tab + "/PDF"));
+
+					Run("click \"" + tab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)\"");
+					Idle();
+					string file = Path.Combine(folder, tab.Split('/')[0]);
+					Console.SetIn(new StringReader(file + ".pdf\n" + file + "\n"));
+					Run("click " + tab + "/PDF");
+					Run("click " + tab + "/CSV");
+					Assert.True(new FileInfo(file + ".pdf").Length > 0);
+					Assert.Equal("Inventory by Facility", File.ReadLines(file + ".csv").First());
+				}
+			}
+			finally
+			{
+				Console.SetIn(stdin);
+				Directory.Delete(folder, true);
+			}
 		}
 
 		[Fact]

@@ -32,6 +32,8 @@ namespace UserInterface.Tab
         [SerializeField] private ListBox        m_ListBoxReport             = null;
         [SerializeField] private TwoSegmentController _regularScheduled2Segment = null;
         [SerializeField] private InputField     m_InputFilter               = null;
+        [SerializeField] private Button         m_btnExportPDF              = null;
+        [SerializeField] private Button         m_btnExportCSV              = null;
 
         [Header("Color")]
         [SerializeField] private Color          m_ListBoxItemBackgroundColor            = new Color(0.972549019607843f, 0.8901960784313726f, 0.8980392156862745f);
@@ -108,6 +110,7 @@ namespace UserInterface.Tab
         private void ClearSelectedReport()
         {
             m_ReportType = -1;
+            m_btnExportPDF.interactable = m_btnExportCSV.interactable = false;
             m_InputFilter.text = "";
             m_ListBoxReport.Clear();
         }
@@ -148,6 +151,7 @@ namespace UserInterface.Tab
             ClearSelectedReport();
 
             m_ReportType = reportType;
+            m_btnExportPDF.interactable = m_btnExportCSV.interactable = true;
             m_InputFilter.gameObject.SetActive(reportType == (int)ReportType.LogReport || reportType == (int)ReportType.LogReportHistorical);
             m_InputFilter.placeholder.GetComponent<Text>().text = (reportType == (int)ReportType.LogReportHistorical ? "2020-12-31" : "Tail");
 

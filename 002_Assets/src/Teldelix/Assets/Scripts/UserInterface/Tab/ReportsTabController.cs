@@ -35,6 +35,7 @@ namespace UserInterface.Tab
 		[SerializeField] private Toggle m_RegularTab = null;
 		[SerializeField] private Toggle m_ScheduledTab = null;
 		[SerializeField] private Button m_btnExportPDF = null;
+		[SerializeField] private Button m_btnExportCSV = null;
 		[SerializeField] private HelpButton m_btnHelp = null;
 		[SerializeField] private InputField m_InputFilter = null;
 
@@ -117,7 +118,7 @@ namespace UserInterface.Tab
 		private void ClearSelectedReport()
 		{
 			m_ReportType = -1;
-			m_btnExportPDF.interactable = false;
+			m_btnExportPDF.interactable = m_btnExportCSV.interactable = false;
 			m_InputFilter.gameObject.SetActive(false);
 			m_InputFilter.text = "";
 			m_ListBoxReport.Clear();
@@ -157,7 +158,7 @@ namespace UserInterface.Tab
 			ClearSelectedReport();
 
 			m_ReportType = reportType;
-			m_btnExportPDF.interactable = true;
+			m_btnExportPDF.interactable = m_btnExportCSV.interactable = true;
 			m_InputFilter.gameObject.SetActive(reportType == (int)ReportType.ActivityLog || reportType == (int)ReportType.AddFunds);
 			m_InputFilter.placeholder.GetComponent<Text>().text = (reportType == (int)ReportType.AddFunds) ? "2020-12-31" : "Tail";
 
