@@ -85,7 +85,7 @@ namespace Teldelix.Tests
 			Assert.True(Player.RunUntilIdle());
 			Assert.True(shown() < before);
 			Assert.Equal(shown().Day.ToString(), Text(Gantt + "/Days/3/Date"));
-			Run("call " + Gantt + " ForecasterController.OnClickToday");
+			Run("click " + Gantt + "/Today");
 		}
 
 		[Fact]
@@ -143,7 +143,7 @@ namespace Teldelix.Tests
 
 			OpenOnFirstFacility();
 			OpenMenuOn(Renderer + "/Facility Container/" + name + " Child", "FacilityView");
-			Run("call " + Menu + " ForecasterFacilityActionsMenu.OnClick_OpenFacility");
+			Run("click " + Menu + "/OpenFacility");
 			Assert.True(Player.RunUntilIdle());
 			Assert.Equal(id, ((UserFacility)list.selectedItem.userData).id);
 			Assert.Equal(name, list.selectedItem._textLabel.text);
