@@ -30,10 +30,9 @@ namespace Teldelix.Tests
 		private static void Open(string tab)
 		{
 			if (tab == NewTab)
-				Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 6");
+				OpenSection(6);
 			else
-				Run("call MainMenu Scenes.MainMenuController.OnClick_Tab " + OldTab);
-			Assert.True(Player.RunUntilIdle());
+				ToggleOldTab(OldTab);
 		}
 
 		private static ListBoxItem[] Items(string list)
@@ -196,6 +195,22 @@ namespace Teldelix.Tests
 				Console.SetIn(stdin);
 				Directory.Delete(folder, true);
 			}
+		}
+
+		// The section opens on its report types: left on Scheduled, it comes back on Regular, and a report type
+		// picked there shows its report (it was read as a scheduled report and threw)
+		[Fact]
+		public void J53_TheReportsSectionLeftOnScheduledOpensAgainOnItsReportTypes()
+		{
+			m_App.AtMain();
+			Open(NewTab);
+			Run("click " + NewTab + "/RegularScheduled/Scheduled");
+			OpenSection(0);
+			Open(NewTab);
+			Assert.True(Commands.Find(NewTab + "/RegularScheduled/Regular").GetComponent<Toggle>().isOn);
+			Assert.Empty(ErrorsDuring(() => Run("click \"" + NewTab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)\"")));
+			Idle();
+			Assert.True(Commands.Find(NewTab + "/PDF").GetComponent<Button>().interactable);
 		}
 
 		[Fact]

@@ -72,6 +72,7 @@ namespace UserInterface.Tab
         {
             m_ListBoxReportTypes.Clear();
             ClearSelectedReport();
+            _regularScheduled2Segment.SetToggleWithoutNotify(0);
             PopulateReportsList();
         }
 
