@@ -132,13 +132,20 @@ namespace UnityStandIn
             return words;
         }
 
-        /// <summary>The object at a path of names from a root; an active one where names repeat.</summary>
+        /// <summary>The object at a path of names from a root; an active one where names repeat, and for
+        /// "Name#n" the n-th active child of that name (a list's second row: ".../ListBoxItem(Clone)#2").</summary>
         public static GameObject Find(string path)
         {
             string[] names = path.Trim('/').Split('/');
             IEnumerable<Transform> found = World.s_Roots.Where(t => t.name == names[0]);
             foreach (string name in names.Skip(1))
-                found = found.SelectMany(t => t.m_Children.Where(c => c.name == name)).ToList();
+            {
+                int hash = name.LastIndexOf('#');
+                if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
+                    found = found.SelectMany(t => t.m_Children.Where(c => c.name == name.Substring(0, hash) && c.gameObject.activeInHierarchy).Skip(n - 1).Take(1)).ToList();
+                else
+                    found = found.SelectMany(t => t.m_Children.Where(c => c.name == name)).ToList();
+            }
             Transform match = found.FirstOrDefault(t => t.gameObject.activeInHierarchy) ?? found.FirstOrDefault();
             if (match == null)
                 throw new ArgumentException("no object at " + path);
