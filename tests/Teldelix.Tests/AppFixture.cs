@@ -132,11 +132,10 @@ namespace Teldelix.Tests
 			Idle();
 		}
 
-		// Opens or closes an older tab (MainMenu/...Tab): clicks its button in the main menu (MainMenu/TabButtons/...)
+		// Opens or closes an older tab (MainMenu/...Tab): clicks its button (MainMenu/...Tab/TabButton)
 		public static void ToggleOldTab(string tab)
 		{
-			string name = Path.GetFileName(tab);
-			Run("click MainMenu/TabButtons/" + name.Substring(0, name.Length - "Tab".Length));
+			Run("click MainMenu/" + Path.GetFileName(tab) + "/TabButton");
 			Idle();
 		}
 

@@ -58,7 +58,7 @@ namespace Teldelix.Tests
 		// Section 9, then the panel of the menu toggle (Labels, GridsUnits, System)
 		private static void OpenPanel(string panel)
 		{
-			Run("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 9");
+			OpenSection(9);
 			Run("set " + Options + "/Menu/" + panel + " true");
 			Assert.True(Player.RunUntilIdle());
 			Assert.True(Commands.Find(Options + "/" + panel).activeInHierarchy);

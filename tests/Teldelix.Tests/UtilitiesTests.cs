@@ -49,7 +49,7 @@ namespace Teldelix.Tests
 		private static UserFacility CreateInOld(string nameB)
 		{
 			Do("call " + Old + " UtilitiesTabController.OnClick_Create", "call " + Old + " UtilitiesTabController.OnClick_FacilityShape 0",
-				"set " + Old + "/FacilityTab/NameA Bay", "set " + Old + "/FacilityTab/NameB " + nameB, "call " + Old + " UtilitiesTabController.OnClick_Save");
+				"set " + Old + "/FacilityTab/NameA Bay", "set " + Old + "/FacilityTab/NameB " + nameB, "click " + Old + "/FacilityTab/Save");
 			return (UserFacility)List(Old).selectedItem.userData;
 		}
 
@@ -83,7 +83,7 @@ namespace Teldelix.Tests
 		public void J33_TheNewSectionCreatesAHangarWithAMainAndAnExtraDoorAndRefusesItsNameTwice()
 		{
 			m_App.AtMain();
-			Do("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 5");
+			OpenSection(5);
 			string[] create = { "call " + New + " UtilitiesTabController.OnClick_Create", "call " + New + " UtilitiesTabController.OnClick_FacilityShape 0",
 				"set " + New + "/FacilityTab/Dimensions/0/Input 100", "set " + New + "/FacilityTab/Dimensions/1/Input 140",
 				"set " + Panel + "/NameA Bay", "set " + Panel + "/NameB J33" };
@@ -99,6 +99,10 @@ namespace Teldelix.Tests
 			Assert.Equal("stx: Facility name already exists.", Message(Shown<InfoDialog>()));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
 			DeleteInApp(New, id);
+
+			// Leaving the section (its toggle turned off by the group) leaves the UI usable
+			OpenSection(0);
+			Assert.True(Commands.Find("PanelLeftAndCentralPanels").GetComponent<UnityEngine.CanvasGroup>().interactable);
 		}
 
 		// The details panel alone holds names, rate and doors: a wall typed after them keeps them
@@ -106,7 +110,7 @@ namespace Teldelix.Tests
 		public void J34_TheNewSectionKeepsThePanelsNameRateAndDoorWhenAWallChangesAfterThem()
 		{
 			m_App.AtMain();
-			Do("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 5");
+			OpenSection(5);
 			Do("click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Create", "click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Shapes/A",
 				"set " + Panel + "/NameA Bay", "set " + Panel + "/NameB Order33", "set " + Panel + "/Rate 2.5",
 				"set " + Panel + "/Doors/Main/Offset 10", "set " + Panel + "/Doors/Main/Width 60",
@@ -129,7 +133,7 @@ namespace Teldelix.Tests
 			Do("call " + Old + " UtilitiesTabController.OnClick_Edit", "set " + Old + "/FacilityTab/Dimensions/1/Input 180", "set " + Old + "/FacilityTab/SafetyZone 4",
 				"call " + Old + "/FacilityTab/Doors/0/Walls ListBox.set_selectedIndex 2", "set " + Old + "/FacilityTab/Doors/0/Width 70",
 				"call " + Old + "/FacilityTab/Doors/1/Walls ListBox.set_selectedIndex 3", "set " + Old + "/FacilityTab/Doors/1/Width 12",
-				"call " + Old + " UtilitiesTabController.OnClick_Save");
+				"click " + Old + "/FacilityTab/Save");
 
 			// Shape A's depth stays 150; the first door becomes the main one
 			JsonObject held = Held(id);
@@ -142,7 +146,7 @@ namespace Teldelix.Tests
 		public void J35_TheNewSectionCopiesAFacilityWithItsObstaclesUpToTheLimit()
 		{
 			m_App.AtMain();
-			Do("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 5");
+			OpenSection(5);
 			UserProfile user = UserProfile.currentUser;
 			int source = user.userFacilities.FindIndex(f => user.GetObstaclesInFacility(DateTime.Now, f.id).Length > 0);
 			uint sourceID = user.userFacilities[source].id;
@@ -160,7 +164,7 @@ namespace Teldelix.Tests
 			Assert.Equal("stx: Exceeded maximum number of facilities.", Message(Shown<InfoDialog>()));
 			Run("call InfoDialog(Clone) InfoDialog.OnClick_Button");
 			m_App.Post("deleteFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = user.userFacilities.Select(f => f.id).Except(before) });
-			Do("call PanelLeftAndCentralPanels/PanelExpandedTabSelectorIcons SelectorTabsController.OnClickToggle 5");
+			OpenSection(5);
 		}
 
 		[Fact]

@@ -117,6 +117,7 @@ public class SelectorTabsController : MonoBehaviour
     }
     
     public void OnClickToggle(int toggleIndex) {
+        if (!_toggles[toggleIndex].isOn) return; // the group turning the previous section's toggle off: only the new one displays
         _toggleState.PreviousToggle = _toggleState.CurrentToggle;
         _toggleState.CurrentToggle = toggleIndex;   
         DisplayPanels(toggleIndex);

@@ -36,6 +36,7 @@ namespace UserInterface.Facility
 
         public void ShowEntityLabels()
         {
+            if (m_AircraftLabelContainer == null) return; // Awake hasn't run: the labels follow the prefs when the screen opens
             m_AircraftLabelContainer.gameObject.SetActive(true);
             m_ObstacleLabelContainer.gameObject.SetActive(UserProfile.currentUser.userPrefs.displayObstacleLabels);
             m_FacilityLabelContainer.gameObject.SetActive(true);
@@ -43,6 +44,7 @@ namespace UserInterface.Facility
 
         public void HideEntityLabels()
         {
+            if (m_AircraftLabelContainer == null) return;
             m_AircraftLabelContainer.gameObject.SetActive(false);
             m_ObstacleLabelContainer.gameObject.SetActive(false);
             m_FacilityLabelContainer.gameObject.SetActive(false);
