@@ -53,7 +53,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Ends the player unless a wantsToQuit handler says no.</summary>
+        /// <summary>Ends the player unless a wantsToQuit handler says no; PlayerPrefs are written then (and
+        /// again at the end of that frame, should it run).</summary>
         public static void Quit()
         {
             if (wantsToQuit != null)
@@ -61,6 +62,7 @@ namespace UnityEngine
                     if (!handler())
                         return;
             s_QuitRequested = true;
+            PlayerPrefs.Save();
         }
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)

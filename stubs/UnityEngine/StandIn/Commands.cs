@@ -2,12 +2,14 @@
 // at a terminal (Run) or a test (Execute). Paths are "/"-separated object names from a root.
 //   tree [path]                          the active hierarchy, components and widget state
 //   set <path> <value>                   types into an input field (then ends the edit), sets a
-//                                        toggle, picks a dropdown option (index or text) or a slider value
+//                                        toggle, picks a dropdown option (index or text), a slider value
+//                                        or a colour picker's colour (#RRGGBB)
 //   click <path>                         clicks the button or toggle at path (the left button goes up
 //                                        in the next frame, as after a slider's set)
 //   rclick <path>                        right-clicks the object: the button goes down for a frame,
 //                                        then up with the click
 //   drag <path> <dx> <dy> [Key+Key]      drags the object by an offset over a few frames, keys held
+//                                        (the mouse too: it goes down there, moves, goes up and stays)
 //   drag <path> <target path> [Key+Key]  drags it onto the target, which gets the drop
 //   key <Key>[+<Key>...]                 presses the keys together for a frame (e.g. LeftShift+Tab)
 //   call <path> <Component>.<Method> [args]   calls a handler as the Inspector event would; an arg is
@@ -227,6 +229,8 @@ namespace UnityStandIn
         /// (then leaves the field), clicks the toggle if it must change, picks the option or the value.</summary>
         static string Set(GameObject go, string value)
         {
+            if (go.GetComponent<ISettable>() is ISettable other && go.activeInHierarchy)
+                return other.Set(value);
             Selectable widget = go.GetComponents<Selectable>().FirstOrDefault(s => s is InputField || s is TMP_InputField || s is Toggle || s is TMP_Dropdown || s is Slider || s is Scrollbar);
             if (widget == null)
                 throw new ArgumentException(go.name + " has no input field, toggle, dropdown or slider");
@@ -335,7 +339,8 @@ namespace UnityStandIn
         }
 
         /// <summary>Drags with the left button over a few frames, keys held: pointer down, begin drag, a drag
-        /// each frame, then pointer up, the drop on the target (if any) and end drag.</summary>
+        /// each frame, then pointer up, the drop on the target (if any) and end drag. The mouse moves with it
+        /// and stays where it ends, also over an object that no drag handler takes (code that reads Input).</summary>
         static string Drag(GameObject go, List<string> args)
         {
             CheckPointerTarget(go);
@@ -356,8 +361,6 @@ namespace UnityStandIn
             }
             KeyCode[] keys = args.Count > keysAt ? Keys(args[keysAt]) : new KeyCode[0];
             GameObject dragged = Handler<IDragHandler>(go) ?? Handler<IBeginDragHandler>(go);
-            if (dragged == null)
-                throw new ArgumentException(go.name + " can't be dragged");
             PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = start, pointerDrag = dragged };
             GameObject pressed = Handler<IPointerDownHandler>(go);
 
@@ -477,5 +480,12 @@ namespace UnityStandIn
                 return "";
             return Player.hasQuit ? "the application has quit" : "still busy after " + k_WaitCap + " s";
         }
+    }
+
+    /// <summary>A third-party stand-in's widget that `set` drives as its user would (the colour picker);
+    /// returns the state it now shows, throws ArgumentException on a value it can't take.</summary>
+    public interface ISettable
+    {
+        string Set(string value);
     }
 }
