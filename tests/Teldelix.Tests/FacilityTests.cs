@@ -137,7 +137,9 @@ namespace Teldelix.Tests
 			TimelineController timeline = Commands.Find(OldTab + "/Timeline").GetComponent<TimelineController>();
 			Assert.True(timeline.gameObject.activeInHierarchy);
 			Assert.Equal(DateTime.Now.Date.AddHours(DateTime.Now.Hour), timeline.selectedDate);
-			Assert.Contains("N350KA", Run("tree \"" + OldEntities + "\""));	// seed: leaves today
+			string now = Run("tree \"" + OldEntities + "\"");
+			Assert.Contains("N172SK", now);
+			Assert.Equal(DateTime.Now.Hour < 16, now.Contains("N350KA"));	// seed: leaves today at 16:00
 
 			Run("click " + OldTab + "/Timeline/Years/1");
 			Assert.True(Player.RunUntilIdle());
