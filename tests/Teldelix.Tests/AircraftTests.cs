@@ -179,6 +179,24 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J40_TheAircraftScreenAddsANewAircraftIntoAFacilityNowWhenItsTimeIsNotHHmm()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			Run("set " + Details + "/_tail N40TM");
+			Run("set " + Details + "/_dateIn " + DateTime.Today.AddDays(9).ToString("MM-dd-yyyy"));
+			Run("set " + Details + "/_timeIn 930");
+			Run("click " + Screen + "/AddToFacility");
+			Idle();
+			PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA);
+
+			Assert.Contains("Current Facility: " + UserProfile.currentUser.userFacilities[0].nameA, Run("tree " + Screen + "/Location"));
+			Assert.Contains(Day(0) + " ", Assert.Single(Stays(ServerAircraft("N40TM"))));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J42_TheFleetShowsTheCurrentFacilityOfAnAircraftWithAnEarlierStay()
 		{
 			m_App.AtMain();
@@ -200,6 +218,19 @@ namespace Teldelix.Tests
 			OpenFleetAircraft("N42RE");
 
 			Assert.Equal("Current Facility:  " + facilities[2].nameA + " " + facilities[2].nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J42_TheFleetShowsTheFacilityOfAStayUntilItsCheckOutTime()
+		{
+			m_App.AtMain();
+			UserFacility facility = UserProfile.currentUser.userFacilities[0];
+			AddAircraftAndRestart("N42CO", new { snapshotDate = Day(0), attime = "00:00:00", actionType = 1, facilityID = facility.id,
+				position = new { x = 0, y = 0, z = 0 }, rotation = 0, timeIn = "00:00:00", timeOut = "23:59:00" });
+			OpenFleetAircraft("N42CO");
+
+			Assert.Equal("Current Facility:  " + facility.nameA + " " + facility.nameB, Text(Fleet + "/_aircraftCurrentHangarText"));
 			OpenSection(0);
 		}
 
@@ -309,6 +340,17 @@ namespace Teldelix.Tests
 			JsonNode stay = Assert.Single(ServerAircraft("N44MV")["snapshots"].AsArray());
 			Assert.Equal(facilities[2].id, (uint)stay["facilityID"]);
 			Assert.Equal(Day(5), (string)stay["snapshotDate"]);
+
+			// A time in another form than HHmm moves it now
+			Run("set " + FleetDetails + "/_dateIn " + DateTime.Today.AddDays(5).ToString("MM-dd-yy"));
+			Run("set " + FleetDetails + "/_timeIn 930");
+			Run("click " + Fleet + "/Move");
+			Idle();
+			Run("call " + Fleet + "/ChangeHangar/Facilities ListBox.set_selectedIndex 2");
+			Idle();
+			stay = Assert.Single(ServerAircraft("N44MV")["snapshots"].AsArray());
+			Assert.Equal(facilities[1].id, (uint)stay["facilityID"]);
+			Assert.Equal(Day(0), (string)stay["snapshotDate"]);
 			OpenSection(0);
 		}
 	}

@@ -123,5 +123,21 @@ namespace Teldelix.Tests
 			Assert.Equal(flagged.Select(f => $"{f.full,3:F0}% capacity  {f.name}"), alerts.Select(item => item._textLabel.text));
 			Assert.Equal(flagged.Select(f => f.full < 50 ? Color.green : new Color(1, 0.4117647f, 0)), alerts.Select(item => item._textLabel.color));
 		}
+
+		[Fact]
+		public void J10_ADepartureTodayShowsAfterAnArrivalTodayIntoNoFacility()
+		{
+			m_App.AtMain();
+			uint id = ForecasterTests.AddAircraft(m_App, "N10NF", ForecasterTests.Snapshot(0, "08:00:00", 1, 0), ForecasterTests.Snapshot(0, "15:00:00", 2, 0));
+			m_App.Restart();
+			m_App.AtMain();
+			OpenSection(0);
+
+			Assert.Contains(Labels(Home + "/OperationalActivity/Alerts"), alert => alert.StartsWith("N10NF    Departs 15:00:00"));
+			Assert.Contains("N10NF", Labels(Home + "/OperationalActivity/Movements"));
+			UserProfile user = UserProfile.currentUser;
+			m_App.Post("deleteAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			m_App.Restart();
+		}
 	}
 }

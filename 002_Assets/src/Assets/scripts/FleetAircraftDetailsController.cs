@@ -172,7 +172,7 @@ public class FleetAircraftDetailsController : MonoBehaviour
             if( inSnapshot.TimeIn != null )
             {
                 _inputInDate.text = inSnapshot.TimeIn.Value.ToString( "MM-dd-yyyy" );
-                _inputInTime.text = inSnapshot.TimeIn.Value.ToString( "HH:mm:ss" );
+                _inputInTime.text = inSnapshot.TimeIn.Value.ToString( "HHmm" );
             }
         }
 
@@ -186,10 +186,11 @@ public class FleetAircraftDetailsController : MonoBehaviour
             if( outSnapshop.TimeOut != null )
             {
                 _inputOutDate.text = outSnapshop.TimeOut.Value.ToString( "MM-dd-yyyy" );
-                _inputOutTime.text = outSnapshop.TimeOut.Value.ToString( "HH:mm:ss" );
+                _inputOutTime.text = outSnapshop.TimeOut.Value.ToString( "HHmm" );
             }
         }
         _generalNotes.text = currentAircraft.generalNotes;
+        _baseRate.text = currentAircraft.rate.ToString();
 
     }
 

@@ -235,7 +235,7 @@ public class FleetChangeHangar : MonoBehaviour
 
         DateTime? inDateTime = _fleetController.CurrentAircraft.CreateDateTime( _dateInText.text, _timeInText.text );
 
-        return (DateTime)inDateTime;
+        return inDateTime ?? DateTime.Now;
     }
 
     private DateTime SetTimeOutForFacilityMove()

@@ -221,7 +221,7 @@ namespace Order66
 			{
 				if(snapshot.TimeOut.HasValue)
 				{
-					if (snapshot.date < DateTime.Now)
+					if (snapshot.TimeOut.Value < DateTime.Now)
 					{
 						_aircraftCurrentHangarText.text = string.Empty;
 					}

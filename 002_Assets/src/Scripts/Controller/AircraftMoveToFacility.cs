@@ -135,7 +135,7 @@ public class AircraftMoveToFacility : MonoBehaviour
             }
         }
 
-        DateTime? snapStart = _aircraftController.CurrentAircraft.CreateDateTime(_dateInText.text, _timeInText.text);
+        DateTime? snapStart = _aircraftController.CurrentAircraft.CreateDateTime(_dateInText.text, _timeInText.text) ?? DateTime.Now;
 
         //1. Fetch the current snapshot and its facility in order to delete it:
         if(_aircraftController.CurrentAircraft.GetFacilityID(DateTime.Now) != 0)

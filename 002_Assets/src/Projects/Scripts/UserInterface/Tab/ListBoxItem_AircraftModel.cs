@@ -85,6 +85,7 @@ namespace UserInterface.Tab
 					request.ShowError();
 					break;
 			}
+			Refresh();
 		}
 
 		IEnumerator OnDeleteFavoriteResponse(TeldelixWebRequest<JsonResponse> request)
@@ -105,6 +106,7 @@ namespace UserInterface.Tab
 			}
 			else
 				request.ShowError();
+			Refresh();
 		}
 	}
 }

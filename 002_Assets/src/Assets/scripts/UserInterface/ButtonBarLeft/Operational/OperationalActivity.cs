@@ -76,12 +76,10 @@ public class OperationalActivity : MonoBehaviour
                     var currentArrivalFacility = UserProfile.currentUser.userFacilities.Find(x =>
                         x.id == currentArrivalFacilityId);
 
-                    if (currentArrivalFacilityId == 0)
-                        continue;
-
-                    _arrivalAlerts.Add(new ArrivalDepartureAlert(currentAircraft.aircraftModel.make.makeName,
-                        currentAircraft.aircraftModel.modelName, arrival.attime, currentAircraft.tail,
-                        currentArrivalFacility.nameA));
+                    if (currentArrivalFacilityId != 0)
+                        _arrivalAlerts.Add(new ArrivalDepartureAlert(currentAircraft.aircraftModel.make.makeName,
+                            currentAircraft.aircraftModel.modelName, arrival.attime, currentAircraft.tail,
+                            currentArrivalFacility.nameA));
                 }
             }
 

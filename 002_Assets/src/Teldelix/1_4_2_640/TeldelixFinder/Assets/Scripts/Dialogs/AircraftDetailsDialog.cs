@@ -152,6 +152,11 @@ namespace UserInterface.Dialogs
                 actualRevenue = m_UserAircraft.GetRevenue();
             }
 
+            // Set the rate that gives the actual revenue
+            UserAircraft tempAircraft = new UserAircraft(m_UserAircraft);
+            tempAircraft.rate = 1;
+            m_InputAircraftRate.text = (actualRevenue / tempAircraft.GetRevenue()).ToString("N2");
+
             // Recalculate rate based on changed info
             Refresh();
 

@@ -103,7 +103,7 @@ namespace UserInterface.Tab {
 
         string _label = userAircraft.aircraftModel.make.makeName + " " + userAircraft.aircraftModel.modelName + "\n ICAO: " + userAircraft.aircraftModel.ICAO;
         ListBoxItem _item = ListBoxItem.Create ( m_PrefabListBoxTextItem, userAircraft.tail, _label );
-        _item.SetColor ( m_ItemColorAircraftText, i % 2 == 0 ? m_ItemColorAircraftBackground : Color.white );
+        _item.SetColor ( m_ItemColorAircraftText, m_ListBoxAircraft.count % 2 == 0 ? m_ItemColorAircraftBackground : Color.white );
         _item.userData = userAircraft;
 
         m_ListBoxAircraft.AddItem ( _item );
@@ -396,6 +396,7 @@ namespace UserInterface.Tab {
       m_InputTail.text = "";
       m_InputRate.text = "";
       m_InputFacility.text = "";
+      m_ListBoxFacilities.gameObject.SetActive ( false );
 
       m_AircraftPreview.enabled = false;
 
