@@ -5,7 +5,7 @@ public class ButtonColorChanger : MonoBehaviour
 {
 
     [SerializeField]
-    private Color _pressedColor = new Color(63, 71, 90);
+    private Color _pressedColor = new Color(63 / 255f, 71 / 255f, 90 / 255f);
     private Image _backgroundColor;
     private bool _mouseIsOverButton;
     // Start is called before the first frame update

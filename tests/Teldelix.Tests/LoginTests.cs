@@ -50,6 +50,9 @@ namespace Teldelix.Tests
 			m_App.Restart();
 			Assert.Contains("text=\"admin\"", Run("tree Login/UserName"));
 			Assert.Contains("isOn=true", Run("tree Login/RememberMe"));
+			// Not the password: the device keeps none
+			Assert.Contains("text=\"\"", Run("tree Login/Password"));
+			Assert.False(PlayerPrefs.HasKey("Password"));
 		}
 
 		[Fact]
@@ -154,6 +157,18 @@ namespace Teldelix.Tests
 
 			Assert.False(UserProfile.currentUser.isLoggedIn);
 			Assert.False(m_App.HasSession(userID, token));
+		}
+
+		[Fact]
+		public void J6_TheSupervisorLogsOutBackToLogin()
+		{
+			m_App.AtMain("supervisor", "supervisor123");
+
+			Run("click PanelLeftAndCentralPanels/Profile/Logout");
+			WaitFor(() => Shown<LoginController>());
+			Assert.True(Player.RunUntilIdle());
+			Assert.False(Player.hasQuit);
+			Assert.NotNull(Shown<LoginController>());
 		}
 
 		[Fact]

@@ -54,6 +54,36 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J8_AResizeOfTheMenuElsewhereLetsTheForecasterOpenAfresh()
+		{
+			const string Forecaster = "PanelLeftAndCentralPanels/Forecaster";
+			m_App.AtMain();
+			OpenSection(7);
+			Run("click \"" + Forecaster + "/Facilities/m_Container/ListBoxItem(Clone)\"");
+			Idle();
+			OpenSection(0);
+			Run("click " + Selector + "/ShrinkMenu");
+			Run("click PanelLeftAndCentralPanels/PanelTabSelectorIconsOnly/ExpandMenu");
+			OpenSection(7);
+
+			// As on any visit: no facility picked, none drawn
+			Assert.DoesNotContain("isOn=true", Run("tree " + Forecaster + "/Facilities"));
+			Assert.Empty(Run("tree \"" + Forecaster + "/Screen/FacilityRenderer/Consolidated Entity Container\"").Trim().Split('\n').Skip(1));
+			OpenSection(0);
+		}
+
+		[Fact]
+		public void J8_AnOldTabsButtonGetsItsTooltipBackWhenTheTabCloses()
+		{
+			m_App.AtMain();
+			var tooltip = Commands.Find("MainMenu/HelpTab/TabButton").GetComponent<UserInterface.Help.TooltipButton>();
+			ToggleOldTab("HelpTab");
+			Assert.Equal("Close Tab", tooltip.TooltipText);
+			ToggleOldTab("HelpTab");
+			Assert.Equal("Help", tooltip.TooltipText);
+		}
+
+		[Fact]
 		public void J71_SectionEightShowsTheUserGuide()
 		{
 			m_App.AtMain();

@@ -221,9 +221,9 @@ namespace Lorderen.DateTimePicker
 				case DateTimeAttribute.Hour:
 					return moreCharacters > 24;
 				case DateTimeAttribute.Minute:
-					return moreCharacters > 60;
+					return moreCharacters > 59;
 				case DateTimeAttribute.Second:
-					return moreCharacters > 60;
+					return moreCharacters > 59;
 			}
 
 			return false;

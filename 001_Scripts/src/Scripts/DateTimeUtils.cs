@@ -67,7 +67,7 @@ namespace Lorderen.DateTimePicker
 					return new DateTime(currentDate.Year, newComponentValue, day, currentDate.Hour, currentDate.Minute, currentDate.Second);
 				}
 				case DateTimeLevel.Day:
-					return new DateTime(currentDate.Year, currentDate.Month, newComponentValue, currentDate.Hour, currentDate.Minute, currentDate.Second);
+					return new DateTime(currentDate.Year, currentDate.Month, GetValidDay(currentDate.Year, currentDate.Month, newComponentValue), currentDate.Hour, currentDate.Minute, currentDate.Second);
 				case DateTimeLevel.Hour:
 					return new DateTime(currentDate.Year, currentDate.Month, currentDate.Day, newComponentValue, currentDate.Minute, currentDate.Second);
 				case DateTimeLevel.Minute:

@@ -136,7 +136,7 @@ namespace Lorderen.DateTimePicker
 
 
         private void OnSelectedDateTimeChanged(DateTime pickerSelectedDate) {
-            Selected = IsSelectedDate(pickerSelectedDate.Date);
+            Selected = IsSelectedDate(pickerSelectedDate);
         }
 
         protected virtual bool IsSelectedDate(DateTime cmpValue) {

@@ -18,6 +18,7 @@ namespace UnityEngine
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
+        RightShift = 303,
         LeftShift = 304,
         RightControl = 305,
         LeftControl = 306,

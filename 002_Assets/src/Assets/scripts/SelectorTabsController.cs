@@ -453,6 +453,7 @@ public class SelectorTabsController : MonoBehaviour
         }
 
         DisplayPanels(_toggleState.CurrentToggle);
+        _toggleState.MenuResize = false;
     }
 
     public void SetFacilityRightPanelControls() {

@@ -79,7 +79,7 @@ namespace Scenes
 			if (m_ToggleRememberMe.isOn)
 			{
 				PlayerPrefs.SetString("UserName", m_InputUserName.text);
-				PlayerPrefs.SetString("Password", m_InputPassword.text);
+				PlayerPrefs.DeleteKey("Password");
 			}
 			else
 			{

@@ -17,6 +17,7 @@ public class Logout : MonoBehaviour
         {
             UserProfile.currentUser.supervisorHasQuit = true;
             SceneManager.LoadScene("Login");
+            return;
         }  
 
         UserProfile.DeleteSavedLoginCredentials();

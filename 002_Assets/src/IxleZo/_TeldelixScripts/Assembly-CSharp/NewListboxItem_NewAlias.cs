@@ -49,6 +49,8 @@ public class NewListboxItem_NewAlias : MonoBehaviour
 
         this._onCancelCB = onRemoveCB;
         this._onSaveCB = onSaveCB;
+        this.aliasID = aliasID;
+        this.aliasName = aliasName;
     }
     
     /// <summary>

@@ -127,7 +127,7 @@ public class EmailFormController : MonoBehaviour
 
         statusText.text = message;
 
-        if (message.Contains("failed"))
+        if (message.Contains("failed") || message.Contains("error") || message.StartsWith("Please"))
         {
             statusText.color = Color.red;
         }

@@ -16,7 +16,7 @@ namespace UserInterface.Help
 			if (fields.Length == 0)
 				return;
 
-			var step = Input.GetKey(KeyCode.LeftShift) ? -1 : 1;
+			var step = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -1 : 1;
 			var current = System.Array.FindIndex(fields, f => f.gameObject == EventSystem.current.currentSelectedGameObject);
 			var next = current >= 0 ? current : (step > 0 ? fields.Length - 1 : 0);
 			for (var i = 0; i < fields.Length; i++)

@@ -38,6 +38,7 @@ namespace UserInterface.Tab
             this.AliasIdText.text = aliasID.ToString();
             this._aliasNameText.text = aliasName;
             this.aliasID = aliasID;
+            this.aliasName = aliasName;
             m_OnRemoveCB = onRemoveCB;
         }
 

@@ -8,7 +8,7 @@ public class TabToNextInput : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Tab) && nextField != null)
+        if (Input.GetKeyDown(KeyCode.Tab) && nextField != null && EventSystem.current.currentSelectedGameObject == gameObject)
         {
             EventSystem.current.SetSelectedGameObject(nextField.gameObject); 
             nextField.OnPointerClick(new PointerEventData(EventSystem.current));  

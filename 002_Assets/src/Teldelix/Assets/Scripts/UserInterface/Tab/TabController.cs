@@ -51,6 +51,7 @@ namespace UserInterface.Tab
 			m_RectTransform.anchoredPosition = m_PositionClosed;
 			m_LerpTimer = m_LerpDuration;
 			m_tabButtonColor = GetComponentInChildren<Image>().color;
+			m_OriginalTooltipText = m_TabTooltipButton.TooltipText;
 		}
 
 		protected virtual void Update()
