@@ -179,6 +179,27 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J40_AnAircraftAddedToTheFleetFirstKeepsTheOutDateOfItsStay()
+		{
+			m_App.AtMain();
+			OpenSection(3);
+			PickFirstModel(Screen + "/AircraftTypes");
+			Run("set " + Details + "/_tail N40FF");
+			Run("click " + Details + "/AddToFleet");
+			Idle();
+			DateTime dateIn = DateTime.Today.AddMonths(2), dateOut = dateIn.AddDays(4);
+			Run("set " + Details + "/_dateIn " + dateIn.ToString("MM-dd-yyyy"));
+			Run("set " + Details + "/_timeIn 0900");
+			Run("set " + Details + "/_dateOut " + dateOut.ToString("MM-dd-yyyy"));
+			Run("set " + Details + "/_timeOut 1200");
+			Run("click " + Screen + "/AddToFacility");
+			Idle();
+			PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA);
+			Assert.Contains(dateOut.ToString("yyyy-MM-dd") + " 12:00:00 2 0", Stays(ServerAircraft("N40FF")));
+			OpenSection(0);
+		}
+
+		[Fact]
 		public void J42_TheFleetShowsTheCurrentFacilityOfAnAircraftWithAnEarlierStay()
 		{
 			m_App.AtMain();

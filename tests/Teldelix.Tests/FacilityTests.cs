@@ -245,6 +245,61 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J24_SavingTheDetailsKeepsTheBufferChargeAndTheStoragePreference()
+		{
+			m_App.AtMain();
+			var aircraft = new JsonObject { ["tail"] = "N24BUF", ["typeID"] = 1, ["chargeForBuffer"] = true, ["storagePref"] = 1,
+				["snapshots"] = new JsonArray(Snapshot(Hangar1, -1, 8, 1, new Vector2(30, 40))) };
+			uint id = (uint)Post("addAircraft.php", Request(new JsonObject { ["aircraft"] = new JsonArray(aircraft) }))["aircraft"][0]["id"];
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24BUF");
+			Assert.Contains("isOn=true", Run("tree " + New + "/AircraftDetails/_chargeForBuffer"));
+			Assert.Contains("isOn=true", Run("tree " + New + "/AircraftDetails/StoragePref/_hangar"));
+
+			Run("click " + New + "/AircraftDetails/Save");
+			Idle();
+			JsonObject saved = ServerAircraft(id);
+			Assert.True((bool)saved["chargeForBuffer"]);
+			Assert.Equal(1, (int)saved["storagePref"]);
+		}
+
+		[Fact]
+		public void J24_AWordInTheRateOrADurationFieldKeepsItsValueAndTheRestIsSaved()
+		{
+			m_App.AtMain();
+			uint id = AddAircraft("N24TXT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(-30, 40)));
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24TXT");
+			Run("set " + New + "/AircraftDetails/_rate abc");
+			Run("set " + New + "/AircraftDetails/_lastDuration two");
+			Run("set " + New + "/AircraftDetails/_generalNotes \"Rate to follow\"");
+			Assert.Empty(ErrorsDuring(() =>
+			{
+				Run("click " + New + "/AircraftDetails/Save");
+				Idle();
+			}));
+			JsonObject saved = ServerAircraft(id);
+			Assert.Equal("Rate to follow", (string)saved["generalNotes"]);
+			Assert.Equal(0, (int)saved["lastDuration"]);
+		}
+
+		[Fact]
+		public void J24_AnInDateInAnotherFormatIsRefusedAndTheStayKept()
+		{
+			m_App.AtMain();
+			uint id = AddAircraft("N24FMT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(30, -40)));
+			string[] stays = Keys(ServerAircraft(id));
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24FMT");
+			Run("set " + New + "/AircraftDetails/_dateIn " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+			Run("click " + New + "/AircraftDetails/Save");
+			Idle();
+			Assert.Equal("Dates and times must be in the format of MM-DD-YYYY and HHMM.", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
+			Assert.Equal(stays, Keys(ServerAircraft(id)));
+		}
+
+		[Fact]
 		public void J27_CollisionAvoidanceShowsTheOutlineAndTheContactPointsInBothGenerations()
 		{
 			m_App.AtMain();

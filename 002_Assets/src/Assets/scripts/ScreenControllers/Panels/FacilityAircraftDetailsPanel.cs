@@ -122,6 +122,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		//Dates and Times are below
 		_generalNotes.text = _currentAircraft.generalNotes;
 		_rate.text = _currentAircraft.rate.ToString("F2");
+		_chargeForBuffer.isOn = _currentAircraft.chargeForBuffer;
 		_fuel.isOn = _currentAircraft.cvFUEL;
 		_ground.isOn = _currentAircraft.cvGRND;
 		_cabin.isOn = _currentAircraft.cvCABN;
@@ -134,6 +135,9 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		_lastDuration.text = _currentAircraft.lastDuration.ToString();
 		_nextStay.text = _currentAircraft.nextStay;
 		_nextDuration.text = _currentAircraft.nextDuration.ToString();
+		_hangar.isOn = _currentAircraft.storagePref == 1;
+		_ramp.isOn = _currentAircraft.storagePref == 2;
+		_either.isOn = _currentAircraft.storagePref == 0;
 		_pilotCrew.text = _currentAircraft.pilotCrew;
 		_primaryPOC.text = _currentAircraft.primaryPOC;
 		_emailPOC.text = _currentAircraft.emailPOC;
@@ -374,9 +378,9 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		}
 
 		//AIRCRAFT ONLY
-		if (!string.IsNullOrEmpty(_rate.text))
+		if (!string.IsNullOrEmpty(_rate.text) && double.TryParse(_rate.text, out double rate))
 		{
-			_currentAircraft.rate = double.Parse(_rate.text);
+			_currentAircraft.rate = rate;
 		}
 		_currentAircraft.chargeForBuffer= (_chargeForBuffer.isOn) ? true : false;
 
@@ -394,18 +398,18 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		{
 			_currentAircraft.lastStay = _lastStay.text;
 		}
-		if (!string.IsNullOrEmpty(_lastDuration.text))
+		if (!string.IsNullOrEmpty(_lastDuration.text) && int.TryParse(_lastDuration.text, out int lastDuration))
 		{
-			_currentAircraft.lastDuration = int.Parse(_lastDuration.text);
+			_currentAircraft.lastDuration = lastDuration;
 		}
 
 		if (!string.IsNullOrEmpty(_nextStay.text))
 		{
 			_currentAircraft.nextStay = _nextStay.text;
 		}
-		if (!string.IsNullOrEmpty(_nextDuration.text))
+		if (!string.IsNullOrEmpty(_nextDuration.text) && int.TryParse(_nextDuration.text, out int nextDuration))
 		{
-			_currentAircraft.nextDuration = int.Parse(_nextDuration.text);
+			_currentAircraft.nextDuration = nextDuration;
 		}
 
 		//Storage Pref
@@ -468,6 +472,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		if (GetDateIn(_currentAircraft) == null)
 		{
 			AddOrUpdateAircraft(_currentAircraft);
+			_addingToFleet = false;
 			return;
 		}
 		else
@@ -475,7 +480,7 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 			DateTime? inDate = _currentAircraft.CreateDateTime(_dateIn.text, _timeIn.text);
 			DateTime? outDate = _currentAircraft.CreateDateTime(_dateOut.text, _timeOut.text);
 
-			if (inDate == null)
+			if (inDate == null && string.IsNullOrEmpty(_dateIn.text))
 			{
 				Debug.Log("inDate has no value");
 				inDate = DateTime.Now;
