@@ -370,6 +370,19 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J11_AFacilityOpenedOverDiscardedChangesShowsItsName()
+		{
+			m_App.AtMain("operator", "operator123");
+			OpenNewFacility(Hangar1);
+			Run("drag \"" + NewEntities + "/Tool cabinet\" 10 0");	// the operator may not write obstacles
+			Run("click " + New + "/FacilityList/Hangars/m_Container/ListBoxItem(Clone)#2");
+			Assert.EndsWith("Your changes to obstacles will be discarded.", Text("ConfirmDialog(Clone)/Message"));
+			Run("click ConfirmDialog(Clone)/Submit");
+			Idle();
+			Assert.Equal("Hangar 2", Text(New + "/NewFacilities/_facilityScreenName"));
+		}
+
+		[Fact]
 		public void J29_ABackgroundImageIsUploadedInBothGenerations()
 		{
 			m_App.AtMain();
@@ -401,6 +414,42 @@ namespace Teldelix.Tests
 			JsonArray backgrounds = ServerData()["facilityBackgroundMeta"].AsArray();
 			Assert.Contains(backgrounds, b => (uint)b["facilityID"] == Hangar2);
 			Assert.Contains(backgrounds, b => (uint)b["facilityID"] == UserProfile.currentUser.userFacilities[0].id);
+		}
+
+		[Fact]
+		public void J29_ABackgroundSaveThatTheServerRefusesLeavesTheStoredSettings()
+		{
+			m_App.AtMain();
+			string dialog = New + "/FacilityScreen/AddBackgroundDialog(Clone)/EditMode", image = Path.Combine(Path.GetTempPath(), "j29-refused.png");
+			File.WriteAllBytes(image, new Texture2D(8, 8).EncodeToPNG());
+			TextReader stdin = Console.In;
+			try
+			{
+				OpenNewFacility(RampEast);
+				Console.SetIn(new StringReader(image + "\n"));
+				Run("click " + New + "/TopPanel/Background");
+				Run("click " + dialog + "/Save");
+				Idle();
+			}
+			finally
+			{
+				Console.SetIn(stdin);
+			}
+			Post("setFacilityBackground.php", Request(new JsonObject { ["facilityID"] = RampEast, ["delete"] = true }));	// by another user
+
+			Run("click " + New + "/TopPanel/Background");
+			Run("set " + dialog + "/CropToInterior false");
+			Run("click " + dialog + "/Save");
+			Idle();
+			Assert.EndsWith("No background image has been uploaded for this facility.", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
+			Run("click " + dialog + "/Cancel");
+			Idle();
+			Run("click " + New + "/TopPanel/Background");
+			Assert.Contains("isOn=true", Run("tree " + dialog + "/CropToInterior"));
+			Run("click " + dialog + "/Delete");
+			Run("click ConfirmDialog(Clone)/Submit");
+			Idle();
 		}
 
 		[Fact]

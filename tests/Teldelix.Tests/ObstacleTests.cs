@@ -136,6 +136,8 @@ namespace Teldelix.Tests
 			Run("call " + OldTab + " UserInterface.Tab.ObstaclesTabController.OnClick_Save");
 			Idle();
 
+			Transform editor = Commands.Find(OldTab + "/VertexMaker").transform;
+			Vector2[] Handles() => Enumerable.Range(0, editor.childCount).Select(i => ((RectTransform)editor.GetChild(i)).anchoredPosition).ToArray();
 			var log = new List<string>();
 			Application.LogCallback logged = (condition, stackTrace, type) => log.Add(condition);
 			Application.logMessageReceived += logged;
@@ -145,7 +147,9 @@ namespace Teldelix.Tests
 				{
 					Run("key LeftShift+Tab");
 					Run("key V");
+					Vector2[] handles = Handles();
 					Run("key S");
+					Assert.Equal(handles, Handles());	// the handles stay put while the outline is saved
 					Idle();
 				}));
 			}

@@ -314,37 +314,37 @@ public class FacilityController : MonoBehaviour
             CurrentUserFacility = (UserFacility)item.userData;
             this.GetComponentInParent<CanvasGroup>().interactable = false;
             UserProfile.currentUser.GetUserFacility(CurrentUserFacility.id, this, OnGetFacilityComplete, OnGetFacilityComplete);
-        });
 
-        if (CurrentUserFacility.type == UserFacility.FacilityType.Hangar)
-        {
-            _listBoxRamps.GetComponent<ToggleGroup>().SetAllTogglesOff(false);
-        }
-        else
-        {
-           _listBoxFacilities.GetComponent<ToggleGroup>().SetAllTogglesOff(false);
-        }
+            if (CurrentUserFacility.type == UserFacility.FacilityType.Hangar)
+            {
+                _listBoxRamps.GetComponent<ToggleGroup>().SetAllTogglesOff(false);
+            }
+            else
+            {
+               _listBoxFacilities.GetComponent<ToggleGroup>().SetAllTogglesOff(false);
+            }
 
-        _aircraftActionsMenu.gameObject.SetActive(false);
-        _aircraftActionsMenu.GetComponent<AircraftActionsMenu>().ResetToggles();
-        _panelClosed.gameObject.SetActive(false);
-        _expandRightPanelButton.gameObject.SetActive(false);
-        _collapseRightPanelButton.gameObject.SetActive(true);
-        _toggleState.FacilityRightPanelExpanded = true;
-        _toggleState.rightPanelExpandedPriorToViewingDetails = true;
+            _aircraftActionsMenu.gameObject.SetActive(false);
+            _aircraftActionsMenu.GetComponent<AircraftActionsMenu>().ResetToggles();
+            _panelClosed.gameObject.SetActive(false);
+            _expandRightPanelButton.gameObject.SetActive(false);
+            _collapseRightPanelButton.gameObject.SetActive(true);
+            _toggleState.FacilityRightPanelExpanded = true;
+            _toggleState.rightPanelExpandedPriorToViewingDetails = true;
 
-        _toggleState.FacilityDetailsOpen = true;
-        _hangarDetailsPanel.gameObject.SetActive(true);
+            _toggleState.FacilityDetailsOpen = true;
+            _hangarDetailsPanel.gameObject.SetActive(true);
         
 
-        _aircraftDetailsMenu.gameObject.SetActive(false);
-        _aircraftActionsMenu.gameObject.SetActive(false);
+            _aircraftDetailsMenu.gameObject.SetActive(false);
+            _aircraftActionsMenu.gameObject.SetActive(false);
 
-        _saveAircraftButton.gameObject.SetActive(false);
-        _saveHangarButton.gameObject.SetActive(true);
-        string facilityName = "";
-        facilityName = CurrentUserFacility.nameA + " " + CurrentUserFacility.nameB;
-        _facilityScreenName.text = facilityName;
+            _saveAircraftButton.gameObject.SetActive(false);
+            _saveHangarButton.gameObject.SetActive(true);
+            string facilityName = "";
+            facilityName = CurrentUserFacility.nameA + " " + CurrentUserFacility.nameB;
+            _facilityScreenName.text = facilityName;
+        });
     }
 
     public void OnClick_Place()

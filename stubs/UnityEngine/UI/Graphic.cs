@@ -31,6 +31,9 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform => transform as RectTransform;
 
+        /// <summary>The texture the graphic is drawn with; Unity's is plain white, none is drawn headless.</summary>
+        public virtual Texture mainTexture => null;
+
         public virtual void SetAllDirty()
         {
             SetVerticesDirty();

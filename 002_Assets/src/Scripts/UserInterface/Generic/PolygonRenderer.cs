@@ -21,6 +21,12 @@ namespace UserInterface.Generic
 			get { return m_CustomOffset ?? m_Offset; }
 		}
 
+		// The texture given to Initialize, else the graphic's own (white)
+		public override Texture mainTexture
+		{
+			get { return m_Texture != null ? m_Texture : base.mainTexture; }
+		}
+
 		public Vector2 customOffset
 		{
 			set

@@ -301,9 +301,6 @@ namespace UserInterface.Facility
             // we got results back, enable interaction
             GetComponentInParent<CanvasGroup>().interactable = true;
 
-            m_CurrentFacilityRenderer.SetBackground(m_EditBackgroundMeta);
-            UserProfile.currentUser.facilityBackgrounds[m_CurrentUserFacility.id] = m_EditBackgroundMeta;
-
             // uh oh
             if (request.isError)
             {
@@ -315,6 +312,9 @@ namespace UserInterface.Facility
             switch (response.error.err_numb)
             {
                 case 1:
+                    m_CurrentFacilityRenderer.SetBackground(m_EditBackgroundMeta);
+                    UserProfile.currentUser.facilityBackgrounds[m_CurrentUserFacility.id] = m_EditBackgroundMeta;
+
                     UserFacilityBackground bgMeta;
                     if(UserProfile.currentUser.facilityBackgrounds.TryGetValue(m_CurrentUserFacility.id, out bgMeta) == false)
                     {

@@ -192,21 +192,22 @@ namespace UserInterface.Facility
 			else if (Input.GetKeyDown(KeyCode.S))
 			{
 				// save the vertices to the database
-				// Convert it back into the unit range
-				for(int i = 0; i < m_EditorVertices.Count; i++)
+				// Convert a copy back into the unit range
+				Vector2[] unitVertices = m_EditorVertices.ToArray();
+				for(int i = 0; i < unitVertices.Length; i++)
 				{
-					m_EditorVertices[i] /= m_DrawSize;
+					unitVertices[i] /= m_DrawSize;
 				}
 
 				TeldelixWebRequest<UserDataResponse> request;
 				if(m_UserEntity is UserObstacle)
 				{
-					var obstacleRequest = new CreateVertexRequest(((UserObstacle)m_UserEntity).obstacleType.id, m_EditorVertices.ToArray());
+					var obstacleRequest = new CreateVertexRequest(((UserObstacle)m_UserEntity).obstacleType.id, unitVertices);
 					request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateObstacleVertices.php", obstacleRequest);
 				}
 				else
 				{
-					var aircraftRequest = new CreateVertexRequest(((UserAircraft)m_UserEntity).aircraftModel.id, m_EditorVertices.ToArray());
+					var aircraftRequest = new CreateVertexRequest(((UserAircraft)m_UserEntity).aircraftModel.id, unitVertices);
 					request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateAircraftVertices.php", aircraftRequest);
 				}
 

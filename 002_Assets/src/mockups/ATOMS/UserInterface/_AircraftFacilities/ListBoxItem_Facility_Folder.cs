@@ -36,6 +36,7 @@ namespace UserInterface.Tab
                 var item = UserInterface.Generic.ListBoxItem.Create(m_PrefabListBoxFacility, facility.nameA);
                 item.userData = facility;
                 item.GetComponent<ListBoxItem_Facility_Folder>();
+                m_FacilityItems.Add(item);
             }
             GetComponent<Toggle>().isOn = false;
             return m_FacilityItems.ToArray();

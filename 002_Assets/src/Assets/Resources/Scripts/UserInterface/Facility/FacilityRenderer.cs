@@ -710,8 +710,8 @@ namespace UserInterface.Facility
         /// <param name="vertices">List of vertices.</param>
         private Rect GetBounds(Vector2[] vertices)
         {
-            Vector2 bottomLeft = Vector2.zero;
-            Vector2 topRight = Vector2.zero;
+            Vector2 bottomLeft = vertices.Length > 0 ? vertices[0] : Vector2.zero;
+            Vector2 topRight = bottomLeft;
             for (int i = 0; i < vertices.Length; ++i)
             {
                 if (vertices[i].x < bottomLeft.x)
@@ -1080,11 +1080,16 @@ namespace UserInterface.Facility
         Toggle m_EmptyToggle = null;
         private bool m_DetectCollisions = false;
         private bool m_Interactable = true;
+        private bool m_SafetyHiddenForScreenshot = false;
 
         public void SetScreenshotMode(bool active)
         {
             m_BackRenderer.enabled = !active;
-            m_SafetyRenderer.enabled = !active;
+            if (active ? m_SafetyRenderer.enabled : m_SafetyHiddenForScreenshot)
+            {
+                m_SafetyRenderer.enabled = !active;
+                m_SafetyHiddenForScreenshot = active;
+            }
         }
     }
 }

@@ -551,7 +551,7 @@ namespace UserInterface.Tab
 			for (int y = texture.height-1; y >= 0 && !found; y--) {
 				for (int x = texture.width-1; x >= 0; x--) {
 					if (texture.GetPixel(x,y).a > 0) {
-						rect.yMax = y;
+						rect.yMax = y + 1;
 						found = true;
 						break;
 					}
@@ -562,7 +562,7 @@ namespace UserInterface.Tab
 			for (int x = texture.width-1; x >= 0 && !found; x--) {
 				for (int y = texture.height-1; y >= 0; y--) {
 					if (texture.GetPixel(x,y).a > 0) {
-						rect.xMax = x;
+						rect.xMax = x + 1;
 						found = true;
 						break;
 					}
