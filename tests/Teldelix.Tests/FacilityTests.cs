@@ -245,6 +245,61 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J24_SavingTheDetailsKeepsTheBufferChargeAndTheStoragePreference()
+		{
+			m_App.AtMain();
+			var aircraft = new JsonObject { ["tail"] = "N24BUF", ["typeID"] = 1, ["chargeForBuffer"] = true, ["storagePref"] = 1,
+				["snapshots"] = new JsonArray(Snapshot(Hangar1, -1, 8, 1, new Vector2(30, 40))) };
+			uint id = (uint)Post("addAircraft.php", Request(new JsonObject { ["aircraft"] = new JsonArray(aircraft) }))["aircraft"][0]["id"];
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24BUF");
+			Assert.Contains("isOn=true", Run("tree " + New + "/AircraftDetails/_chargeForBuffer"));
+			Assert.Contains("isOn=true", Run("tree " + New + "/AircraftDetails/StoragePref/_hangar"));
+
+			Run("click " + New + "/AircraftDetails/Save");
+			Idle();
+			JsonObject saved = ServerAircraft(id);
+			Assert.True((bool)saved["chargeForBuffer"]);
+			Assert.Equal(1, (int)saved["storagePref"]);
+		}
+
+		[Fact]
+		public void J24_AWordInTheRateOrADurationFieldKeepsItsValueAndTheRestIsSaved()
+		{
+			m_App.AtMain();
+			uint id = AddAircraft("N24TXT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(-30, 40)));
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24TXT");
+			Run("set " + New + "/AircraftDetails/_rate abc");
+			Run("set " + New + "/AircraftDetails/_lastDuration two");
+			Run("set " + New + "/AircraftDetails/_generalNotes \"Rate to follow\"");
+			Assert.Empty(ErrorsDuring(() =>
+			{
+				Run("click " + New + "/AircraftDetails/Save");
+				Idle();
+			}));
+			JsonObject saved = ServerAircraft(id);
+			Assert.Equal("Rate to follow", (string)saved["generalNotes"]);
+			Assert.Equal(0, (int)saved["lastDuration"]);
+		}
+
+		[Fact]
+		public void J24_AnInDateInAnotherFormatIsRefusedAndTheStayKept()
+		{
+			m_App.AtMain();
+			uint id = AddAircraft("N24FMT", 0, Snapshot(Hangar1, -1, 8, 1, new Vector2(30, -40)));
+			string[] stays = Keys(ServerAircraft(id));
+			OpenNewFacility(Hangar1);
+			OpenAircraftDetails("N24FMT");
+			Run("set " + New + "/AircraftDetails/_dateIn " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
+			Run("click " + New + "/AircraftDetails/Save");
+			Idle();
+			Assert.Equal("Dates and times must be in the format of MM-DD-YYYY and HHMM.", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
+			Assert.Equal(stays, Keys(ServerAircraft(id)));
+		}
+
+		[Fact]
 		public void J27_CollisionAvoidanceShowsTheOutlineAndTheContactPointsInBothGenerations()
 		{
 			m_App.AtMain();
@@ -315,6 +370,19 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J11_AFacilityOpenedOverDiscardedChangesShowsItsName()
+		{
+			m_App.AtMain("operator", "operator123");
+			OpenNewFacility(Hangar1);
+			Run("drag \"" + NewEntities + "/Tool cabinet\" 10 0");	// the operator may not write obstacles
+			Run("click " + New + "/FacilityList/Hangars/m_Container/ListBoxItem(Clone)#2");
+			Assert.EndsWith("Your changes to obstacles will be discarded.", Text("ConfirmDialog(Clone)/Message"));
+			Run("click ConfirmDialog(Clone)/Submit");
+			Idle();
+			Assert.Equal("Hangar 2", Text(New + "/NewFacilities/_facilityScreenName"));
+		}
+
+		[Fact]
 		public void J29_ABackgroundImageIsUploadedInBothGenerations()
 		{
 			m_App.AtMain();
@@ -346,6 +414,42 @@ namespace Teldelix.Tests
 			JsonArray backgrounds = ServerData()["facilityBackgroundMeta"].AsArray();
 			Assert.Contains(backgrounds, b => (uint)b["facilityID"] == Hangar2);
 			Assert.Contains(backgrounds, b => (uint)b["facilityID"] == UserProfile.currentUser.userFacilities[0].id);
+		}
+
+		[Fact]
+		public void J29_ABackgroundSaveThatTheServerRefusesLeavesTheStoredSettings()
+		{
+			m_App.AtMain();
+			string dialog = New + "/FacilityScreen/AddBackgroundDialog(Clone)/EditMode", image = Path.Combine(Path.GetTempPath(), "j29-refused.png");
+			File.WriteAllBytes(image, new Texture2D(8, 8).EncodeToPNG());
+			TextReader stdin = Console.In;
+			try
+			{
+				OpenNewFacility(RampEast);
+				Console.SetIn(new StringReader(image + "\n"));
+				Run("click " + New + "/TopPanel/Background");
+				Run("click " + dialog + "/Save");
+				Idle();
+			}
+			finally
+			{
+				Console.SetIn(stdin);
+			}
+			Post("setFacilityBackground.php", Request(new JsonObject { ["facilityID"] = RampEast, ["delete"] = true }));	// by another user
+
+			Run("click " + New + "/TopPanel/Background");
+			Run("set " + dialog + "/CropToInterior false");
+			Run("click " + dialog + "/Save");
+			Idle();
+			Assert.EndsWith("No background image has been uploaded for this facility.", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
+			Run("click " + dialog + "/Cancel");
+			Idle();
+			Run("click " + New + "/TopPanel/Background");
+			Assert.Contains("isOn=true", Run("tree " + dialog + "/CropToInterior"));
+			Run("click " + dialog + "/Delete");
+			Run("click ConfirmDialog(Clone)/Submit");
+			Idle();
 		}
 
 		[Fact]
