@@ -179,7 +179,7 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
-		public void J40_TheAircraftScreenAddsANewAircraftIntoAFacilityNowWhenItsTimeIsNotHHmm()
+		public void J40_TheAircraftScreenAsksForHHmmWhenANewAircraftsInTimeIsNotInIt()
 		{
 			m_App.AtMain();
 			OpenSection(3);
@@ -189,10 +189,10 @@ namespace Teldelix.Tests
 			Run("set " + Details + "/_timeIn 930");
 			Run("click " + Screen + "/AddToFacility");
 			Idle();
-			PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA);
+			Assert.Empty(ErrorsDuring(() => PickRow(Screen + "/MoveToFacility/Facilities", UserProfile.currentUser.userFacilities[0].nameA)));
 
-			Assert.Contains("Current Facility: " + UserProfile.currentUser.userFacilities[0].nameA, Run("tree " + Screen + "/Location"));
-			Assert.Contains(Day(0) + " ", Assert.Single(Stays(ServerAircraft("N40TM"))));
+			Assert.Equal("Dates and times must be in the format of MM-DD-YYYY and HHMM.", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
 			OpenSection(0);
 		}
 
