@@ -9,6 +9,7 @@ using Data.User;
 using UnityEngine.UI;
 using UnityStandIn;
 using UserInterface.Generic;
+using UserInterface.Tab;
 using Xunit;
 using static Teldelix.Tests.AppFixture;
 
@@ -33,6 +34,14 @@ namespace Teldelix.Tests
 				OpenSection(6);
 			else
 				ToggleOldTab(OldTab);
+		}
+
+		// The old tab opened afresh, which fetches the org's data (a test before may have left it open)
+		private static void OpenOldTabAfresh()
+		{
+			if (Commands.Find(OldTab).GetComponent<ReportsTabController>().isOpen)
+				ToggleOldTab(OldTab);
+			ToggleOldTab(OldTab);
 		}
 
 		private static ListBoxItem[] Items(string list)
@@ -144,7 +153,7 @@ namespace Teldelix.Tests
 			UserFacility facility = UserProfile.currentUser.userFacilities[0];
 			string tail = "M" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
 			uint id = ForecasterTests.AddAircraft(m_App, tail, ForecasterTests.Snapshot(1, "10:00:00", 1, facility.id), ForecasterTests.Snapshot(3, "11:00:00", 2, 0));
-			Open(OldTab);	// fetches the org's aircraft
+			OpenOldTabAfresh();
 			Open(NewTab);
 			ListBoxItem[] types = Items(NewTab + "/m_ListBoxReportTypes");
 			Run("call " + NewTab + "/m_ListBoxReportTypes ListBox.set_selectedIndex " + Array.FindIndex(types, item => (int)item.userData == (int)ReportType.AddFunds));
@@ -156,6 +165,70 @@ namespace Teldelix.Tests
 			UserProfile user = UserProfile.currentUser;
 			m_App.Post("deleteAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
 			Open(OldTab);
+		}
+
+		// Without a filter the schedule starts today: a move-in of today shows (it was dropped once its hour had passed)
+		[Fact]
+		public void J53_MovementScheduleShowsTodaysMovements()
+		{
+			m_App.AtMain();
+			UserFacility facility = UserProfile.currentUser.userFacilities[0];
+			string tail = "T" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			uint id = ForecasterTests.AddAircraft(m_App, tail, ForecasterTests.Snapshot(0, "00:00:00", 1, facility.id));
+			OpenOldTabAfresh();
+			OpenSection(0);
+			Open(NewTab);
+			int schedule = Array.FindIndex(Items(NewTab + "/m_ListBoxReportTypes"), item => (int)item.userData == (int)ReportType.AddFunds);
+			Run("click \"" + NewTab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)#" + (schedule + 1) + "\"");
+			Idle();
+			string[] row = Assert.Single(Items(NewTab + "/m_ListBoxReport").Select(Labels), labels => labels.Length == 5 && labels[2] == tail);
+			Assert.Equal(new[] { DateTime.Today.ToString("yyyy-MM-dd"), "00:00", tail, "In", facility.nameA + " " + facility.nameB }, row);
+
+			UserProfile user = UserProfile.currentUser;
+			m_App.Post("deleteAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			Open(OldTab);
+			OpenSection(0);
+		}
+
+		// A lead's tows that add up to a day or more keep every hour in the total time, on screen and in the CSV
+		// (the whole days were dropped)
+		[Fact]
+		public void J53_J54_TowTotalsOfADayOrMoreKeepTheirDays()
+		{
+			m_App.AtMain();
+			OpenSection(0);
+			Open(NewTab);
+			UserProfile user = UserProfile.currentUser;
+			List<TowLogRecord> seeded = user.towRecords;
+			TowLogRecord Tow(string start, string finish)
+			{
+				TowLogRecord tow = UnityEngine.JsonUtility.FromJson<TowLogRecord>(UnityEngine.JsonUtility.ToJson(seeded[0]));
+				tow.lead = "Day Lead";
+				tow.start = start;
+				tow.finish = finish;
+				return tow;
+			}
+			var towRecords = typeof(UserProfile).GetProperty(nameof(UserProfile.towRecords));
+			towRecords.SetValue(user, new List<TowLogRecord> { Tow("2026-05-14 06:00", "2026-05-14 20:00"), Tow("2026-05-15 06:00", "2026-05-15 18:30") });
+			string file = Path.Combine(Path.GetTempPath(), "tows-" + Guid.NewGuid().ToString("N") + ".csv");
+			TextReader stdin = Console.In;
+			try
+			{
+				int towLog = Array.FindIndex(Items(NewTab + "/m_ListBoxReportTypes"), item => (int)item.userData == (int)ReportType.TowLog);
+				Run("click \"" + NewTab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)#" + (towLog + 1) + "\"");
+				Idle();
+				Assert.Equal(2, Items(NewTab + "/m_ListBoxReport").Select(Labels).Count(row => row.Length == 5 && row[2] == "26:30:00"));
+				Console.SetIn(new StringReader(file + "\n"));
+				Run("click " + NewTab + "/CSV");
+				Assert.Equal(2, File.ReadLines(file).Count(line => line.EndsWith(",26:30:00,13:15:00,2")));
+			}
+			finally
+			{
+				Console.SetIn(stdin);
+				towRecords.SetValue(user, seeded);
+				File.Delete(file);
+			}
+			OpenSection(0);
 		}
 
 		// J54: after a switch of the Regular/Scheduled tabs no report is chosen, and PDF and CSV take no click (the
@@ -211,6 +284,53 @@ namespace Teldelix.Tests
 			Assert.Empty(ErrorsDuring(() => Run("click \"" + NewTab + "/m_ListBoxReportTypes/m_Container/ReportTypeItem(Clone)\"")));
 			Idle();
 			Assert.True(Commands.Find(NewTab + "/PDF").GetComponent<Button>().interactable);
+		}
+
+		// The admin gives the user's permissions, with Tow Log taken away or given back
+		private void SetTowLog(string userName, bool granted)
+		{
+			UserProfile user = UserProfile.currentUser;
+			JsonNode target = m_App.Post("admin/getAdminData.php", new { userID = user.userID, sessionToken = user.sessionToken })["users"].AsArray().First(u => (string)u["userName"] == userName);
+			uint stufe = granted ? (uint)target["stufe"] | (uint)UserPermission.TowLog : (uint)target["stufe"] & ~(uint)UserPermission.TowLog;
+			var request = new { userID = user.userID, sessionToken = user.sessionToken, targetUserID = (uint)target["id"], stufe, tabAccess = (uint)target["tabAccess"], writeAccess = (uint)target["writeAccess"] };
+			Assert.Equal(1, (int)m_App.Post("admin/setPermission.php", request)["error"]["err_numb"]);
+		}
+
+		// A scheduled Tow Log report of a user who has lost the Tow Log permission is refused with a notice when picked
+		// on the Scheduled list (its report was read as a report type and threw), in both generations
+		[Fact]
+		public void J53_AScheduledTowLogReportIsRefusedWithoutThePermissionInBothGenerations()
+		{
+			m_App.AtMain();
+			SetTowLog("operator", false);
+			try
+			{
+				m_App.AtMain("operator", "operator123");
+				UserProfile user = UserProfile.currentUser;
+				var report = new { reportTypeID = (int)ReportType.TowLog, outputTypeID = 0, scheduledTime = "0800" };
+				uint id = (uint)m_App.Post("addScheduledReport.php", new { userID = user.userID, sessionToken = user.sessionToken, reports = new[] { report } })["reports"][0]["id"];
+				OpenOldTabAfresh();
+				foreach (string tab in new[] { OldTab, NewTab })
+				{
+					if (tab == NewTab)
+						Open(NewTab);
+					Run("click " + tab + (tab == NewTab ? "/RegularScheduled" : "/Tabs") + "/Scheduled");
+					Idle();
+					Assert.Empty(ErrorsDuring(() => Run("click " + Row(tab, scheduled => scheduled.id == id))));
+					Idle();
+					Assert.EndsWith("Your access level does not include Tow Log reports.", Text("InfoDialog(Clone)/Message"));
+					Run("click InfoDialog(Clone)/Button");
+					Idle();
+					if (tab == OldTab)
+						Open(OldTab);
+				}
+				m_App.Post("deleteScheduledReport.php", new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			}
+			finally
+			{
+				m_App.AtMain();
+				SetTowLog("operator", true);
+			}
 		}
 
 		[Fact]

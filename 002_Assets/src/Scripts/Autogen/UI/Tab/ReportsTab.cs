@@ -142,7 +142,7 @@ namespace UserInterface.Tab
             {
                 foreach(var item in m_ListBoxReportTypes.GetItems())
                 {
-                    if((int)item.userData == m_ReportType)
+                    if((item.userData is UserReport userReport ? userReport.reportTypeID : (int)item.userData) == m_ReportType)
                         item.GetComponent<Toggle>().isOn = true;
                 }
 
@@ -199,7 +199,7 @@ namespace UserInterface.Tab
             {
                 var table = report.tables[0];
                 Debug.Log(string.Format("table rows: {0}", table.rows.Count()));
-                Debug.Log("column1: " + table.columnLabels[1]);
+                Debug.Log("column1: " + table.columnLabels[0]);
 
                 // table column headers
                 CreateReportRow(table.columnLabels, table.cellWidths, table.cellAlignments, 38, true, m_ReportHeaderContainer);
@@ -258,7 +258,7 @@ namespace UserInterface.Tab
             {
                 var noRecords = string.Format("No data available for this report.");
                 var item = CreateReportRow(new string[1] { noRecords }, new float[1] { 1f }, new TextAnchor[1] { TextAnchor.MiddleCenter }, 42, false, null, 90f);
-                item.gameObject.AddComponent<Image>().color = new Color(33f, 37f, 47f, 255f);
+                item.gameObject.AddComponent<Image>().color = new Color32(33, 37, 47, 255);
 
                 m_ListBoxReport.AddItem(item);
             }

@@ -167,7 +167,7 @@ namespace Data.Reports
                             
                             foreach (UserAircraft userAircraft in userAircraftSortedByTail)
                             {
-                                uint facilityID = userAircraft.GetFacilityID(DateTime.Now);
+                                uint facilityID = userAircraft.GetFacilityID(snapshotDate);
                                 if (facilityID != 0)
                                 {
                                     UserFacility userFacility = UserProfile.currentUser.GetUserFacilityByID(facilityID);
@@ -315,7 +315,7 @@ namespace Data.Reports
                                         float square  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
                                         
                                         string facilityName;
-                                        uint facilityID = userAircraft.GetFacilityID(DateTime.Now);
+                                        uint facilityID = userAircraft.GetFacilityID(snapshotDate);
                                         UserFacility userFacility = UserProfile.currentUser.GetUserFacilityByID(facilityID);
 
                                         if (userFacility != null)
@@ -441,7 +441,7 @@ namespace Data.Reports
                                     {
                                         record.lead,
                                         LastEndTime.ToString("yyyy-MM-dd HH:mm"),
-                                        totalTime.ToString("hh\\:mm\\:ss"),
+                                        ((int)totalTime.TotalHours).ToString("00") + totalTime.ToString("\\:mm\\:ss"),
                                         avgTime.ToString("hh\\:mm\\:ss"),
                                         ID.ToString(),
                                     };
@@ -480,7 +480,7 @@ namespace Data.Reports
                             {
                             "",
                             lastEndTime.ToString("yyyy-MM-dd HH:mm"),
-                            totalTowTime.ToString("hh\\:mm\\:ss"),
+                            ((int)totalTowTime.TotalHours).ToString("00") + totalTowTime.ToString("\\:mm\\:ss"),
                             Aver.ToString("hh\\:mm\\:ss"),
                             towLogRecordsSortByLead.Count.ToString(),
                             }));
@@ -626,7 +626,7 @@ namespace Data.Reports
                             }
                             else
                             {
-                                movementScheduleRows.RemoveAll(r => r.Date < DateTime.Now);
+                                movementScheduleRows.RemoveAll(r => r.Date < DateTime.Today);
                             }
                         }
 
@@ -987,7 +987,7 @@ namespace Data.Reports
                             {
                                 record.lead,
                                 LastEndTime.ToString("yyyy-MM-dd HH:mm"),
-                                totalTime.ToString("hh\\:mm\\:ss"),
+                                ((int)totalTime.TotalHours).ToString("00") + totalTime.ToString("\\:mm\\:ss"),
                                 avgTime.ToString("hh\\:mm\\:ss"),
                                 ID.ToString(),
                             };
@@ -1026,7 +1026,7 @@ namespace Data.Reports
                     {
                             "",
                             lastEndTime.ToString("yyyy-MM-dd HH:mm"),
-                            totalTowTime.ToString("hh\\:mm\\:ss"),
+                            ((int)totalTowTime.TotalHours).ToString("00") + totalTowTime.ToString("\\:mm\\:ss"),
                             Aver.ToString("hh\\:mm\\:ss"),
                             towLogRecordsSortByLead.Count.ToString(),
                     }));

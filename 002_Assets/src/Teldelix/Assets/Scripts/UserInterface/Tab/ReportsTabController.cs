@@ -146,7 +146,7 @@ namespace UserInterface.Tab
 				// Revert selection back to whichever item is currently in effect.
 				foreach (ListBoxItem item in m_ListBoxReportTypes.GetItems())
 				{
-					if ((int)item.userData == m_ReportType)
+					if ((item.userData is UserReport userReport ? userReport.reportTypeID : (int)item.userData) == m_ReportType)
 					{
 						item.GetComponent<Toggle>().isOn = true;
 					}
