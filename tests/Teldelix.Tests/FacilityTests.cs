@@ -365,6 +365,24 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J22_TheDetailsOfAHangarWithoutAreaShowAnActualRateOfZero()
+		{
+			m_App.AtMain();
+			var segments = new JsonArray(new[] { 0, 0, 0, 0 }.Select(d => (JsonNode)new JsonObject { ["dimension"] = d, ["safetyZoneWidth"] = 0, ["doors"] = new JsonArray() }).ToArray());
+			var hangar = new JsonObject { ["nameA"] = "J22", ["nameB"] = "Empty", ["shape"] = 0, ["type"] = 0, ["rate"] = 2, ["segments"] = segments, ["snapshots"] = new JsonArray() };
+			uint id = (uint)Post("addFacility.php", Request(new JsonObject { ["facilities"] = new JsonArray(hangar) }))["facilities"][0]["id"];
+			m_App.Restart();
+			m_App.LogIn(Admin, AdminPassword);
+
+			Assert.Empty(ErrorsDuring(() => OpenNewFacility(id)));
+			Assert.Equal(0m.ToString("F2"), Text(New + "/HangarDetails/_actualRate"));
+			Assert.Equal(2.0.ToString("N2"), Text(New + "/HangarDetails/_rate"));
+			Post("deleteFacility.php", Request(new JsonObject { ["ids"] = new JsonArray(id) }));
+			m_App.Restart();
+			m_App.LogIn(Admin, AdminPassword);
+		}
+
+		[Fact]
 		public void J32_AChildFacilityOpensFromItsEntity()
 		{
 			m_App.AtMain();

@@ -11,8 +11,8 @@ using static Teldelix.Tests.AppFixture;
 
 namespace Teldelix.Tests
 {
-	// I. The forecaster (jobs.md J59, and its versions of J20 and J32): the Gantt by day, its date strip,
-	// removing an aircraft and opening a child facility from the actions menu.
+	// I. The forecaster (jobs.md J59, and its versions of J15, J20, J22 and J32): the Gantt by day, its date strip,
+	// moving or removing an aircraft, the facility's details and opening a child facility from the actions menu.
 	[Collection(nameof(App))]
 	public class ForecasterTests
 	{
@@ -46,10 +46,10 @@ namespace Teldelix.Tests
 		}
 
 		// Deletes what the test added on the server and starts the app afresh at Main, so that it holds what the server holds
-		private void DeleteAndRestart(string api, uint id)
+		private void DeleteAndRestart(string api, params uint[] ids)
 		{
 			UserProfile user = UserProfile.currentUser;
-			m_App.Post(api, new { userID = user.userID, sessionToken = user.sessionToken, ids = new[] { id } });
+			m_App.Post(api, new { userID = user.userID, sessionToken = user.sessionToken, ids });
 			m_App.Restart();
 			m_App.AtMain();
 		}
@@ -103,6 +103,85 @@ namespace Teldelix.Tests
 			Assert.True(bar(0));
 			Assert.False(bar(6));
 			DeleteAndRestart("deleteAircraft.php", id);
+		}
+
+		[Fact]
+		public void J59_TheGanttShowsAnArrivalLateOnItsLastDayAndKeepsAShortBarsTooltipAndWidth()
+		{
+			m_App.AtMain();
+			uint facilityID = UserProfile.currentUser.userFacilities[0].id;
+			string tag = Guid.NewGuid().ToString("N")[..4].ToUpperInvariant(), stay = "L" + tag, shortStay = "A" + tag, late = "E" + tag;
+			uint[] ids = { AddAircraft(m_App, stay, Snapshot(-1, "08:00:00", 1, facilityID), Snapshot(8, "08:00:00", 2, 0)),
+				AddAircraft(m_App, shortStay, Snapshot(5, "10:00:00", 1, facilityID), Snapshot(6, "10:00:00", 2, 0)),
+				AddAircraft(m_App, late, Snapshot(3, "23:59:00", 1, facilityID)) };
+			OpenOnFirstFacility();
+			Func<string, int> row = tail => Enumerable.Range(0, 25).Single(r => Commands.Find(Gantt + "/Rows/" + r).activeInHierarchy
+				&& Commands.Find(Gantt + "/Rows/" + r).GetComponent<UserInterface.Help.TailTextPointerEvents>().TailText == tail);
+			Assert.Equal(late, Text(Gantt + "/Rows/" + row(late)));
+
+			// Two days on, the short stay comes into view on the first row (the tails' order), which held a long stay; a day later it stays there
+			for (int day = 0; day < 2; day++)
+				Run("click " + Gantt + "/Right");
+			Assert.True(Player.RunUntilIdle());
+			int shortRow = row(shortStay);
+			TMP_Text shortText = Commands.Find(Gantt + "/Rows/" + shortRow).GetComponent<TMP_Text>();
+			Assert.True(shortText.GetComponent<UserInterface.Help.TooltipButton>().enabled);
+			float width = shortText.rectTransform.rect.width;
+			Run("click " + Gantt + "/Right");
+			Assert.True(Player.RunUntilIdle());
+			Assert.Equal(shortRow, row(shortStay));
+			Assert.Equal(width, shortText.rectTransform.rect.width);
+			DeleteAndRestart("deleteAircraft.php", ids);
+		}
+
+		[Fact]
+		public void J15_TheForecasterTriesAMoveOnceHoweverOftenItsHangarListOpened()
+		{
+			m_App.AtMain();
+			UserProfile user = UserProfile.currentUser;
+			string name = "Z" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
+			var segments = new[] { 40, 30, 40, 30 }.Select(dimension => new { id = 0, dimension, safetyZoneWidth = 0, doors = new object[0] });
+			var hangar = new { nameA = name, nameB = "NoDoor", shape = 0, type = 0, rate = 1.0, segments, snapshots = new object[0] };
+			uint id = (uint)m_App.Post("addFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilities = new[] { hangar } })["facilities"][0]["id"];
+			m_App.Restart();
+			m_App.AtMain();
+			OpenOnFirstFacility();
+			OpenMenuOn(Renderer + "/Consolidated Entity Container/N172SK", "AircraftView");
+
+			// The list opens, closes and opens again; the doorless hangar is picked
+			for (int click = 0; click < 3; click++)
+			{
+				Player.RunFrame();
+				Run("click " + Menu + "/Toggles/ChangeHangar");
+			}
+			Player.RunFrame();
+			Run("click \"" + Menu + "/ChangeHangar/Facilities/m_Container/ListBoxItem(Clone)#" + (Array.IndexOf(Labels(Menu + "/ChangeHangar/Facilities"), name) + 1) + "\"");
+			Assert.Contains("Aircraft will not fit", Text("InfoDialog(Clone)/Message"));
+			Run("click InfoDialog(Clone)/Button");
+			Player.RunFrame();
+			Assert.Null(Shown<UserInterface.Dialogs.InfoDialog>());
+			DeleteAndRestart("deleteFacility.php", id);
+		}
+
+		[Fact]
+		public void J22_TheForecastersFacilityDetailsShowTheAreasInSquareMetres()
+		{
+			m_App.AtMain();
+			UserPrefs prefs = UserProfile.currentUser.userPrefs;
+			bool metric = prefs.useMetric;
+			prefs.useMetric = true;	// as the old tab's Metric toggle leaves it
+			try
+			{
+				OpenOnFirstFacility();
+				string details = Forecaster + "/DetailsPanels/HangarDetails";
+				float shown = float.Parse(Text(details + "/_areaUsed")) + float.Parse(Text(details + "/_areaAvailable"));
+				float area = prefs.ConvertSquareFeetToPreferredUnit(UserProfile.currentUser.userFacilities[0].GetArea());
+				Assert.InRange(shown, area - 1, area + 1);
+			}
+			finally
+			{
+				prefs.useMetric = metric;
+			}
 		}
 
 		[Fact]

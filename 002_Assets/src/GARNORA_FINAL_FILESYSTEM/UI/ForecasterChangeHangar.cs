@@ -34,6 +34,7 @@ namespace Order66
 		private void OnDisable()
 		{
 			_facilityListToggleGroup.SetAllTogglesOff(safeForCallbacks:true);
+			_facilityList.onSelectedItemCB -= OnSelect_MoveToFacility;
 		}
 
 		private void PopulateFacilitiesList()

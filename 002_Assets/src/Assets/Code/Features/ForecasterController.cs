@@ -193,7 +193,7 @@ public class ForecasterController : MonoBehaviour
             }
 
 
-            if (_inDates[tail.tail] <= RightMostDate && _outDates[tail.tail] >= LeftMostDate)
+            if (_inDates[tail.tail].Date <= RightMostDate.Date && _outDates[tail.tail] >= LeftMostDate)
             {
                 if(_inDates[tail.tail].Date < LeftMostDate.Date)
                 {
@@ -405,6 +405,7 @@ public class ForecasterController : MonoBehaviour
                 if (insetTextX < 5)
                 {
                     shouldDrawTail = false;
+                    _tailTextFields[row].GetComponent<TooltipButton>().enabled = true;
                 }
                 else
                 {
@@ -441,7 +442,7 @@ public class ForecasterController : MonoBehaviour
     //attach Dates from top of ui to correct column rows
     private void SetColumnDates()
     {
-        LeftMostDate = CurrentDate.AddDays(-_columnDates.Length / 2);
+        LeftMostDate = CurrentDate.AddDays(-_columnDates.Length / 2).Date;
         RightMostDate = CurrentDate.AddDays(_columnDates.Length / 2);
 
         _columnDates[_columnDates.Length / 2].Initialize(CurrentDate);
@@ -558,12 +559,13 @@ public class ForecasterController : MonoBehaviour
         }
     }
 
-    //hide the tail text of tails in hangar
+    //hide the tail text of tails in hangar and set its field back to its width
     public void ResetTailTextFields()
     {
         for (int k = 0; k < _aircraftCountInCurrentFacility; k++)
         {
             _tailTextFields[k].gameObject.SetActive(false);
+            _tailTextFields[k].rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, TAILTEXTFIELDWIDTH);
         }
     }
 

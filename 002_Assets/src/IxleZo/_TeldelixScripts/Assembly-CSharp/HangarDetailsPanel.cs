@@ -145,7 +145,7 @@ public class HangarDetailsPanel : MonoBehaviour
         _aircraftRevenue.text = revenueAircraft.ToString("N0");
         _otherRevenue.text = revenueOther.ToString("N0");
 
-        _actualRate.text = (revenueCombined / (decimal) floatArea).ToString("F2");
+        _actualRate.text = (floatArea > 0f ? revenueCombined / (decimal) floatArea : 0m).ToString("F2");
         _rate.text = facility.rate.ToString("N2");
 
         SetParentFacilityName();
@@ -217,9 +217,15 @@ public class HangarDetailsPanel : MonoBehaviour
                         }
                     }
                 }
+                if (!foundMainDoor)
+                {
+                    _mainDoor.text = "NA";
+                    _mainDoorHeight.text = "NA";
+                }
             }
             else
             {
+                _mainDoor.text = "NA";
                 _mainDoorHeight.text = "NA";
             }
         }

@@ -165,8 +165,8 @@ public class ForecasterHangarDetails : MonoBehaviour
             
             SetWallFields(dims);
 
-            _areaUsed.text = Data.User.UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(usedArea).ToString();
-            _areaAvailable.text = Data.User.UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(area - usedArea).ToString();
+            _areaUsed.text = Data.User.UserProfile.currentUser.userPrefs.ConvertSquareFeetToPreferredUnit(usedArea).ToString();
+            _areaAvailable.text = Data.User.UserProfile.currentUser.userPrefs.ConvertSquareFeetToPreferredUnit(area - usedArea).ToString();
         }
 
         private void SetWallFields(float[] dimensions)
@@ -219,9 +219,15 @@ public class ForecasterHangarDetails : MonoBehaviour
                             }
                         }
                     }
+                    if (!doorFound)
+                    {
+                        _mainDoor.text = "NA";
+                        _mainDoorHeight.text = "NA";
+                    }
                 }
                 else //Is a ramp, not a hangar
                 {
+                    _mainDoor.text = "NA";
                     _mainDoorHeight.text = "NA";
 
                 }

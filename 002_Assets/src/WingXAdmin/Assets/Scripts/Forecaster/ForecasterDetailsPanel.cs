@@ -194,5 +194,6 @@ public class ForecasterDetailsPanel : MonoBehaviour
         _dateOut.text = string.Empty;
         _timeOut.text = string.Empty;
         _generalNotes.text = string.Empty;
+        _baseRate.text = string.Empty;
     }
 }
