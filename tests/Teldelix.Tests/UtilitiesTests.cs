@@ -72,6 +72,14 @@ namespace Teldelix.Tests
 			return reply["facilities"] != null ? reply : null;
 		}
 
+		// A shape A hangar "Bay <nameB>" made in the new section, the panel's commands (paths inside it) run before its Save: its id
+		private static uint CreateInNew(string nameB, params string[] panelCommands)
+		{
+			Do(new[] { "click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Create", "click PanelLeftAndCentralPanels/UtilitiesHangarCampusMenu/Shapes/A",
+				"set " + Panel + "/NameA Bay", "set " + Panel + "/NameB " + nameB }.Concat(panelCommands.Select(c => c.Insert(c.IndexOf(' ') + 1, Panel + "/"))).Append("click " + Panel + "/Save").ToArray());
+			return ((UserFacility)List(New).selectedItem.userData).id;
+		}
+
 		// Each wall as "length:door widths", the main door starred
 		private static string Walls(JsonObject held)
 		{
@@ -120,6 +128,67 @@ namespace Teldelix.Tests
 			JsonNode held = Held(id)["facilities"][0];
 			Assert.Equal("Bay Order33 2.5", (string)held["nameA"] + " " + (string)held["nameB"] + " " + (double)held["rate"]);
 			Assert.Equal("100:60*|140:|100:|140:", Walls(Held(id)));
+			DeleteInApp(New, id);
+		}
+
+		// A main door typed after an extra one is a door of its own; an offset of one digit is kept
+		[Fact]
+		public void J33_TheNewSectionKeepsAMainDoorTypedAfterAnExtraDoor()
+		{
+			m_App.AtMain();
+			OpenSection(5);
+			uint id = CreateInNew("Order", "click AddDoor", "set Doors/Main/Offset 5", "set Doors/Main/Width 60", "set Doors/1/Width 20");
+			JsonObject held = Held(id);
+			Assert.Equal("150:20,60*|200:|150:|200:", Walls(held));
+			Assert.Equal(5, (double)held["facilities"][0]["segments"][0]["doors"][1]["offset"]);
+			DeleteInApp(New, id);
+		}
+
+		// With no main door, the main door's wall takes the only extra door as the main one; its old row changes and deletes no door
+		[Fact]
+		public void J33_TheNewSectionMovesTheExtraDoorThatTheMainDoorsWallTakes()
+		{
+			m_App.AtMain();
+			OpenSection(5);
+			uint id = 0;
+			Assert.Empty(ErrorsDuring(() => id = CreateInNew("Taken", "click AddDoor", "set Doors/1/Wall B", "set Doors/Main/Wall C",
+				"set Doors/1/Width 20", "click Doors/1/Delete", "set Doors/Main/Width 60")));
+			Assert.Equal("150:|200:|150:60*|200:", Walls(Held(id)));
+			DeleteInApp(New, id);
+		}
+
+		// Door sizes typed in metres are kept in feet and shown again in metres
+		[Fact]
+		public void J33_TheNewSectionKeepsMetricDoorSizesInFeet()
+		{
+			m_App.AtMain();
+			OpenSection(5);
+			UserPrefs prefs = UserProfile.currentUser.userPrefs;
+			bool useMetric = prefs.useMetric;
+			prefs.useMetric = true;	// as the Options' Metric toggle leaves it
+			try
+			{
+				uint id = CreateInNew("Metric", "set Doors/Main/Width 18", "click AddDoor", "set Doors/1/Width 9", "set Doors/1/Wall B");
+				Assert.Equal("18", Text(Panel + "/Doors/Main/Width"));
+				JsonNode segments = Held(id)["facilities"][0]["segments"];
+				Assert.Equal(59.06, Math.Round((double)segments[0]["doors"][0]["dimension"], 2));
+				Assert.Equal(29.53, Math.Round((double)segments[1]["doors"][0]["dimension"], 2));
+				DeleteInApp(New, id);
+			}
+			finally
+			{
+				prefs.useMetric = useMetric;
+			}
+		}
+
+		// An extra door whose width was erased goes to its new wall, the main door stays
+		[Fact]
+		public void J34_TheNewSectionMovesAnExtraDoorWithAnErasedWidth()
+		{
+			m_App.AtMain();
+			OpenSection(5);
+			uint id = CreateInNew("Erased", "set Doors/Main/Width 60", "click AddDoor", "set Doors/1/Width 20", "set Doors/1/Width \"\"", "set Doors/1/Wall B");
+			Assert.Equal("150:60*|200:20|150:|200:", Walls(Held(id)));
 			DeleteInApp(New, id);
 		}
 

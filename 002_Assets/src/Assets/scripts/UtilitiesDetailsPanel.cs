@@ -141,7 +141,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
     private void SetMainDoor()
     {
-        UserFacility.Segment.Door[] allDoorsInFacility = _currentFacility.GetDoors();
+        UserFacility.Segment.Door[] allDoorsInFacility = GetAllDoorsInCurrentFacility();
 
         _doorCount = GetAllDoorsInCurrentFacility().Length;
 
@@ -174,7 +174,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             if (firstSegmentWithDoors != null)
             {
                 firstSegmentWithDoors.doors[0].isMainDoor = true;
-                return 0;
+                return System.Array.IndexOf(_currentFacility.segments, firstSegmentWithDoors);
             }
         }
 
@@ -419,17 +419,19 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
         if (success)
         {
+            dimen = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(dimen);
 
 
             if (doorIndex == 0)
             {
                 int doorIndexInSeg = 0;
 
-                if (GetAllDoorsInCurrentFacility().Length == 0)
+                if (!GetAllDoorsInCurrentFacility().Any(d => d.isMainDoor))
                 {
                     Door newDoor = new Door();
                     newDoor.isMainDoor = true;
-                    _currentFacility.segments[0].doors.Add(newDoor);
+                    newDoor.dimension = dimen;
+                    _currentFacility.segments[segment].doors.Add(newDoor);
                     _addDoorButton.interactable = true;
                 }
                 else
@@ -450,6 +452,8 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             else
             {
                 index = FindDoorIndexInSegment(segment, doorIndex - 1);
+                if (index == -1)
+                    return;
                 _currentFacility.segments[segment].doors[index].dimension = dimen;
                 _previousWidths[doorIndex - 1] = dimen;
             }
@@ -492,13 +496,15 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
         if (success)
         {
+            offset = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(offset);
             if (doorIndex == 0)
             {
-                if (GetAllDoorsInCurrentFacility().Length == 0)
+                if (!GetAllDoorsInCurrentFacility().Any(d => d.isMainDoor))
                 {
                     Door newDoor = new Door();
                     newDoor.isMainDoor = true;
-                    _currentFacility.segments[0].doors.Add(newDoor);
+                    newDoor.offset = offset;
+                    _currentFacility.segments[segment].doors.Add(newDoor);
                     _addDoorButton.interactable = true;
                 }
                 else
@@ -518,6 +524,8 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             else
             {
                 index = FindDoorIndexInSegment(segment, doorIndex - 1);
+                if (index == -1)
+                    return;
 
                 _currentFacility.segments[segment].doors[index].offset = offset;
                 _previousOffsets[doorIndex - 1] = offset;
@@ -575,15 +583,17 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
         if (success)
         {
+            height = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(height);
             int doorIndexInSeg = 0;
             int index;
             if (doorIndex == 0)
             {
-                if (GetAllDoorsInCurrentFacility().Length == 0)
+                if (!GetAllDoorsInCurrentFacility().Any(d => d.isMainDoor))
                 {
                     Door newDoor = new Door();
                     newDoor.isMainDoor = true;
-                    _currentFacility.segments[0].doors.Add(newDoor);
+                    newDoor.height = height;
+                    _currentFacility.segments[segment].doors.Add(newDoor);
                     _addDoorButton.interactable = true;
                 }
                 else
@@ -603,6 +613,8 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             else
             {
                 index = FindDoorIndexInSegment(segment, doorIndex - 1);
+                if (index == -1)
+                    return;
 
                 _currentFacility.segments[segment].doors[index].height = height;
                 _previousHeights[doorIndex - 1] = height;
@@ -672,17 +684,17 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         Debug.Log($"Facility Door Count: {GetExtraDoorsInCurrentFacility().Length}");
         if (float.TryParse(_extraDoorsWidth[doorIndex - 1].text, out float dimen))
         {
-            width = dimen;
+            width = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(dimen);
         }
 
         if (float.TryParse(_extraDoorsOffset[doorIndex - 1].text, out float offs))
         {
-            offset = offs;
+            offset = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(offs);
         }
 
         if (float.TryParse(_extraDoorsHeight[doorIndex - 1].text, out float heigh))
         {
-            height = heigh;
+            height = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(heigh);
         }
         var extraDoorsInCurrentFacility = GetExtraDoorsInCurrentFacility();
         for (int i = 0; i < _currentFacility.segments[segment].doors.Count; i++)
@@ -695,7 +707,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         }
         if (width ==0 && offset ==0 && height==0)
         {
-            return segment;
+            return FindDoorIndexInSegment(segment, doorIndex - 1);
         }
         Debug.Log("Door not found");
         return -1;
@@ -733,7 +745,8 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         Debug.Log($"Deleting from segment {segment}");
         int index = FindDoorIndexInSegment(segment, doorIndex - 1);
         Debug.Log($"Removing door at Segment {segment} Offset {index}");
-        _currentFacility.segments[segment].doors.RemoveAt(index);
+        if (index != -1)
+            _currentFacility.segments[segment].doors.RemoveAt(index);
 
         _previousHeights[doorIndex - 1] = 0;
         _previousOffsets[doorIndex - 1] = 0;
