@@ -58,6 +58,51 @@ namespace Teldelix.Tests
 			ToggleOldTab(OldTab);
 		}
 
+		// The Square's side (its second dimension) is typed in the old tab and in the new screen
+		[Fact]
+		public void J47_TheSquaresSideIsTypedInTheOldTabAndTheNewScreen()
+		{
+			m_App.AtMain();
+			ToggleOldTab(OldTab);
+			Run("click " + OldTab + "/Tabs/New");
+			Idle();
+			PickRow(OldTab + "/m_ListBoxObstacles", "Square");
+			Run("set " + OldTab + "/Dimensions/1 20");
+			Run("set " + OldTab + "/m_InputDescription Old square");
+			Run("click " + OldTab + "/Save");
+			Idle();
+			ToggleOldTab(OldTab);
+
+			OpenSection(4);
+			Run("click " + Screen + "/CreateNew");
+			PickRow(Screen + "/_obstaclesList", "Square");
+			Run("set " + Screen + "/Dimensions/2 20");
+			Run("set " + Screen + "/_obstacleDescription New square");
+			Run("click " + Screen + "/Save");
+			Idle();
+			Assert.Equal(new[] { 10f, 20f }, ServerObstacle("Old square")["dimensions"].AsArray().Select(d => (float)d));
+			Assert.Equal(new[] { 10f, 20f }, ServerObstacle("New square")["dimensions"].AsArray().Select(d => (float)d));
+			OpenSection(0);
+		}
+
+		// Save with no obstacle selected (create mode closed) leaves the screen usable
+		[Fact]
+		public void J48_SaveAfterCreateModeClosedLeavesTheScreenUsable()
+		{
+			m_App.AtMain();
+			OpenSection(4);
+			Assert.Empty(ErrorsDuring(() =>
+			{
+				Run("click " + Screen + "/CreateNew");
+				Run("set " + Screen + "/_obstacleDescription Unsaved cone");
+				Run("click " + Screen + "/CreateNew");
+				Run("click " + Screen + "/Save");
+				Idle();
+			}));
+			Assert.True(Commands.Find(Screen).GetComponentInParent<CanvasGroup>().interactable);
+			OpenSection(0);
+		}
+
 		[Fact]
 		public void J51_TheOldTabCopiesAnObstacleIntoTheNewTab()
 		{

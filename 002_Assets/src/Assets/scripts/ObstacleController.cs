@@ -305,6 +305,10 @@ public class ObstacleController : MonoBehaviour
 			InfoDialog.Create(AppConstants.infoPrefix + "You do not have Obstacle Write Access", "OK");
 			return;
 		}
+        if (CurrentObstacle == null)
+        {
+            return;
+        }
 		GetComponentInParent<CanvasGroup>().interactable = false;
         string tail = string.Empty;
         for (int i = 0; i < 8; i++)
@@ -494,7 +498,7 @@ public class ObstacleController : MonoBehaviour
         }
 
         int modIndex = fixedIndex + dimensionCount;
-        if (modIndex >= dimensions.Length)
+        if (modIndex > dimensions.Length)
         {
             modIndex -= dimensions.Length;
         }
@@ -608,6 +612,10 @@ public class ObstacleController : MonoBehaviour
         _lastChosenFacility = userFacility;
         _facilitiesList.m_ToggleGroup.SetAllTogglesOff();
         _facilitiesList.gameObject.SetActive(false);
+        if (CurrentObstacle == null)
+        {
+            return;
+        }
 
         if(CurrentObstacle.id > 0)
         {

@@ -682,7 +682,7 @@ namespace UserInterface.Tab
             }
             writeableEnd += writeableStart;
 
-            if (writeableEnd >= dimensions.Length)
+            if (writeableEnd > dimensions.Length)
             {
                 writeableEnd -= dimensions.Length;
             }

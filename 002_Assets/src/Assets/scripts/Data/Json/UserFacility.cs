@@ -188,7 +188,11 @@ namespace Data.Json
                     {
                         j -= segments.Length;
                     }
-                    int k = startIndex - (j - startIndex);
+                    int k = startIndex - (i - startIndex);
+                    if (k < 0)
+                    {
+                        k += segments.Length;
+                    }
                     segments[j].dimension = segments[k].dimension;
                 }
             }

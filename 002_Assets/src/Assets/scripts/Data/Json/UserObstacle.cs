@@ -132,7 +132,11 @@ namespace Data.Json
                     {
                         j -= dims.Length;
                     }
-                    int k = startIndex - (j - startIndex);
+                    int k = startIndex - (i - startIndex);
+                    if (k < 0)
+                    {
+                        k += dims.Length;
+                    }
                     dims[j] = dims[k];
                 }
             }
@@ -155,7 +159,7 @@ namespace Data.Json
                 int dimIndex = j - obstacleType.userDimensionStartIndex;
                 if (dimIndex < 0)
                 {
-                    dimIndex += dims.Length - 1;
+                    dimIndex += dims.Length;
                 }
                 Vector2 vertex = obstacleType.vectors[j];
                 float dimension = dims[dimIndex];

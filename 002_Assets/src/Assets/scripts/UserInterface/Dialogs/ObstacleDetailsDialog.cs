@@ -115,7 +115,8 @@ namespace UserInterface.Dialogs
             if (!decimal.TryParse(m_InputObstacleRevenue.text, out Revenue))
             {   Revenue = (decimal) (m_UserObstacle.rate * area);   }
 
-            m_InputObstacleRate.text = (Revenue / (decimal)area).ToString("N2");
+            if (area != 0)
+                m_InputObstacleRate.text = (Revenue / (decimal)area).ToString("N2");
 
             Refresh();
             SaveLocally();
@@ -136,6 +137,11 @@ namespace UserInterface.Dialogs
         {
             if (m_ToggleIncludeInRevenue.isOn == true)
             {
+                if (m_InputObstacleRate.interactable == false)
+                {
+                    m_InputObstacleRate.SetTextWithoutNotify(m_UserObstacle.rate.ToString("N2"));
+                    m_InputFacilityRate.SetTextWithoutNotify(Data.User.UserProfile.currentUser.GetUserFacilityByID(m_CurrentFacilityID).rate.ToString("N2"));
+                }
                 m_InputObstacleRate.interactable = true;
                 m_InputFacilityRate.interactable = true;
 
