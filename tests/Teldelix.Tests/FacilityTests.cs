@@ -149,6 +149,24 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J13_AnObstacleDraggedTodayStillLeavesOnItsLaterMove()
+		{
+			m_App.AtMain();
+			var cart = new JsonObject { ["tail"] = "obstJ13", ["typeID"] = 2, ["description"] = "J13 cart", ["dimensions"] = new JsonArray(4, 2, 4, 2),
+				["snapshots"] = new JsonArray(Snapshot(Hangar1, -10, 8, 1, new Vector2(40, 30)), Snapshot(Hangar2, 5, 8, 1)) };
+			Post("addObstacle.php", Request(new JsonObject { ["obstacles"] = new JsonArray(cart) }));
+			OpenOldTabOnFirstFacility();
+			Run("drag \"" + OldEntities + "/J13 cart\" 20 0");
+			Assert.True(Player.RunUntilIdle());
+
+			Run("set " + OldTab + "/Calendar true");
+			Run("click " + OldTab + "/Timeline/Years/1");
+			Assert.True(Player.RunUntilIdle());
+			Assert.DoesNotContain("J13 cart", Run("tree \"" + OldEntities + "\""));	// in Hangar 2 by then
+			CloseOldTab();
+		}
+
+		[Fact]
 		public void J12_TheOldTimelineKeepsOneMonthAndOneHourOnAndNamesThem()
 		{
 			m_App.AtMain();

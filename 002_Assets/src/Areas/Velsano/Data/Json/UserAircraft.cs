@@ -91,6 +91,7 @@ namespace Data.Json
         {
             CopyFrom(clone, true);
             typeID = clone.typeID;
+            m_AircraftModel = null;
             inFleet = clone.inFleet;
             purpose = clone.purpose;
         }

@@ -77,6 +77,8 @@ namespace Data.Json
 			this.timeOut = clone.timeOut;
 			this.attime = clone.attime;
 			this.actionType = clone.actionType;
+			this.delete = clone.delete;
+			this.ConsolidatedDateTime = clone.ConsolidatedDateTime;
 		}
 		#endregion
 

@@ -586,12 +586,12 @@ namespace Data.Json
             
             if (dateInSnapshot == null)
             {
-                dateIn = DateTime.Now.ToString("yyyy-MM-dd");
+                dateIn = DateTime.Now.ToString("MM-dd-yyyy");
                 timeIn = DateTime.Now.ToString("HHmm");
             }
             else
             {
-                dateIn = dateInSnapshot.date.ToString("yyyy-MM-dd");
+                dateIn = dateInSnapshot.date.ToString("MM-dd-yyyy");
 
                 if (dateInSnapshot.TimeIn != null)
                 {
@@ -610,11 +610,11 @@ namespace Data.Json
             var dateOutSnapshot = GetDateOutSnapshotForDate(dateToTheMinute);
             if (dateOutSnapshot == null)
             {
-                dateOut = "12/31/2999";
+                dateOut = "12-31-2999";
                 timeOut = "2359";
             } else
             {
-                dateOut = dateOutSnapshot.date.ToString("yyyy-MM-dd");
+                dateOut = dateOutSnapshot.date.ToString("MM-dd-yyyy");
                 if (dateOutSnapshot.TimeOut != null)
                 {
                     timeOut = dateOutSnapshot.TimeOut.Value.ToString("HHmm");
@@ -808,7 +808,7 @@ namespace Data.Json
             m_SnapshotTable[date] = snapshot;
             m_Snapshots.RemoveAll(s => s.date == snapshot.date);
             m_Snapshots.Add(snapshot);
-            m_Snapshots.Sort((s1, s2) => s1.ConsolidatedDateTime.CompareTo(s2.ConsolidatedDateTime));
+            m_Snapshots.Sort((s1, s2) => s1.date.CompareTo(s2.date));
             GetSnapshot(snapshot.date);
             m_ChangedSnapshots.RemoveAll(s => s.date == date);
             m_ChangedSnapshots.Add(snapshot);
@@ -1232,7 +1232,7 @@ namespace Data.Json
             m_Snapshots = new List<UserEntitySnapshot>(snapshots);
             m_ChangedSnapshots = new List<UserEntitySnapshot>();
             m_EventRecords = new List<EventRecordRequest>();
-            m_Snapshots.OrderByDescending(snapshot => snapshot.date);
+            m_Snapshots = m_Snapshots.OrderBy(snapshot => snapshot.date).ToList();
         }
 
         protected void CopyFrom(UserEntity clone, bool cloneSnapshots = true)

@@ -107,7 +107,7 @@ public static class SnapshotsUtility
         entity.m_SnapshotTable[date] = newSnapshot;
         entity.m_Snapshots.RemoveAll(s => s.date == newSnapshot.date);
         entity.m_Snapshots.Add(newSnapshot);
-        entity.m_Snapshots.Sort((s1, s2) => s1.ConsolidatedDateTime.CompareTo(s2.ConsolidatedDateTime));
+        entity.m_Snapshots.Sort((s1, s2) => s1.date.CompareTo(s2.date));
 
         entity.m_ChangedSnapshots.RemoveAll(s => s.date == date);
         entity.m_ChangedSnapshots.Add(newSnapshot);
@@ -127,7 +127,7 @@ public static class SnapshotsUtility
 
 
         //Check for ghost snapshot and remove any other Snapshots if found:
-        if (oldDateIn.actionType == (int) ActionType.PosInfo) {
+        if (!entity.m_Snapshots.Contains(oldDateIn)) {
             var facility = UserProfile.currentUser.userFacilities.FirstOrDefault(x => x.id == facilityID);
             SnapshotsUtility.SetSnapshot(entity, DateTime.Today, facilityID, facility.GetBounds().center,
                                                 0, DateTime.Today, null, TimeSpan.Zero, (int)ActionType.DateIn);
@@ -137,6 +137,7 @@ public static class SnapshotsUtility
             for (int i = 0; i < entity.m_Snapshots.Count; i++) {
                 if (entity.m_Snapshots[i].date < oldDateIn.date) {
                     entity.RemoveSnapshot(entity.m_Snapshots[i]); //Finally removes technical debt.
+                    i--;
                 }
             }
         }
@@ -155,6 +156,7 @@ public static class SnapshotsUtility
             for (int i = 0; i < entity.m_Snapshots.Count; i++) {
                 if(entity.m_Snapshots[i].actionType != (int)ActionType.DateIn && entity.m_Snapshots[i].date < newDateIn) {
                     entity.RemoveSnapshot(entity.m_Snapshots[i]);
+                    i--;
                 }
             }
         }
@@ -163,6 +165,7 @@ public static class SnapshotsUtility
             for (int i = 0; i < entity.m_Snapshots.Count; i++) {
                 if (entity.m_Snapshots[i].actionType == (int)ActionType.DateIn && entity.m_Snapshots[i].date != newDateIn) {
                     entity.RemoveSnapshot(entity.m_Snapshots[i]);
+                    i--;
                 }
             }
         }
