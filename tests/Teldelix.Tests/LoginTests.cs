@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Data.User;
 using Scenes;
 using UnityEngine;
@@ -139,6 +140,35 @@ namespace Teldelix.Tests
 			m_App.AnswerUntilMain();
 			OpenSection(0);
 			Assert.DoesNotContain("Two organisations", Run("tree PanelLeftAndCentralPanels/HomePanels/HomeDashboard/Messages/List"));
+		}
+
+		[Fact]
+		public void J5_AMessageClosedWhileTheServerIsUnreachableGoesWithoutAnError()
+		{
+			const string Messages = "PanelLeftAndCentralPanels/HomePanels/HomeDashboard/Messages";
+			m_App.Restart();
+			m_App.LogIn(Admin, AdminPassword);
+			OpenSection(0);
+			Run("click " + Messages + "/List/m_Container/ListBoxItem(Clone)");
+
+			// The connection is lost: the host's address now leads to a closed port
+			FieldInfo host = typeof(WebConfig).GetField("m_CurrentHostUrl", BindingFlags.Instance | BindingFlags.NonPublic);
+			WebConfig config = Shown<WebConfig>();
+			object serverUrl = host.GetValue(config);
+			host.SetValue(config, "http://127.0.0.1:1/");
+			try
+			{
+				Assert.Empty(ErrorsDuring(() =>
+				{
+					Run("click " + Messages + "/OK");
+					Idle();
+				}));
+			}
+			finally
+			{
+				host.SetValue(config, serverUrl);
+			}
+			Assert.DoesNotContain("ListBoxItem", Run("tree " + Messages + "/List"));
 		}
 
 		[Fact]

@@ -228,10 +228,10 @@ public class TeldelixWebRequest<ResponseType> : ITeldelixWebRequest where Respon
             }
             else if (request.result == UnityWebRequest.Result.ProtocolError ||
                      request.result == UnityWebRequest.Result.DataProcessingError ||
-                     response.error.err_numb == -3 ||
+                     response?.error.err_numb == -3 ||
                      // We should never use err_numb == -1, but these are not under our control, log out any way
-                     response.error.err_numb == -1 ||
-                     response.error.err_numb == 0)
+                     response?.error.err_numb == -1 ||
+                     response?.error.err_numb == 0)
             {
                 if (ignoreFatalErrors)
                 {
@@ -336,7 +336,7 @@ public class TeldelixWebRequest<ResponseType> : ITeldelixWebRequest where Respon
     }
     void InternalServerError(ITeldelixWebRequest request)
     {
-        var jsonResponse = request.responseHeader;
+        var jsonResponse = request.responseHeader ?? new JsonResponse();
 
         if (jsonResponse.error.err_numb == -3)
         {

@@ -393,6 +393,10 @@ namespace Data.User
 			Debug.Log(request.response.folderID);
 			Debug.Log("Saving Folder to Server...");
 			m_CoroutineOwner = null;
+			if (m_OnFetchDataCompleteCB != null)
+			{
+				m_OnFetchDataCompleteCB();
+			}
 		}
 
 		// Target a single facility for updating..used with Facility Destroy or Manual Status
@@ -436,6 +440,7 @@ namespace Data.User
 					Debug.LogError(request.downloadHandler.text);
 
 					onFetchDataFailedCB();
+					yield break;
 				}
 				else
 				{

@@ -89,6 +89,7 @@ namespace Systems.Networking
 				{
 					Debug.LogWarning("ImageDownloader: " + request.url + ": " + webRequest.error);
 				}
+				webRequest.Dispose();
 			}
 
 			progress = 1f;
