@@ -258,6 +258,20 @@ namespace Teldelix.Tests
 		}
 
 		[Fact]
+		public void J43_AnEditInTheOldFleetTabKeepsTheAircraftsServices()
+		{
+			m_App.AtMain();
+			ToggleOldTab(OldFleetTab);
+			PickRow(OldFleetTab + "/m_ListBoxAircraft", "N650GA");	// seed: fuel and cleaning
+			Run("set " + OldFleetTab + "/Details/m_InputPurpose Charter");
+			ToggleOldTab(OldFleetTab);
+
+			JsonObject saved = ServerAircraft("N650GA");
+			Assert.Equal("Charter", (string)saved["purpose"]);
+			Assert.True((bool)saved["cvFUEL"] && (bool)saved["cvCLNG"]);
+		}
+
+		[Fact]
 		public void J43_TheFleetScreenSavesAnOutDayPickedInItsPicker()
 		{
 			m_App.AtMain();

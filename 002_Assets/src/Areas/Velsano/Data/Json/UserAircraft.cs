@@ -94,6 +94,27 @@ namespace Data.Json
             m_AircraftModel = null;
             inFleet = clone.inFleet;
             purpose = clone.purpose;
+            customerType = clone.customerType;
+            cvFUEL = clone.cvFUEL;
+            cvGRND = clone.cvGRND;
+            cvCABN = clone.cvCABN;
+            cvFOOD = clone.cvFOOD;
+            cvGPU = clone.cvGPU;
+            cvMTC = clone.cvMTC;
+            cvCLNG = clone.cvCLNG;
+            cvTBD = clone.cvTBD;
+            valueNotes = clone.valueNotes;
+            lastStay = clone.lastStay;
+            lastDuration = clone.lastDuration;
+            nextStay = clone.nextStay;
+            nextDuration = clone.nextDuration;
+            storagePref = clone.storagePref;
+            CSR = clone.CSR;
+            homeBase = clone.homeBase;
+            pilotCrew = clone.pilotCrew;
+            primaryPOC = clone.primaryPOC;
+            emailPOC = clone.emailPOC;
+            phonePOC = clone.phonePOC;
         }
 
         public bool DataEquals(UserAircraft other)

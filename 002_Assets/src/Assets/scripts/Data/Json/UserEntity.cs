@@ -1245,6 +1245,14 @@ namespace Data.Json
             chargeForBuffer = clone.chargeForBuffer;
             isLocked = clone.isLocked;
             generalNotes = clone.generalNotes;
+            dateIn = clone.dateIn;
+            timeIn = clone.timeIn;
+            dateOut = clone.dateOut;
+            timeOut = clone.timeOut;
+            revenueBase = clone.revenueBase;
+            revenueTransient = clone.revenueTransient;
+            revenueFixed = clone.revenueFixed;
+            revenueMisc = clone.revenueMisc;
             
             if (cloneSnapshots)
             {
