@@ -238,8 +238,8 @@ namespace Data.Json
 
         private Rect GetBounds(Vector2[] vertices)
         {
-            var min = Vector2.zero;
-            var max = Vector2.zero;
+            var min = vertices.Length > 0 ? vertices[0] : Vector2.zero;
+            var max = min;
             for (var i = 0; i < vertices.Length; i++)
             {
                 if (vertices[i].x < min.x)

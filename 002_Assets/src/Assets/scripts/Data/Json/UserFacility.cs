@@ -351,7 +351,7 @@ namespace Data.Json
 
         private Rect GetBounds(Vector2[] vertices)
         {
-            Vector2 min = Vector2.zero, max = Vector2.zero;
+            Vector2 min = vertices.Length > 0 ? vertices[0] : Vector2.zero, max = min;
             for (int i = 0; i < vertices.Length; i++)
             {
                 if (vertices[i].x < min.x) { min.x = vertices[i].x; }
