@@ -122,6 +122,15 @@ namespace Teldelix.Tests
 			Assert.True(Player.RunUntilIdle(), "Still busy; the screen:\n" + Run("tree"));
 		}
 
+		// The logged-in user's prefs in metres, as the old Options tab's Metric toggle leaves them, until disposed
+		public static IDisposable Metric()
+		{
+			Data.Json.UserPrefs prefs = UserProfile.currentUser.userPrefs;
+			bool useMetric = prefs.useMetric;
+			prefs.useMetric = true;
+			return new CurrentUser.Restore(() => prefs.useMetric = useMetric);
+		}
+
 		// The toggles of the new UI's selector bar, by section
 		private static readonly string[] s_Sections = { "Home", "Facilities", "Fleet", "Aircraft", "Obstacles", "Utilities", "Reports", "Forecaster", "UserGuide", "Options", "Admin" };
 

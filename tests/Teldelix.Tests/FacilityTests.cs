@@ -101,6 +101,18 @@ namespace Teldelix.Tests
 			};
 		}
 
+		// Adds a rectangular facility without doors to the org on the server with the rate and snapshots given: its id
+		private uint AddFacility(string nameA, string nameB, int type, int width, int depth, double rate, params JsonObject[] snapshots)
+		{
+			var facility = new JsonObject
+			{
+				["nameA"] = nameA, ["nameB"] = nameB, ["shape"] = 0, ["type"] = type, ["rate"] = rate,
+				["segments"] = new JsonArray(new[] { width, depth, width, depth }.Select(d => (JsonNode)new JsonObject { ["dimension"] = d, ["safetyZoneWidth"] = 0, ["doors"] = new JsonArray() }).ToArray()),
+				["snapshots"] = new JsonArray(snapshots),
+			};
+			return (uint)Post("addFacility.php", Request(new JsonObject { ["facilities"] = new JsonArray(facility) }))["facilities"][0]["id"];
+		}
+
 		// Adds an aircraft (a Cessna 172) to the org on the server with the snapshots given
 		private uint AddAircraft(string tail, int customerType, params JsonObject[] snapshots)
 		{
@@ -490,9 +502,7 @@ namespace Teldelix.Tests
 		public void J22_TheDetailsOfAHangarWithoutAreaShowAnActualRateOfZero()
 		{
 			m_App.AtMain();
-			var segments = new JsonArray(new[] { 0, 0, 0, 0 }.Select(d => (JsonNode)new JsonObject { ["dimension"] = d, ["safetyZoneWidth"] = 0, ["doors"] = new JsonArray() }).ToArray());
-			var hangar = new JsonObject { ["nameA"] = "J22", ["nameB"] = "Empty", ["shape"] = 0, ["type"] = 0, ["rate"] = 2, ["segments"] = segments, ["snapshots"] = new JsonArray() };
-			uint id = (uint)Post("addFacility.php", Request(new JsonObject { ["facilities"] = new JsonArray(hangar) }))["facilities"][0]["id"];
+			uint id = AddFacility("J22", "Empty", 0, 0, 0, 2);
 			m_App.Restart();
 			m_App.LogIn(Admin, AdminPassword);
 
@@ -508,15 +518,8 @@ namespace Teldelix.Tests
 		public void J32_AChildFacilityOpensFromItsEntity()
 		{
 			m_App.AtMain();
-			JsonObject Facility(string nameB, int type, int width, int depth, params JsonObject[] snapshots) => new JsonObject
-			{
-				["nameA"] = "J32", ["nameB"] = nameB, ["shape"] = 0, ["type"] = type, ["rate"] = 1,
-				["segments"] = new JsonArray(new[] { width, depth, width, depth }.Select(d => (JsonNode)new JsonObject { ["dimension"] = d, ["safetyZoneWidth"] = 0, ["doors"] = new JsonArray() }).ToArray()),
-				["snapshots"] = new JsonArray(snapshots),
-			};
-			JsonObject AddFacility(JsonObject facility) => (JsonObject)Post("addFacility.php", Request(new JsonObject { ["facilities"] = new JsonArray(facility) }))["facilities"][0];
-			uint campus = (uint)AddFacility(Facility("Campus", 1, 300, 400))["id"];
-			uint child = (uint)AddFacility(Facility("Hangar", 0, 100, 80, Snapshot(campus, -1, 0, 1)))["id"];
+			uint campus = AddFacility("J32", "Campus", 1, 300, 400, 1);
+			uint child = AddFacility("J32", "Hangar", 0, 100, 80, 1, Snapshot(campus, -1, 0, 1));
 			m_App.Restart();
 			m_App.LogIn(Admin, AdminPassword);
 

@@ -45,6 +45,15 @@ namespace Teldelix.Tests
 			return (uint)app.Post("addAircraft.php", new { userID = user.userID, sessionToken = user.sessionToken, aircraft = new[] { aircraft } })["aircraft"][0]["id"];
 		}
 
+		// Adds a 40 by 30 facility without doors on the server: its id
+		private uint AddFacility(string nameA, string nameB, int type, params object[] snapshots)
+		{
+			UserProfile user = UserProfile.currentUser;
+			var segments = new[] { 40, 30, 40, 30 }.Select(dimension => new { id = 0, dimension, safetyZoneWidth = 0, doors = new object[0] });
+			var facility = new { nameA, nameB, shape = 0, type, rate = 1.0, segments, snapshots };
+			return (uint)m_App.Post("addFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilities = new[] { facility } })["facilities"][0]["id"];
+		}
+
 		// Deletes what the test added on the server and starts the app afresh at Main, so that it holds what the server holds
 		private void DeleteAndRestart(string api, params uint[] ids)
 		{
@@ -138,11 +147,8 @@ namespace Teldelix.Tests
 		public void J15_TheForecasterTriesAMoveOnceHoweverOftenItsHangarListOpened()
 		{
 			m_App.AtMain();
-			UserProfile user = UserProfile.currentUser;
 			string name = "Z" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
-			var segments = new[] { 40, 30, 40, 30 }.Select(dimension => new { id = 0, dimension, safetyZoneWidth = 0, doors = new object[0] });
-			var hangar = new { nameA = name, nameB = "NoDoor", shape = 0, type = 0, rate = 1.0, segments, snapshots = new object[0] };
-			uint id = (uint)m_App.Post("addFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilities = new[] { hangar } })["facilities"][0]["id"];
+			uint id = AddFacility(name, "NoDoor", 0);
 			m_App.Restart();
 			m_App.AtMain();
 			OpenOnFirstFacility();
@@ -167,20 +173,13 @@ namespace Teldelix.Tests
 		public void J22_TheForecastersFacilityDetailsShowTheAreasInSquareMetres()
 		{
 			m_App.AtMain();
-			UserPrefs prefs = UserProfile.currentUser.userPrefs;
-			bool metric = prefs.useMetric;
-			prefs.useMetric = true;	// as the old tab's Metric toggle leaves it
-			try
+			using (Metric())
 			{
 				OpenOnFirstFacility();
 				string details = Forecaster + "/DetailsPanels/HangarDetails";
 				float shown = float.Parse(Text(details + "/_areaUsed")) + float.Parse(Text(details + "/_areaAvailable"));
-				float area = prefs.ConvertSquareFeetToPreferredUnit(UserProfile.currentUser.userFacilities[0].GetArea());
+				float area = UserProfile.currentUser.userPrefs.ConvertSquareFeetToPreferredUnit(UserProfile.currentUser.userFacilities[0].GetArea());
 				Assert.InRange(shown, area - 1, area + 1);
-			}
-			finally
-			{
-				prefs.useMetric = metric;
 			}
 		}
 
@@ -213,9 +212,7 @@ namespace Teldelix.Tests
 			m_App.AtMain();
 			UserProfile user = UserProfile.currentUser;
 			string name = "C" + Guid.NewGuid().ToString("N")[..5].ToUpperInvariant();
-			var segments = new[] { 40, 30, 40, 30 }.Select(dimension => new { id = 0, dimension, safetyZoneWidth = 0, doors = new object[0] });
-			var child = new { nameA = name, nameB = "Child", shape = 0, type = 1, rate = 1.0, segments, snapshots = new[] { Snapshot(-1, "00:00:00", 1, user.userFacilities[0].id) } };
-			uint id = (uint)m_App.Post("addFacility.php", new { userID = user.userID, sessionToken = user.sessionToken, facilities = new[] { child } })["facilities"][0]["id"];
+			uint id = AddFacility(name, "Child", 1, Snapshot(-1, "00:00:00", 1, user.userFacilities[0].id));
 			m_App.Restart();
 			m_App.AtMain();
 			ListBox list = Commands.Find(Forecaster + "/Facilities").GetComponent<ListBox>();

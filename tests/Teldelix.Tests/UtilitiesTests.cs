@@ -163,10 +163,7 @@ namespace Teldelix.Tests
 		{
 			m_App.AtMain();
 			OpenSection(5);
-			UserPrefs prefs = UserProfile.currentUser.userPrefs;
-			bool useMetric = prefs.useMetric;
-			prefs.useMetric = true;	// as the Options' Metric toggle leaves it
-			try
+			using (Metric())
 			{
 				uint id = CreateInNew("Metric", "set Doors/Main/Width 18", "click AddDoor", "set Doors/1/Width 9", "set Doors/1/Wall B");
 				Assert.Equal("18", Text(Panel + "/Doors/Main/Width"));
@@ -174,10 +171,6 @@ namespace Teldelix.Tests
 				Assert.Equal(59.06, Math.Round((double)segments[0]["doors"][0]["dimension"], 2));
 				Assert.Equal(29.53, Math.Round((double)segments[1]["doors"][0]["dimension"], 2));
 				DeleteInApp(New, id);
-			}
-			finally
-			{
-				prefs.useMetric = useMetric;
 			}
 		}
 

@@ -143,7 +143,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
     {
         UserFacility.Segment.Door[] allDoorsInFacility = GetAllDoorsInCurrentFacility();
 
-        _doorCount = GetAllDoorsInCurrentFacility().Length;
+        _doorCount = allDoorsInFacility.Length;
 
         UserFacility.Segment.Door mainDoor = allDoorsInFacility.FirstOrDefault(x => x.isMainDoor == true);
 
