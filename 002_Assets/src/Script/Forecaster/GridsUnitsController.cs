@@ -49,15 +49,22 @@ public class GridsUnitsController : MonoBehaviour
         float majorGridSpacing = Data.User.UserProfile.currentUser.userPrefs.majorGrid;
         float minorGridSpacing = Data.User.UserProfile.currentUser.userPrefs.minorGrid;
 
-        _majorGridLines = GetGridLines(_majorGridRenderer.rectTransform.rect, majorGridSpacing, _majorGridWidth);
+        // a spacing below 0.01 draws no lines, as in the facility renderer
+        if (majorGridSpacing >= 0.01f)
+        {
+            _majorGridLines = GetGridLines(_majorGridRenderer.rectTransform.rect, majorGridSpacing, _majorGridWidth);
         
-        _majorGridRenderer.Initialize(_majorGridLines);
-        _majorGridRenderer.color = AppConstants.majorGridColor;
+            _majorGridRenderer.Initialize(_majorGridLines);
+            _majorGridRenderer.color = AppConstants.majorGridColor;
+        }
 
-        _minorGridLines = GetGridLines(_minorGridRenderer.rectTransform.rect, minorGridSpacing, m_MinorGridWidth);
+        if (minorGridSpacing >= 0.01f)
+        {
+            _minorGridLines = GetGridLines(_minorGridRenderer.rectTransform.rect, minorGridSpacing, m_MinorGridWidth);
         
-        _minorGridRenderer.Initialize(_minorGridLines);
-        _minorGridRenderer.color = AppConstants.minorGridColor;
+            _minorGridRenderer.Initialize(_minorGridLines);
+            _minorGridRenderer.color = AppConstants.minorGridColor;
+        }
         
     }
     LineRendererUI.Line[] GetGridLines(Rect bounds, float spacing, float thickness)

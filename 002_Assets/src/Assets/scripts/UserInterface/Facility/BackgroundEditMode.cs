@@ -395,7 +395,6 @@ namespace UserInterface.Facility
 
             // we got results back, enable interaction
             GetComponentInParent<CanvasGroup>().interactable = true;
-            UserProfile.currentUser.facilityBackgrounds.Remove(m_CurrentUserFacility.id);
 
             // uh oh
             if (request.isError)
