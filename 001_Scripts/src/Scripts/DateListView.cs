@@ -43,7 +43,7 @@ namespace Lorderen.DateTimePicker
 				return;
 			}
 			
-			var level = (DateTimeViewLevel)(int)GetLevel()-1;
+			var level = GetLevel()-1;
 			m_dateTimePicker.ChangeViewLevel(level, m_dateTimeView.Value);
 		}
 		

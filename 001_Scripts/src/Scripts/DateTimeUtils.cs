@@ -103,7 +103,6 @@ namespace Lorderen.DateTimePicker
 	
 		
 		public static string FormatDay(int day, string format) {
-			var dateFormat = Config.Instance.CultureInfo.DateTimeFormat;
 			switch (format) {
 				case "dd":
 					return $"{day:00}";
