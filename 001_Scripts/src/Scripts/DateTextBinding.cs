@@ -139,8 +139,8 @@ namespace Lorderen.DateTimePicker
 					// Value can be a month name or an abbreviation
 					if (textInput.Length > 0) { // Prevent ArgumentOutOfRangeException
 						int endIndex = Mathf.Min(textInput.Length, 3);
-						string upperCaseInput = textInput.Substring(0, endIndex).ToLower();
-						int monthIndex = Config.Instance.DateTimeFormat.MonthNames.ToList().FindIndex(m => m.ToLower().StartsWith(upperCaseInput));
+						string lowerCaseInput = textInput.Substring(0, endIndex).ToLower();
+						int monthIndex = Config.Instance.DateTimeFormat.MonthNames.ToList().FindIndex(m => m.ToLower().StartsWith(lowerCaseInput));
 						
 						if (monthIndex >= 0) {// pick found month
 							m_data.Value = GetNewDate(monthIndex + 1);// stupid DateTime, index 0 means January, but months start at 1 for January

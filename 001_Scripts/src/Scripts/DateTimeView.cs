@@ -143,8 +143,8 @@ namespace Lorderen.DateTimePicker
             return DateTimeUtils.AreEqual(m_value, cmpValue, m_compareLevel, m_compareParentAttributes);
         }
         
-        internal void SetLevel(DateTimeLevel attribute) {
-            m_compareLevel = attribute;
+        internal void SetLevel(DateTimeLevel level) {
+            m_compareLevel = level;
         }
 	}
 }

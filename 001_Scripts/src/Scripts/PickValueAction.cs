@@ -15,14 +15,14 @@ namespace Lorderen.DateTimePicker
 				return;
 			}
 
-			var tmpDate = picker.SelectedDateTime;
-			var smallUnit = m_includeLargerUnits ? DateTimeLevel.Year : date.Level;
-			var bigUnit = m_includeSmallerUnits ? DateTimeLevel.Second : date.Level;
-			for (var unit = smallUnit; unit <= bigUnit; unit++) {
-				tmpDate = tmpDate.UpdateComponent(unit, date.Value);
+			var pickedDate = picker.SelectedDateTime;
+			var firstUnit = m_includeLargerUnits ? DateTimeLevel.Year : date.Level;
+			var lastUnit = m_includeSmallerUnits ? DateTimeLevel.Second : date.Level;
+			for (var unit = firstUnit; unit <= lastUnit; unit++) {
+				pickedDate = pickedDate.UpdateComponent(unit, date.Value);
 			}
 
-			picker.SelectedDateTime = tmpDate;
+			picker.SelectedDateTime = pickedDate;
 		}
 	}
 
