@@ -380,8 +380,8 @@ namespace Data.Json
         public Vector2[] GetClosestCollisionPoints(DateTime snapshotDate, UserEntity[] entities,
             LineRendererUI.Line[] lines, float inset = 0f)
         {
-            var collisionProperty = UserProfile.currentUser.userPrefs.collisionMaxDistance;
-            var bounds = GetBounds(snapshotDate, inset - collisionProperty);
+            var collisionMaxDistance = UserProfile.currentUser.userPrefs.collisionMaxDistance;
+            var bounds = GetBounds(snapshotDate, inset - collisionMaxDistance);
             var vertices = GetCollisionVertices(snapshotDate, inset);
             var closestDistance = float.MaxValue;
             var closestPoints = new Vector2[0];
@@ -389,9 +389,9 @@ namespace Data.Json
             {
                 if (entity != this && bounds.Overlaps(entity.GetBounds(snapshotDate)))
                 {
-                    var entityBounds = entity.GetBounds(snapshotDate, -collisionProperty);
+                    var entityBounds = entity.GetBounds(snapshotDate, -collisionMaxDistance);
                     var otherVertices = entity.GetCollisionVertices(snapshotDate);
-                    var otherLines = new List<LineRendererUI.Line>(vertices.Length);
+                    var selfLines = new List<LineRendererUI.Line>(vertices.Length);
                     for (var j = 0; j < vertices.Length; j++)
                     {
                         var preJ = j - 1;
@@ -400,11 +400,11 @@ namespace Data.Json
                             preJ = vertices.Length - 1;
                         }
 
-                        var otherStart = vertices[preJ];
-                        var otherEnd = vertices[j];
-                        if (MathUtility.LineSegmentToRectIntersect(otherStart, otherEnd, entityBounds))
+                        var start = vertices[preJ];
+                        var end = vertices[j];
+                        if (MathUtility.LineSegmentToRectIntersect(start, end, entityBounds))
                         {
-                            otherLines.Add(new LineRendererUI.Line(otherStart, otherEnd, 0f));
+                            selfLines.Add(new LineRendererUI.Line(start, end, 0f));
                         }
                     }
                     
@@ -420,14 +420,14 @@ namespace Data.Json
                         var otherEnd = otherVertices[j];
                         if (MathUtility.LineSegmentToRectIntersect(otherStart, otherEnd, bounds))
                         {
-                            for (var k = 0; k < otherLines.Count; k++)
+                            for (var k = 0; k < selfLines.Count; k++)
                             {
-                                var start = otherLines[k].start;
-                                var end = otherLines[k].end;
+                                var start = selfLines[k].start;
+                                var end = selfLines[k].end;
                                 var distance = MathUtility.GetClosestPointsBetweenSegments(
                                         start, end, otherStart, otherEnd, out var closestPointSelf, 
                                         out var closestPointOther);
-                                if (distance < collisionProperty && distance < closestDistance)
+                                if (distance < collisionMaxDistance && distance < closestDistance)
                                 {
                                     closestDistance = distance;
                                     if (closestPoints.Length == 0)
@@ -460,12 +460,12 @@ namespace Data.Json
                         preJ = vertices.Length - 1;
                     }
 
-                    var otherStart = vertices[preJ];
-                    var otherEnd = vertices[j];
+                    var start = vertices[preJ];
+                    var end = vertices[j];
                     var distance = MathUtility.GetClosestPointsBetweenSegments(
-                            otherStart, otherEnd, otherLine.start, otherLine.end,out var closestPointSelf, 
+                            start, end, otherLine.start, otherLine.end,out var closestPointSelf, 
                             out var closestPointOther);
-                    if (distance < collisionProperty && distance < closestDistance)
+                    if (distance < collisionMaxDistance && distance < closestDistance)
                     {
                         closestDistance = distance;
                         if (closestPoints.Length == 0)
