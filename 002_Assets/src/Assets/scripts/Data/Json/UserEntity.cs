@@ -983,26 +983,26 @@ namespace Data.Json
         /// <param name="fleetScreen"></param>
         public void SetDateIn(DateTime referenceDate, DateTime? newDateIn, bool fleetScreen = false)
         {
-            UserEntitySnapshot inSnapshot, dateOutSnapshot;
+            UserEntitySnapshot inSnapshot, dateInSnapshot;
 
             if (fleetScreen)
             {
-                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                dateInSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
                 inSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             } else
             {
                 inSnapshot = GetSnapshot(referenceDate);
-                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                dateInSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             }
 
-            Debug.Log($"snapshotin: {dateOutSnapshot}");
-            var dateOut = dateOutSnapshot != null ? dateOutSnapshot.date : DateTime.MaxValue;
+            Debug.Log($"snapshotin: {dateInSnapshot}");
+            var oldDateIn = dateInSnapshot != null ? dateInSnapshot.date : DateTime.MaxValue;
             if (newDateIn == null)
             {
-                if (dateOutSnapshot != null)
+                if (dateInSnapshot != null)
                 {
-                    var dateOutIndex = GetSnapshotIndex(dateOut);
-                    for (int i = m_Snapshots.Count - 1; i >= dateOutIndex; i--)
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
+                    for (int i = m_Snapshots.Count - 1; i >= oldInIndex; i--)
                     {
                         if (m_Snapshots[i].FacilityID != inSnapshot.FacilityID)
                         {
@@ -1014,10 +1014,10 @@ namespace Data.Json
             {
                 var newTime = new TimeSpan(newDateIn.Value.Hour, 0, 0);
                 var dateTime = newDateIn.Value.Date + newTime;
-                if (dateOutSnapshot != null)
+                if (dateInSnapshot != null)
                 {
-                    SetSnapshot(dateTime, dateOutSnapshot.FacilityID,
-                            dateOutSnapshot.Position, dateOutSnapshot.Rotation,
+                    SetSnapshot(dateTime, dateInSnapshot.FacilityID,
+                            dateInSnapshot.Position, dateInSnapshot.Rotation,
                             dateTime, null, EnterFacilityActionType, true);
                 }
                 else
@@ -1026,22 +1026,22 @@ namespace Data.Json
                             0f, dateTime, null, EnterFacilityActionType, true);
                 }
 
-                var newOutSnapshot = GetSnapshot(dateTime);
-                if (dateTime < dateOut)
+                var newInSnapshot = GetSnapshot(dateTime);
+                if (dateTime < oldDateIn)
                 {
                     var newInIndex = GetSnapshotIndex(dateTime);
-                    var oldOutIndex = GetSnapshotIndex(dateOut);
-                    if (oldOutIndex < 0)
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
+                    if (oldInIndex < 0)
                     {
-                        oldOutIndex = m_Snapshots.Count - 1;
+                        oldInIndex = m_Snapshots.Count - 1;
                     }
-                    for (int i = oldOutIndex; i >= newInIndex + 1; i--)
+                    for (int i = oldInIndex; i >= newInIndex + 1; i--)
                     {
                         RemoveSnapshot(m_Snapshots[i]);
                     }
-                } else if (dateTime > dateOut)
+                } else if (dateTime > oldDateIn)
                 {
-                    var oldInIndex = GetSnapshotIndex(dateOut);
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
                     var newOutIndex = GetSnapshotIndex(dateTime) - 1;
                     for (int i = newOutIndex; i >= oldInIndex; i--)
                     {
