@@ -573,7 +573,7 @@ namespace Data.Json
             SetSnapshot(date, facilityID, snapshot.Position, snapshot.Rotation, actionType);
         }
         
-        public void SetFacilityIDForNewAircraft(DateTime date, UserFacility facility, int actionType = 1)
+        public void SetFacilityIDForNewAircraft(DateTime date, UserFacility facility, int actionType = EnterFacilityActionType)
         {
             SetSnapshot(date, facility.id, facility.GetBounds().center, 0f,
                 actionType);

@@ -242,7 +242,7 @@ namespace Data.Json
             base.OnAfterDeserialize();
             if (Snapshots.Count == 0)
             {
-                SetSnapshot(System.DateTime.Today, facilityID, position, rotation, 0);
+                SetSnapshot(System.DateTime.Today, facilityID, position, rotation, NullActionType);
             }
         }
 
