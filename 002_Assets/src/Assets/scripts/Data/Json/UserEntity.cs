@@ -784,9 +784,9 @@ namespace Data.Json
                     timeOut = null;
                 }
 
-                var dateTime = new TimeSpan(date.Hour, date.Minute, 0);
+                var atTime = new TimeSpan(date.Hour, date.Minute, 0);
                 snapshot = new UserEntitySnapshot(date, facilityID, position,
-                        rotation, timeIn, timeOut, dateTime, actionType);
+                        rotation, timeIn, timeOut, atTime, actionType);
             }
 
             if (!forceCreate)
