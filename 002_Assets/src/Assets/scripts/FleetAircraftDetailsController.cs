@@ -50,11 +50,11 @@ public class FleetAircraftDetailsController : MonoBehaviour
 
     public void OnTailValueChanged()
     {
-        string s = _tail.text.ToUpper();
-        if( s != string.Empty )
+        string tail = _tail.text.ToUpper();
+        if( tail != string.Empty )
         {
             RequiredFieldComplete = true;
-            _fleetController.CurrentAircraft.tail = s.ToUpper();
+            _fleetController.CurrentAircraft.tail = tail.ToUpper();
         }
         else
         {
@@ -84,10 +84,10 @@ public class FleetAircraftDetailsController : MonoBehaviour
             return;
         }
 
-        bool hasDoneIN = false;
+        bool hasOutDate = false;
         if( _inputOutDate.text != string.Empty )
         {
-            hasDoneIN = true;
+            hasOutDate = true;
         }
 
         if( !string.IsNullOrEmpty( _tail.text ) )
@@ -111,7 +111,7 @@ public class FleetAircraftDetailsController : MonoBehaviour
         DateTime? outDateTime = _fleetController.CurrentAircraft.CreateDateTime( _inputOutDate.text, _inputOutTime.text );
 
         // CHECK IF DATETIMES ARE VALID
-        if( ( ( !outDateTime.HasValue ) && hasDoneIN ) || !inDateTime.HasValue )
+        if( ( ( !outDateTime.HasValue ) && hasOutDate ) || !inDateTime.HasValue )
         {
             UserInterface.Dialogs.InfoDialog.Create( "Dates and times must be in the format of MM-DD-YYYY and HHMM.", "OK" );
             return;
@@ -176,17 +176,17 @@ public class FleetAircraftDetailsController : MonoBehaviour
             }
         }
 
-        var outSnapshop = currentAircraft.GetDateOutSnapshotForDate( DateTime.Now );
-        if( outSnapshop == null )
+        var outSnapshot = currentAircraft.GetDateOutSnapshotForDate( DateTime.Now );
+        if( outSnapshot == null )
         {
             Debug.Log( "DATE OUT SNAPSHOT IS NULL" );
         }
-        if( outSnapshop != null )
+        if( outSnapshot != null )
         {
-            if( outSnapshop.TimeOut != null )
+            if( outSnapshot.TimeOut != null )
             {
-                _inputOutDate.text = outSnapshop.TimeOut.Value.ToString( "MM-dd-yyyy" );
-                _inputOutTime.text = outSnapshop.TimeOut.Value.ToString( "HHmm" );
+                _inputOutDate.text = outSnapshot.TimeOut.Value.ToString( "MM-dd-yyyy" );
+                _inputOutTime.text = outSnapshot.TimeOut.Value.ToString( "HHmm" );
             }
         }
         _generalNotes.text = currentAircraft.generalNotes;
