@@ -62,10 +62,10 @@ public class FleetChangeHangar : MonoBehaviour
     {
         _facilityList.Clear();
 
-        UserFacility noneString = new UserFacility();
-        noneString.nameA = "None";
-        noneString.nameB = string.Empty;
-        _facilityList.AddItem( CreateFacilityItem( noneString, 0 ) );
+        UserFacility noneFacility = new UserFacility();
+        noneFacility.nameA = "None";
+        noneFacility.nameB = string.Empty;
+        _facilityList.AddItem( CreateFacilityItem( noneFacility, 0 ) );
 
         for( int i = 0; i < UserProfile.currentUser.userFacilities.Count; i++ )
         {
