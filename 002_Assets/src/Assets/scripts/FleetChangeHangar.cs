@@ -195,7 +195,7 @@ public class FleetChangeHangar : MonoBehaviour
         }
         else
         {
-            UserDataResponse response = ( UserDataResponse )request.response;
+            UserDataResponse response = request.response;
 
             switch( response.error.err_numb )
             {
