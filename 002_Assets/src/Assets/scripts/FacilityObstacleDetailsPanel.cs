@@ -15,12 +15,12 @@ public class FacilityObstacleDetailsPanel : MonoBehaviour
 
     public void InitializePanel( UserInterface.Facility.EntityView currentObstacle )
     {
-        Data.Json.UserObstacle ob = currentObstacle.userEntity as Data.Json.UserObstacle;
-        _currentObstacle = ob;
-        _description.text = ob.description;
-        _owner.text = ob.owner;
-        _generalNotes.text = ob.generalNotes;
-        Debug.Log( "Current obstacle: " + ob.description );
+        Data.Json.UserObstacle obstacle = currentObstacle.userEntity as Data.Json.UserObstacle;
+        _currentObstacle = obstacle;
+        _description.text = obstacle.description;
+        _owner.text = obstacle.owner;
+        _generalNotes.text = obstacle.generalNotes;
+        Debug.Log( "Current obstacle: " + obstacle.description );
     }
 
     public void ClosePanel()
