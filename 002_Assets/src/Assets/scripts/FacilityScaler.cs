@@ -25,29 +25,25 @@ public class FacilityScaler : MonoBehaviour
     public void CollapseLeftPanel()
     {
         _rendererRectTransform.offsetMin = new Vector2( 0, _rendererRectTransform.offsetMin.y );
-        Vector3 sca = new Vector3( 0.5f, 0.5f, 0f );
-        _rendererRectTransform.localScale += sca;
+        _rendererRectTransform.localScale += new Vector3( 0.5f, 0.5f, 0f );
     }
 
     public void CollapseRightPanel()
     {
         _rendererRectTransform.offsetMax = new Vector2( 0, _rendererRectTransform.offsetMax.y );
-        Vector3 sca = new Vector3( 0.5f, 0.5f, 0f );
-        _rendererRectTransform.localScale += sca;
+        _rendererRectTransform.localScale += new Vector3( 0.5f, 0.5f, 0f );
     }
 
     public void ExpandLeftPanel()
     {
         _rendererRectTransform.offsetMin = _originalOffsetMin;
-        Vector3 sca = new Vector3( -0.5f, -0.5f, 0f );
-        _rendererRectTransform.localScale += sca;
+        _rendererRectTransform.localScale += new Vector3( -0.5f, -0.5f, 0f );
     }
 
     public void ExpandRightPanel()
     {
         _rendererRectTransform.offsetMax = _originalOffsetMax;
-        Vector3 sca = new Vector3( -0.5f, -0.5f, 0f );
-        _rendererRectTransform.localScale += sca;
+        _rendererRectTransform.localScale += new Vector3( -0.5f, -0.5f, 0f );
     }
 
     public void ResetRenderer()
