@@ -634,14 +634,14 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		Debug.Log(string.Format("ADDORUPDATE: {0} ID: {1}", aircraft.tail,aircraft.id));
 		if(aircraft.id>0)
 		{
-			ModifyUserAircraftRequest _request = new ModifyUserAircraftRequest(new UserAircraft[] {aircraft});
-			var request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateAircraft.php", _request);
+			ModifyUserAircraftRequest modifyRequest = new ModifyUserAircraftRequest(new UserAircraft[] {aircraft});
+			var request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateAircraft.php", modifyRequest);
 		    StartCoroutine(OnAddAircraftResponse(request,false));
 		}
 		else
 		{
-			ModifyUserAircraftRequest _request = new ModifyUserAircraftRequest(new UserAircraft[] {aircraft});
-			var request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "addAircraft.php", _request);
+			ModifyUserAircraftRequest modifyRequest = new ModifyUserAircraftRequest(new UserAircraft[] {aircraft});
+			var request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "addAircraft.php", modifyRequest);
 		    StartCoroutine(OnAddAircraftResponse(request,true));	
 		}
 	}
@@ -661,20 +661,20 @@ public class FacilityAircraftDetailsPanel : MonoBehaviour
 		switch (responseObj.error.err_numb)
 		{
 			case 1: // No error
-				UserAircraft foreignAircraft = null;
+				UserAircraft serverAircraft = null;
 				for (int i = 0; i < responseObj.aircraft.Length; i++)
 				{
-					foreignAircraft = responseObj.aircraft[i];
-					Debug.Log("NEW AIRCRAFT TAIL: " + foreignAircraft.tail);
+					serverAircraft = responseObj.aircraft[i];
+					Debug.Log("NEW AIRCRAFT TAIL: " + serverAircraft.tail);
 					if (isAdding)
 					{
-						UserProfile.currentUser.AddAircraft(foreignAircraft);
-						_currentAircraft = foreignAircraft;
+						UserProfile.currentUser.AddAircraft(serverAircraft);
+						_currentAircraft = serverAircraft;
 					}
 					else
 					{
-						UserAircraft updatedUserAircraft = UserProfile.currentUser.GetUserAircraftByID(foreignAircraft.id);
-						updatedUserAircraft.CopyFrom(foreignAircraft);
+						UserAircraft updatedUserAircraft = UserProfile.currentUser.GetUserAircraftByID(serverAircraft.id);
+						updatedUserAircraft.CopyFrom(serverAircraft);
 					}
 				}
 			   
