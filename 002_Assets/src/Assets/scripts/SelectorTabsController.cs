@@ -428,8 +428,8 @@ public class SelectorTabsController : MonoBehaviour
 
     public void SetStartTab() {
         //turn off all visuals / raycasts from menu buttons
-        foreach (Toggle _toggle in _toggles) {
-            _toggle.SetIsOnWithoutNotify(false);
+        foreach (Toggle toggle in _toggles) {
+            toggle.SetIsOnWithoutNotify(false);
         }
 
         //turn on the current toggle only
