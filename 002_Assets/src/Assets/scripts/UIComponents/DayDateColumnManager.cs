@@ -50,7 +50,7 @@ public class DayDateColumnManager : MonoBehaviour
     public void BuildStrip(DateTime anchorDate)
     {
         int i = 0;
-        for (int offset = -22; offset <= 22; offset++)
+        for (int offset = -daysBefore; offset <= daysAfter; offset++)
         {
             DateTime d = anchorDate.AddDays(offset);
             DayDateColumn col = pool[i];
