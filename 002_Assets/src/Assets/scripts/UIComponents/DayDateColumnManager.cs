@@ -52,24 +52,24 @@ public class DayDateColumnManager : MonoBehaviour
         int i = 0;
         for (int offset = -daysBefore; offset <= daysAfter; offset++)
         {
-            DateTime d = anchorDate.AddDays(offset);
+            DateTime date = anchorDate.AddDays(offset);
             DayDateColumn col = pool[i];
-            Color c;
+            Color color;
 
             if (offset == 0)
             {
-                c = anchorColor; // highlight the anchor date
+                color = anchorColor; // highlight the anchor date
             }
             else
             {
                 // Alternate weekend: check DayOfWeek
-                if (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday)
-                    c = weekendColor;
+                if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)
+                    color = weekendColor;
                 else
-                    c = weekdayColor;
+                    color = weekdayColor;
             }
 
-            col.Setup(d, c);
+            col.Setup(date, color);
             i++;
         }
 
