@@ -135,8 +135,8 @@ public class OperationalActivity : MonoBehaviour
                 tail = arrivalAlert.tail.PadRight(8);
 
             var alert = tail + " Arrives " + arrivalAlert.time + " " + arrivalAlert.make + " " + arrivalAlert.model;
-            var listBoxt = ListBoxItem.Create(_operationsListBoxTextItem, alert);
-            _alertsListBox.AddItem(listBoxt);
+            var alertItem = ListBoxItem.Create(_operationsListBoxTextItem, alert);
+            _alertsListBox.AddItem(alertItem);
         }
 
         foreach (var departureAlert in _departureAlerts)
@@ -147,8 +147,8 @@ public class OperationalActivity : MonoBehaviour
                 tail = departureAlert.tail.PadRight(8);
             
             var alert = tail + " Departs " + departureAlert.time + " " + departureAlert.make + " " + departureAlert.model;
-            var listBoxt = ListBoxItem.Create(_operationsListBoxTextItem, alert);
-            _alertsListBox.AddItem(listBoxt);
+            var alertItem = ListBoxItem.Create(_operationsListBoxTextItem, alert);
+            _alertsListBox.AddItem(alertItem);
         }
     }
 
@@ -156,11 +156,11 @@ public class OperationalActivity : MonoBehaviour
     {
         _movementsListBox.Clear();
 
-        var orderedArrivalAlerts = _arrivalAlerts
-            .OrderBy(a => DateTime.TryParse(a.time, out var test) ? test : DateTime.MinValue)
+        var orderedAlerts = _arrivalAlerts
+            .OrderBy(a => DateTime.TryParse(a.time, out var parsedTime) ? parsedTime : DateTime.MinValue)
             .ToList();
         
-        foreach (var arrivalAlert in orderedArrivalAlerts)
+        foreach (var arrivalAlert in orderedAlerts)
         {
             var item = ListBoxItem.Create(_operationsListBoxtMoveTableItem)
                 .GetComponent<ListBoxItem>()
@@ -169,12 +169,12 @@ public class OperationalActivity : MonoBehaviour
             _movementsListBox.AddItem(item);
         }
         
-        orderedArrivalAlerts.Clear();
-        orderedArrivalAlerts = _departureAlerts
-            .OrderBy(a => DateTime.TryParse(a.time, out var test) ? test : DateTime.MinValue)
+        orderedAlerts.Clear();
+        orderedAlerts = _departureAlerts
+            .OrderBy(a => DateTime.TryParse(a.time, out var parsedTime) ? parsedTime : DateTime.MinValue)
             .ToList();
         
-        foreach (var departureAlert in orderedArrivalAlerts)
+        foreach (var departureAlert in orderedAlerts)
         {
             var item = ListBoxItem.Create(_operationsListBoxtMoveTableItem)
                 .GetComponent<ListBoxItem>()
