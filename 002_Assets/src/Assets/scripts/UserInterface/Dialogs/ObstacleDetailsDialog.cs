@@ -40,15 +40,15 @@ namespace UserInterface.Dialogs
             m_UserObstacle = userObstacle;
             m_OriginalObstacle = new UserObstacle(userObstacle, true);
 
-            string squareFootUnitString = Data.User.UserProfile.currentUser.userPrefs.GetPreferredUnitSymbol();
+            string unitSymbol = Data.User.UserProfile.currentUser.userPrefs.GetPreferredUnitSymbol();
 
             m_CurrentFacilityID = currentFacilityID;
 
             float[] dimensions = userObstacle.Dimensions;
             for (int d = 0; d < dimensions.Length; d++)
             {
-                var preferredX = Data.User.UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(dimensions[d]);
-                m_InputDimensions[d].text = $"{preferredX:N2} {squareFootUnitString}";
+                var preferredDimension = Data.User.UserProfile.currentUser.userPrefs.ConvertFeetToPreferredUnit(dimensions[d]);
+                m_InputDimensions[d].text = $"{preferredDimension:N2} {unitSymbol}";
             }
             for (int d = dimensions.Length; d < m_InputDimensions.Length; d++)
             {
@@ -56,7 +56,7 @@ namespace UserInterface.Dialogs
             }
 
             var preferredArea = Data.User.UserProfile.currentUser.userPrefs.ConvertSquareFeetToPreferredUnit(userObstacle.GetArea());
-            m_InputArea.text = $"{preferredArea:N2} sq {squareFootUnitString}";
+            m_InputArea.text = $"{preferredArea:N2} sq {unitSymbol}";
 
             m_InputTail.text = userObstacle.tail;
             m_InputDescription.text = userObstacle.description;
