@@ -380,8 +380,8 @@ namespace Data.Json
         public Vector2[] GetClosestCollisionPoints(DateTime snapshotDate, UserEntity[] entities,
             LineRendererUI.Line[] lines, float inset = 0f)
         {
-            var collisionProperty = UserProfile.currentUser.userPrefs.collisionMaxDistance;
-            var bounds = GetBounds(snapshotDate, inset - collisionProperty);
+            var collisionMaxDistance = UserProfile.currentUser.userPrefs.collisionMaxDistance;
+            var bounds = GetBounds(snapshotDate, inset - collisionMaxDistance);
             var vertices = GetCollisionVertices(snapshotDate, inset);
             var closestDistance = float.MaxValue;
             var closestPoints = new Vector2[0];
@@ -389,9 +389,9 @@ namespace Data.Json
             {
                 if (entity != this && bounds.Overlaps(entity.GetBounds(snapshotDate)))
                 {
-                    var entityBounds = entity.GetBounds(snapshotDate, -collisionProperty);
+                    var entityBounds = entity.GetBounds(snapshotDate, -collisionMaxDistance);
                     var otherVertices = entity.GetCollisionVertices(snapshotDate);
-                    var otherLines = new List<LineRendererUI.Line>(vertices.Length);
+                    var selfLines = new List<LineRendererUI.Line>(vertices.Length);
                     for (var j = 0; j < vertices.Length; j++)
                     {
                         var preJ = j - 1;
@@ -400,11 +400,11 @@ namespace Data.Json
                             preJ = vertices.Length - 1;
                         }
 
-                        var otherStart = vertices[preJ];
-                        var otherEnd = vertices[j];
-                        if (MathUtility.LineSegmentToRectIntersect(otherStart, otherEnd, entityBounds))
+                        var start = vertices[preJ];
+                        var end = vertices[j];
+                        if (MathUtility.LineSegmentToRectIntersect(start, end, entityBounds))
                         {
-                            otherLines.Add(new LineRendererUI.Line(otherStart, otherEnd, 0f));
+                            selfLines.Add(new LineRendererUI.Line(start, end, 0f));
                         }
                     }
                     
@@ -420,14 +420,14 @@ namespace Data.Json
                         var otherEnd = otherVertices[j];
                         if (MathUtility.LineSegmentToRectIntersect(otherStart, otherEnd, bounds))
                         {
-                            for (var k = 0; k < otherLines.Count; k++)
+                            for (var k = 0; k < selfLines.Count; k++)
                             {
-                                var start = otherLines[k].start;
-                                var end = otherLines[k].end;
+                                var start = selfLines[k].start;
+                                var end = selfLines[k].end;
                                 var distance = MathUtility.GetClosestPointsBetweenSegments(
                                         start, end, otherStart, otherEnd, out var closestPointSelf, 
                                         out var closestPointOther);
-                                if (distance < collisionProperty && distance < closestDistance)
+                                if (distance < collisionMaxDistance && distance < closestDistance)
                                 {
                                     closestDistance = distance;
                                     if (closestPoints.Length == 0)
@@ -460,12 +460,12 @@ namespace Data.Json
                         preJ = vertices.Length - 1;
                     }
 
-                    var otherStart = vertices[preJ];
-                    var otherEnd = vertices[j];
+                    var start = vertices[preJ];
+                    var end = vertices[j];
                     var distance = MathUtility.GetClosestPointsBetweenSegments(
-                            otherStart, otherEnd, otherLine.start, otherLine.end,out var closestPointSelf, 
+                            start, end, otherLine.start, otherLine.end,out var closestPointSelf, 
                             out var closestPointOther);
-                    if (distance < collisionProperty && distance < closestDistance)
+                    if (distance < collisionMaxDistance && distance < closestDistance)
                     {
                         closestDistance = distance;
                         if (closestPoints.Length == 0)
@@ -573,7 +573,7 @@ namespace Data.Json
             SetSnapshot(date, facilityID, snapshot.Position, snapshot.Rotation, actionType);
         }
         
-        public void SetFacilityIDForNewAircraft(DateTime date, UserFacility facility, int actionType = 1)
+        public void SetFacilityIDForNewAircraft(DateTime date, UserFacility facility, int actionType = EnterFacilityActionType)
         {
             SetSnapshot(date, facility.id, facility.GetBounds().center, 0f,
                 actionType);
@@ -784,9 +784,9 @@ namespace Data.Json
                     timeOut = null;
                 }
 
-                var dateTime = new TimeSpan(date.Hour, date.Minute, 0);
+                var atTime = new TimeSpan(date.Hour, date.Minute, 0);
                 snapshot = new UserEntitySnapshot(date, facilityID, position,
-                        rotation, timeIn, timeOut, dateTime, actionType);
+                        rotation, timeIn, timeOut, atTime, actionType);
             }
 
             if (!forceCreate)
@@ -983,26 +983,26 @@ namespace Data.Json
         /// <param name="fleetScreen"></param>
         public void SetDateIn(DateTime referenceDate, DateTime? newDateIn, bool fleetScreen = false)
         {
-            UserEntitySnapshot inSnapshot, dateOutSnapshot;
+            UserEntitySnapshot inSnapshot, dateInSnapshot;
 
             if (fleetScreen)
             {
-                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                dateInSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
                 inSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             } else
             {
                 inSnapshot = GetSnapshot(referenceDate);
-                dateOutSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
+                dateInSnapshot = GetDateInSnapshotForDate(referenceDate) ?? m_Snapshots.FindLast(x => x.actionType == EnterFacilityActionType);
             }
 
-            Debug.Log($"snapshotin: {dateOutSnapshot}");
-            var dateOut = dateOutSnapshot != null ? dateOutSnapshot.date : DateTime.MaxValue;
+            Debug.Log($"snapshotin: {dateInSnapshot}");
+            var oldDateIn = dateInSnapshot != null ? dateInSnapshot.date : DateTime.MaxValue;
             if (newDateIn == null)
             {
-                if (dateOutSnapshot != null)
+                if (dateInSnapshot != null)
                 {
-                    var dateOutIndex = GetSnapshotIndex(dateOut);
-                    for (int i = m_Snapshots.Count - 1; i >= dateOutIndex; i--)
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
+                    for (int i = m_Snapshots.Count - 1; i >= oldInIndex; i--)
                     {
                         if (m_Snapshots[i].FacilityID != inSnapshot.FacilityID)
                         {
@@ -1014,10 +1014,10 @@ namespace Data.Json
             {
                 var newTime = new TimeSpan(newDateIn.Value.Hour, 0, 0);
                 var dateTime = newDateIn.Value.Date + newTime;
-                if (dateOutSnapshot != null)
+                if (dateInSnapshot != null)
                 {
-                    SetSnapshot(dateTime, dateOutSnapshot.FacilityID,
-                            dateOutSnapshot.Position, dateOutSnapshot.Rotation,
+                    SetSnapshot(dateTime, dateInSnapshot.FacilityID,
+                            dateInSnapshot.Position, dateInSnapshot.Rotation,
                             dateTime, null, EnterFacilityActionType, true);
                 }
                 else
@@ -1026,22 +1026,22 @@ namespace Data.Json
                             0f, dateTime, null, EnterFacilityActionType, true);
                 }
 
-                var newOutSnapshot = GetSnapshot(dateTime);
-                if (dateTime < dateOut)
+                var newInSnapshot = GetSnapshot(dateTime);
+                if (dateTime < oldDateIn)
                 {
                     var newInIndex = GetSnapshotIndex(dateTime);
-                    var oldOutIndex = GetSnapshotIndex(dateOut);
-                    if (oldOutIndex < 0)
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
+                    if (oldInIndex < 0)
                     {
-                        oldOutIndex = m_Snapshots.Count - 1;
+                        oldInIndex = m_Snapshots.Count - 1;
                     }
-                    for (int i = oldOutIndex; i >= newInIndex + 1; i--)
+                    for (int i = oldInIndex; i >= newInIndex + 1; i--)
                     {
                         RemoveSnapshot(m_Snapshots[i]);
                     }
-                } else if (dateTime > dateOut)
+                } else if (dateTime > oldDateIn)
                 {
-                    var oldInIndex = GetSnapshotIndex(dateOut);
+                    var oldInIndex = GetSnapshotIndex(oldDateIn);
                     var newOutIndex = GetSnapshotIndex(dateTime) - 1;
                     for (int i = newOutIndex; i >= oldInIndex; i--)
                     {
