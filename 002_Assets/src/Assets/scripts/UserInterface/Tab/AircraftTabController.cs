@@ -126,15 +126,15 @@ namespace UserInterface.Tab
 			m_ListBoxAircraftTypes.Clear();
 			foreach (Transform item in m_ListBoxAircraftTypesContainer)
 			{
-				ListBoxItem_AircraftCategory component = item.GetComponent<ListBoxItem_AircraftCategory>();
-				if (component != null)
+				ListBoxItem_AircraftCategory categoryItem = item.GetComponent<ListBoxItem_AircraftCategory>();
+				if (categoryItem != null)
 				{
-					UnityEngine.Object.Destroy(component.gameObject);
+					UnityEngine.Object.Destroy(categoryItem.gameObject);
 				}
-				ListBoxItem_AircraftMake component2 = item.GetComponent<ListBoxItem_AircraftMake>();
-				if (component2 != null)
+				ListBoxItem_AircraftMake makeItem = item.GetComponent<ListBoxItem_AircraftMake>();
+				if (makeItem != null)
 				{
-					UnityEngine.Object.Destroy(component2.gameObject);
+					UnityEngine.Object.Destroy(makeItem.gameObject);
 				}
 			}
 			CreateFavoritesCategory();
@@ -175,53 +175,53 @@ namespace UserInterface.Tab
 			listBoxItem.userData = categoryName;
 			listBoxItem.transform.SetParent(m_ListBoxAircraftTypesContainer);
 			listBoxItem.transform.localScale = Vector3.one;
-			ListBoxItem_AircraftCategory component = listBoxItem.GetComponent<ListBoxItem_AircraftCategory>();
-			component.Initialize(models, m_ListBoxAircraftTypes, m_ListBoxAircraftTypesContainer, m_MakeToggleGroup, OnChangedFavorite);
-			component.GetComponent<Toggle>().group = m_CategoryToggleGroup;
-			return component;
+			ListBoxItem_AircraftCategory categoryItem = listBoxItem.GetComponent<ListBoxItem_AircraftCategory>();
+			categoryItem.Initialize(models, m_ListBoxAircraftTypes, m_ListBoxAircraftTypesContainer, m_MakeToggleGroup, OnChangedFavorite);
+			categoryItem.GetComponent<Toggle>().group = m_CategoryToggleGroup;
+			return categoryItem;
 		}
 		private void OnChangedFavorite(AircraftModel model)
 		{
 			bool isFavorite = UserProfile.currentUser.aircraftTypeFavorites.Contains(model.id);
 			foreach (ListBoxItem item in m_ListBoxAircraftTypes.GetItems())
 			{
-				ListBoxItem_AircraftModel component = item.GetComponent<ListBoxItem_AircraftModel>();
-				if (!(component == null) && component.Model.id == model.id)
+				ListBoxItem_AircraftModel modelItem = item.GetComponent<ListBoxItem_AircraftModel>();
+				if (!(modelItem == null) && modelItem.Model.id == model.id)
 				{
-					component.Refresh();
+					modelItem.Refresh();
 				}
 			}
-			ListBoxItem listBoxItem = null;
-			foreach (Transform item2 in m_ListBoxAircraftTypesContainer)
+			ListBoxItem favoritesItem = null;
+			foreach (Transform child in m_ListBoxAircraftTypesContainer)
 			{
-				ListBoxItem component2 = item2.GetComponent<ListBoxItem>();
-				if (!(component2 == null) && component2.userData is string && (string)component2.userData == "Favorites")
+				ListBoxItem childItem = child.GetComponent<ListBoxItem>();
+				if (!(childItem == null) && childItem.userData is string && (string)childItem.userData == "Favorites")
 				{
-					listBoxItem = component2;
+					favoritesItem = childItem;
 					break;
 				}
 			}
 			bool recreateFavorites = true;
-			if (listBoxItem != null)
+			if (favoritesItem != null)
 			{
-				ListBoxItem_AircraftCategory component3 = listBoxItem.GetComponent<ListBoxItem_AircraftCategory>();
+				ListBoxItem_AircraftCategory favoritesCategory = favoritesItem.GetComponent<ListBoxItem_AircraftCategory>();
 				if (isFavorite || UserProfile.currentUser.aircraftTypeFavorites.Count == 0)
 				{
-					component3.Release();
+					favoritesCategory.Release();
 					recreateFavorites = true;
 				}
 				else
 				{
 					recreateFavorites = false;
-					component3.RemoveModel(model.id);
+					favoritesCategory.RemoveModel(model.id);
 				}
 			}
 			if (recreateFavorites)
 			{
-				ListBoxItem_AircraftCategory listBoxItem_AircraftCategory = CreateFavoritesCategory();
-				if (listBoxItem_AircraftCategory != null)
+				ListBoxItem_AircraftCategory favoritesCategory = CreateFavoritesCategory();
+				if (favoritesCategory != null)
 				{
-					listBoxItem_AircraftCategory.SortToTop();
+					favoritesCategory.SortToTop();
 				}
 			}
 		}
@@ -342,14 +342,14 @@ namespace UserInterface.Tab
 		{
 			if (m_CurrentAircraft.id > 0)
 			{
-				ModifyUserAircraftRequest jsonRequest = new ModifyUserAircraftRequest(new UserAircraft[] { m_CurrentAircraft });
-				TeldelixWebRequest<UserDataResponse> request = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateAircraft.php", jsonRequest);
-				StartCoroutine(OnAddAircraftResponse(request, isAdding: false));
+				ModifyUserAircraftRequest updateJson = new ModifyUserAircraftRequest(new UserAircraft[] { m_CurrentAircraft });
+				TeldelixWebRequest<UserDataResponse> updateRequest = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "updateAircraft.php", updateJson);
+				StartCoroutine(OnAddAircraftResponse(updateRequest, isAdding: false));
 				return;
 			}
-			ModifyUserAircraftRequest jsonRequest2 = new ModifyUserAircraftRequest(new UserAircraft[] { m_CurrentAircraft });
-			TeldelixWebRequest<UserDataResponse> request2 = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "addAircraft.php", jsonRequest2);
-			StartCoroutine(OnAddAircraftResponse(request2, isAdding: true));
+			ModifyUserAircraftRequest addJson = new ModifyUserAircraftRequest(new UserAircraft[] { m_CurrentAircraft });
+			TeldelixWebRequest<UserDataResponse> addRequest = new TeldelixWebRequest<UserDataResponse>(WebConfig.webHostAPI + "addAircraft.php", addJson);
+			StartCoroutine(OnAddAircraftResponse(addRequest, isAdding: true));
 		}
 		private IEnumerator OnAddAircraftResponse(TeldelixWebRequest<UserDataResponse> request, bool isAdding)
 		{
