@@ -170,18 +170,18 @@ public class AircraftController : MonoBehaviour
     private void PopulateAircraftList(string searchQuery = "")
 	{
 		_listBoxAircraftTypes.Clear();
-        foreach (Transform t in m_ListBoxAircraftTypesContainer)
+        foreach (Transform child in m_ListBoxAircraftTypesContainer)
         {
-            ListBoxItem_AircraftCategory c = t.GetComponent<ListBoxItem_AircraftCategory>();
-            if (c != null)
+            ListBoxItem_AircraftCategory categoryItem = child.GetComponent<ListBoxItem_AircraftCategory>();
+            if (categoryItem != null)
             {
-                Destroy(c.gameObject);
+                Destroy(categoryItem.gameObject);
             }
 
-            ListBoxItem_AircraftMake m = t.GetComponent<ListBoxItem_AircraftMake>();
-            if(m != null)
+            ListBoxItem_AircraftMake makeItem = child.GetComponent<ListBoxItem_AircraftMake>();
+            if(makeItem != null)
             {
-                Destroy(m.gameObject);
+                Destroy(makeItem.gameObject);
             }
         }
         
@@ -206,10 +206,10 @@ public class AircraftController : MonoBehaviour
         // add None
         UserFacility facNone = new UserFacility();
         facNone.id = 0;
-        ListBoxItem liND = ListBoxItem.Create(_prefabListBoxTextItem, "None");
-        liND.SetColor(m_ItemColorPlaceText, m_ItemColorPlaceBackground);
-        liND.userData = facNone; //this is now faciltiy user data
-        _listBoxFacilities.AddItem(liND);
+        ListBoxItem noneItem = ListBoxItem.Create(_prefabListBoxTextItem, "None");
+        noneItem.SetColor(m_ItemColorPlaceText, m_ItemColorPlaceBackground);
+        noneItem.userData = facNone; //this is now faciltiy user data
+        _listBoxFacilities.AddItem(noneItem);
 
         // Add any user facilities
         for (int i = 0; i < UserProfile.currentUser.userFacilities.Count; i++)
@@ -228,14 +228,14 @@ public class AircraftController : MonoBehaviour
         {
             List<AircraftModel> faveModels = UserProfile.currentUser.aircraftTypeFavorites
                 .Where(atid => {
-                    AircraftModel typeExists = AppData.GetAircraftTypeByID(atid);
-                    if(typeExists == null)
+                    AircraftModel aircraftType = AppData.GetAircraftTypeByID(atid);
+                    if(aircraftType == null)
                     {
                         return false;
                     }
                     else
                     {
-                        return (typeExists.modelName.IndexOf(_inputSearchList.text,
+                        return (aircraftType.modelName.IndexOf(_inputSearchList.text,
                                              StringComparison.OrdinalIgnoreCase) >= 0);
                     }
             }
@@ -271,22 +271,22 @@ public class AircraftController : MonoBehaviour
         //refresh favorites in all categories & makes
         foreach (ListBoxItem lbi in _listBoxAircraftTypes.GetItems())
         {
-            ListBoxItem_AircraftModel a = lbi.GetComponent<ListBoxItem_AircraftModel>();
-            if (a == null)
+            ListBoxItem_AircraftModel modelItem = lbi.GetComponent<ListBoxItem_AircraftModel>();
+            if (modelItem == null)
                 continue;
-            if (a.Model.id == model.id)
-                a.Refresh();
+            if (modelItem.Model.id == model.id)
+                modelItem.Refresh();
         }
-        ListBoxItem lb = null;
-        foreach (var d in m_ListBoxAircraftTypesContainer)
+        ListBoxItem favoritesItem = null;
+        foreach (var child in m_ListBoxAircraftTypesContainer)
         {
-            ListBoxItem c = ((Transform)d).GetComponent<ListBoxItem>();
-            if (c == null)
+            ListBoxItem childItem = ((Transform)child).GetComponent<ListBoxItem>();
+            if (childItem == null)
                 continue;
 
-            if (c.userData is string && (string)c.userData == "Favorites")
+            if (childItem.userData is string && (string)childItem.userData == "Favorites")
             {
-                lb = c;
+                favoritesItem = childItem;
                 break;
             }
         }
@@ -295,29 +295,29 @@ public class AircraftController : MonoBehaviour
 
 
         // Faves category already exists
-        if (lb != null)
+        if (favoritesItem != null)
         {
-            ListBoxItem_AircraftCategory fc = lb.GetComponent<ListBoxItem_AircraftCategory>();
+            ListBoxItem_AircraftCategory favoritesCategory = favoritesItem.GetComponent<ListBoxItem_AircraftCategory>();
             // Was not favorited previously and is favorited now, or last fave taken away...                                
             if (containsMod || UserProfile.currentUser.aircraftTypeFavorites.Count == 0)
             {
                 //Delete the faves category
-                fc.Release();
+                favoritesCategory.Release();
                 add = true;
             }
             else
             {
                 //Else, didn't unfavorite last item. Don't add, just remove.
                 add = false;
-                fc.RemoveModel(model.id);
+                favoritesCategory.RemoveModel(model.id);
             }
         }
         //Create a category that didn't previously exist
         if (add)
         {
-            ListBoxItem_AircraftCategory f = CreateFavoritesCategory();
-            if (f != null)
-                f.SortToTop();
+            ListBoxItem_AircraftCategory favoritesCategory = CreateFavoritesCategory();
+            if (favoritesCategory != null)
+                favoritesCategory.SortToTop();
         }
     }
 
