@@ -315,7 +315,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
     {
         if (_currentFacility == null || _currentFacility.id == 0)
         {
-            if(!_utilitiesController._creatingNewFacility)
+            if(!_utilitiesController.IsCreatingNewFacility)
             {
                 return;
             }

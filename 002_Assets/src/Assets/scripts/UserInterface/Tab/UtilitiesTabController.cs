@@ -50,7 +50,7 @@ namespace UserInterface.Tab
 
         // For the Utilities panels: the facility being shown or edited (the copy that is saved), and whether it is a new one
         public UserFacility CurrentFacility { get { return m_ModifiedFacility; } }
-        public bool _creatingNewFacility { get { return m_ModifiedFacility != null && m_ModifiedFacility.id == 0; } }
+        public bool IsCreatingNewFacility { get { return m_ModifiedFacility != null && m_ModifiedFacility.id == 0; } }
 
         protected override void Awake()
         {
