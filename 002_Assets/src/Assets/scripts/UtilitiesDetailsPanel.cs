@@ -364,7 +364,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
     public void SetScrollBar()
     {
-        if (_extraDoorsIndex == 7)
+        if (_extraDoorsIndex == MAXEXTRADOORS)
         {
             _scrollBar.value = 0;
         }
@@ -395,7 +395,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         var extraDoorsInCurrentFacility = GetExtraDoorsInCurrentFacility();
 
 
-        if (doorIndex == 0)
+        if (doorIndex == MAINDOORINDEX)
         {
             segment = _mainDoor.GetComponentInChildren<TMP_Dropdown>().value;
             isMainDoor = true;
@@ -422,7 +422,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             dimen = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(dimen);
 
 
-            if (doorIndex == 0)
+            if (doorIndex == MAINDOORINDEX)
             {
                 int doorIndexInSeg = 0;
 
@@ -474,7 +474,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         bool isMainDoor = false;
         bool success = false;
 
-        if (doorIndex == 0)
+        if (doorIndex == MAINDOORINDEX)
         {
             segment = _mainDoorDropdown.value;
             isMainDoor = true;
@@ -497,7 +497,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         if (success)
         {
             offset = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(offset);
-            if (doorIndex == 0)
+            if (doorIndex == MAINDOORINDEX)
             {
                 if (!GetAllDoorsInCurrentFacility().Any(d => d.isMainDoor))
                 {
@@ -560,7 +560,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
         int segment;
         bool isMainDoor = false;
         bool success = false;
-        if (doorIndex == 0)
+        if (doorIndex == MAINDOORINDEX)
         {
             segment = _mainDoor.GetComponentInChildren<TMP_Dropdown>().value;
             isMainDoor = true;
@@ -586,7 +586,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
             height = UserProfile.currentUser.userPrefs.ConvertPreferredUnitToFeet(height);
             int doorIndexInSeg = 0;
             int index;
-            if (doorIndex == 0)
+            if (doorIndex == MAINDOORINDEX)
             {
                 if (!GetAllDoorsInCurrentFacility().Any(d => d.isMainDoor))
                 {
@@ -630,7 +630,7 @@ public class UtilitiesDetailsPanel : MonoBehaviour
     {
         int segment;
         bool isMainDoor = false;
-        if (doorIndex == 0)
+        if (doorIndex == MAINDOORINDEX)
         {
             segment = _mainDoorDropdown.value;
             isMainDoor = true;
