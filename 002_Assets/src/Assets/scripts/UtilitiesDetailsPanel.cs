@@ -731,12 +731,12 @@ public class UtilitiesDetailsPanel : MonoBehaviour
 
     private UserFacility.Segment.Door[] GetAllDoorsInCurrentFacility()
     {
-        var dr = new List<Door>();
+        var doors = new List<Door>();
         foreach (var seg in _currentFacility.segments)
         {
-            dr.AddRange(seg.doors);
+            doors.AddRange(seg.doors);
         }
-        return dr.ToArray();
+        return doors.ToArray();
     }
 
     public void DeleteDoor(int doorIndex)
