@@ -59,7 +59,7 @@ namespace UserInterface.Facility
             m_EditModeContainer.SetActive(false);
         }
 
-        public static BackgroundEditMode Create(UserFacility userFacility, FacilityRenderer facilityRenderer, Toggle m_togglebackground, Transform parent = null)
+        public static BackgroundEditMode Create(UserFacility userFacility, FacilityRenderer facilityRenderer, Toggle toggleBackground, Transform parent = null)
         {
             GameObject sidebarObj = Instantiate(Resources.Load<GameObject>("Dialogs/AddBackgroundDialog"));
             sidebarObj.transform.SetParent(parent);
@@ -70,7 +70,7 @@ namespace UserInterface.Facility
             var sidebar = sidebarObj.GetComponent<BackgroundEditMode>();
             sidebar.m_CurrentUserFacility = userFacility;
             sidebar.m_CurrentFacilityRenderer = facilityRenderer;
-            sidebar.m_ToggleEditMode = m_togglebackground;
+            sidebar.m_ToggleEditMode = toggleBackground;
             sidebar.askedfornew = false;
             sidebar.OnChanged_EditMode(true);
 
@@ -268,14 +268,14 @@ namespace UserInterface.Facility
             if (m_BackgroundTexture != null)
             {
                 // Upload the original file unless the re-encoded texture is smaller.
-                byte[] originalBytes = m_OriginalBackgroundBytes;
+                byte[] uploadBytes = m_OriginalBackgroundBytes;
                 byte[] textureBytes = m_BackgroundTexture.EncodeToJPG();
-                if (originalBytes == null || textureBytes.Length < originalBytes.Length)
+                if (uploadBytes == null || textureBytes.Length < uploadBytes.Length)
                 {
-                    originalBytes = textureBytes;
+                    uploadBytes = textureBytes;
                 }
 
-                var bgFile = new UnityEngine.Networking.MultipartFormFileSection("BGFile", originalBytes, "Background.jpg", "application/octet-stream");
+                var bgFile = new UnityEngine.Networking.MultipartFormFileSection("BGFile", uploadBytes, "Background.jpg", "application/octet-stream");
                 request = new TeldelixWebRequest<JsonResponse>(
                     WebConfig.webHostAPI + "setFacilityBackground.php",
                     requestParams,
