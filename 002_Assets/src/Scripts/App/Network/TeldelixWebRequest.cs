@@ -345,7 +345,7 @@ public class TeldelixWebRequest<ResponseType> : ITeldelixWebRequest where Respon
         else
         {
             var pathUri = new UriBuilder(request.url).Path;
-            var passName = Path.GetFileNameWithoutExtension(pathUri);
+            var apiName = Path.GetFileNameWithoutExtension(pathUri);
 
             if (jsonResponse.error.err_numb != 0) {
                 // Log the detailed message, but only show the user the generic error
@@ -354,7 +354,7 @@ public class TeldelixWebRequest<ResponseType> : ITeldelixWebRequest where Respon
                 Debug.LogWarning(request.downloadHandler.text);
             }
 
-            InfoDialog.Create(AppConstants.errorPrefix + "Internal Server Error:\nAPI: " + passName + 
+            InfoDialog.Create(AppConstants.errorPrefix + "Internal Server Error:\nAPI: " + apiName + 
                 "\nCode: " + jsonResponse.error.err_numb + "\nVersion: " 
                 + Application.version + " " + BuildConfig.current.configName, "OK", LogOut);
         }
