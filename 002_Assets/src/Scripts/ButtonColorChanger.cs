@@ -6,12 +6,12 @@ public class ButtonColorChanger : MonoBehaviour
 
     [SerializeField]
     private Color _pressedColor = new Color(63 / 255f, 71 / 255f, 90 / 255f);
-    private Image _backgroundColor;
+    private Image _backgroundImage;
     private bool _mouseIsOverButton;
     // Start is called before the first frame update
     void Start()
     {
-        _backgroundColor = GetComponent<Image>();
+        _backgroundImage = GetComponent<Image>();
     }
 
     public void EnterMouseHover()
@@ -30,11 +30,11 @@ public class ButtonColorChanger : MonoBehaviour
     {
         if (Input.GetMouseButton(0) && _mouseIsOverButton == true)
         {
-            _backgroundColor.color = _pressedColor;
+            _backgroundImage.color = _pressedColor;
         }
         else
         {
-            _backgroundColor.color = Color.black;
+            _backgroundImage.color = Color.black;
         }
     }
 }
