@@ -55,9 +55,9 @@ public class AdminPermissionsPanel : MonoBehaviour
         {
             if (_writeAccessToggles[i] == toggle)
             {
-                int tab = 1 << i;
+                int access = 1 << i;
 
-                _adminPanel.CurrentUser.SetWriteAccess((WritePermission)tab, _writeAccessToggles[i].isOn);
+                _adminPanel.CurrentUser.SetWriteAccess((WritePermission)access, _writeAccessToggles[i].isOn);
             }
         }
 
