@@ -41,7 +41,7 @@ public class AircraftDeleteButton : MonoBehaviour
         
         if (_facilityController.SelectedEntityView.userEntity is UserAircraft)
         {
-            bool isFacility = ((UserAircraft)_facilityController.SelectedEntityView.userEntity).GetFacilityIDs().Any(fid => fid != _facilityController.CurrentUserFacility.id);
+            bool isInOtherFacility = ((UserAircraft)_facilityController.SelectedEntityView.userEntity).GetFacilityIDs().Any(fid => fid != _facilityController.CurrentUserFacility.id);
             ConfirmDialog.Create("Confirm:  Remove selected aircraft from hangar?", "Remove", (didConfirm) =>
             {
                 if (didConfirm)
@@ -78,9 +78,9 @@ public class AircraftDeleteButton : MonoBehaviour
     private void RemoveSelectedEntity()
     {
         _facilityController.SelectedEntityView.userEntity.RemoveSnapshotsForFacility(_facilityController.CurrentUserFacility.id);
-        foreach (UserEntitySnapshot uess in _facilityController.SelectedEntityView.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut != null))
+        foreach (UserEntitySnapshot snapshot in _facilityController.SelectedEntityView.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut != null))
         {
-            _facilityController.SelectedEntityView.userEntity.RemoveSnapshot(uess);
+            _facilityController.SelectedEntityView.userEntity.RemoveSnapshot(snapshot);
         }
         _facilityController.OnChanged_Entity(_facilityController.SelectedEntityView);
         _facilityController.SelectedEntityView = null;
