@@ -52,25 +52,25 @@ public class AircraftMoveToFacility : MonoBehaviour
         // Add a no-entry for the facility-list
         UserFacility facNoEntry = new UserFacility();
         facNoEntry.id = 0;
-        ListBoxItem ibNoEntry = ListBoxItem.Create(_facilityListBoxItem, "None");
-        ibNoEntry.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
-        ibNoEntry.userData = facNoEntry;
-        _facilityList.AddItem(ibNoEntry);
+        ListBoxItem noEntryItem = ListBoxItem.Create(_facilityListBoxItem, "None");
+        noEntryItem.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
+        noEntryItem.userData = facNoEntry;
+        _facilityList.AddItem(noEntryItem);
 
         // Add the existing user facilities
         for (int i = 0; i < UserProfile.currentUser.userFacilities.Count; i++)
         {
             UserFacility uf = UserProfile.currentUser.userFacilities[i];
-            ListBoxItem ib = ListBoxItem.Create(_facilityListBoxItem, uf.nameA, uf.nameB);
+            ListBoxItem item = ListBoxItem.Create(_facilityListBoxItem, uf.nameA, uf.nameB);
 
             // The facility map color. Blue is hangar. Red is ramp.
             if(uf.type == UserFacilityType.Hangar)
-                ib.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
+                item.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
             else
-                ib.SetColor(_listBoxRampTextColor, _listBoxItemBackgroundColor);
+                item.SetColor(_listBoxRampTextColor, _listBoxItemBackgroundColor);
 
-            ib.userData = uf;
-            _facilityList.AddItem(ib);
+            item.userData = uf;
+            _facilityList.AddItem(item);
         }
     }
 
