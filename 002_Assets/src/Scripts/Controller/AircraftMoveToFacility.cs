@@ -137,7 +137,7 @@ public class AircraftMoveToFacility : MonoBehaviour
 
         DateTime? snapStart = _aircraftController.CurrentAircraft.CreateDateTime(_dateInText.text, _timeInText.text) ?? DateTime.Now;
 
-        //1. Fetch the current snapshot and its facility in order to delete it:
+        // Fetch the current snapshot and its facility in order to delete it:
         if(_aircraftController.CurrentAircraft.GetFacilityID(DateTime.Now) != 0)
         {
             uint preFac = _aircraftController.CurrentAircraft.GetFacilityID(DateTime.Now);
