@@ -107,8 +107,8 @@ namespace Data.Json
 
             // noseLine 1 being noseGear
             // noseLine 2 being noseGear point rotated by turnAngle
-            Vector2 tmp = Quaternion.Euler(0, 0, turnAngle) * new Vector2(1.01f, 0); // multiplying by 1.01f because we need this line to extend beyond the mesh
-            Vector2 noseLine2 = new Vector2(tmp.y, -tmp.x); // rotate noseLine 90 degrees
+            Vector2 turnDirection = Quaternion.Euler(0, 0, turnAngle) * new Vector2(1.01f, 0); // multiplying by 1.01f because we need this line to extend beyond the mesh
+            Vector2 noseLine2 = new Vector2(turnDirection.y, -turnDirection.x); // rotate noseLine 90 degrees
             noseLine2 += noseGear;
 
             // check if the two lines intersect
