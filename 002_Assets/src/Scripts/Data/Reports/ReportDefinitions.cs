@@ -312,7 +312,7 @@ namespace Data.Reports
                                 {
                                     foreach (UserAircraft userAircraft in userAircraftForStatus)
                                     {
-                                        float square  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
+                                        float area  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
                                         
                                         string facilityName;
                                         uint facilityID = userAircraft.GetFacilityID(snapshotDate);
@@ -331,7 +331,7 @@ namespace Data.Reports
                                         userAircraft.tail,
                                         facilityName,
                                         userAircraft.aircraftModel.make.makeName + " " + userAircraft.aircraftModel.modelName,
-                                        square.ToString("#,##0"),
+                                        area.ToString("#,##0"),
                                         userAircraft.rate.ToString("N2")
                                         };
 
@@ -398,7 +398,7 @@ namespace Data.Reports
 
                             report.AddTable(reportTable);
 
-                            Report.Table Stop = new Report.Table(new Report.Table.Column[]
+                            Report.Table leadTotals = new Report.Table(new Report.Table.Column[]
                             {
                                 new Report.Table.Column("Lead", .15f, TextAnchor.MiddleLeft),
                                 new Report.Table.Column("Stop", .2f, TextAnchor.MiddleCenter),
@@ -406,7 +406,7 @@ namespace Data.Reports
                                 new Report.Table.Column("Avg Time", .25f, TextAnchor.MiddleCenter),
                                 new Report.Table.Column("Tow Count", .15f, TextAnchor.MiddleCenter)
                             });
-                            Stop.showColumns = true;
+                            leadTotals.showColumns = true;
 
                             string CurrentLead = null;
 
@@ -417,7 +417,7 @@ namespace Data.Reports
                                 {
                                     CurrentLead = record.lead;
 
-                                    int ID = 0;
+                                    int towCount = 0;
                                     TimeSpan totalTime = default(TimeSpan);
 
                                     DateTime LastEndTime = record.endTime;
@@ -426,7 +426,7 @@ namespace Data.Reports
 
                                     foreach (var r in LeadRecords)
                                     {
-                                        ID++;
+                                        towCount++;
                                         totalTime = totalTime + r.duration;
 
                                         if (r.endTime > LastEndTime)
@@ -435,22 +435,22 @@ namespace Data.Reports
                                         }
                                     }
 
-                                    TimeSpan avgTime = TimeSpan.FromSeconds(totalTime.TotalSeconds / ID);
+                                    TimeSpan avgTime = TimeSpan.FromSeconds(totalTime.TotalSeconds / towCount);
 
-                                    string[] StopLine = new string[]
+                                    string[] leadTotalsLine = new string[]
                                     {
                                         record.lead,
                                         LastEndTime.ToString("yyyy-MM-dd HH:mm"),
                                         ((int)totalTime.TotalHours).ToString("00") + totalTime.ToString("\\:mm\\:ss"),
                                         avgTime.ToString("hh\\:mm\\:ss"),
-                                        ID.ToString(),
+                                        towCount.ToString(),
                                     };
 
-                                    Stop.AddRow(new Report.Table.Row(StopLine));
+                                    leadTotals.AddRow(new Report.Table.Row(leadTotalsLine));
                                 }
                             }
 
-                            report.AddTable(Stop);
+                            report.AddTable(leadTotals);
 
                             Report.Table Summary = new Report.Table(new Report.Table.Column[]
                             {
@@ -474,14 +474,14 @@ namespace Data.Reports
                                 }
                             }
 
-                            TimeSpan Aver = TimeSpan.FromSeconds(totalTowTime.TotalSeconds / towLogRecordsSortByLead.Count);
+                            TimeSpan averageTowTime = TimeSpan.FromSeconds(totalTowTime.TotalSeconds / towLogRecordsSortByLead.Count);
 
                             Summary.AddRow(new Report.Table.Row(new string[]
                             {
                             "",
                             lastEndTime.ToString("yyyy-MM-dd HH:mm"),
                             ((int)totalTowTime.TotalHours).ToString("00") + totalTowTime.ToString("\\:mm\\:ss"),
-                            Aver.ToString("hh\\:mm\\:ss"),
+                            averageTowTime.ToString("hh\\:mm\\:ss"),
                             towLogRecordsSortByLead.Count.ToString(),
                             }));
 
@@ -768,7 +768,7 @@ namespace Data.Reports
                                 {
                                     foreach (UserAircraft userAircraft in userAircraftForStatus)
                                     {
-                                        float square  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
+                                        float area  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
                                         
                                         string facilityName;
                                         uint facilityID = userAircraft.GetFacilityID(DateTime.Now);
@@ -839,7 +839,7 @@ namespace Data.Reports
                                 {
                                     foreach (UserAircraft userAircraft in userAircraftForStatus)
                                     {
-                                        float square  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
+                                        float area  = userAircraft.aircraftModel.wingspan * userAircraft.aircraftModel.bodyLength;
                                         
                                         string facilityName;
                                         uint facilityID = userAircraft.GetFacilityID(DateTime.Now);
@@ -945,7 +945,7 @@ namespace Data.Reports
 
                     report.AddTable(reportTable);
 
-                    Report.Table Stop = new Report.Table(new Report.Table.Column[]
+                    Report.Table leadTotals = new Report.Table(new Report.Table.Column[]
                     {
                         new Report.Table.Column("Lead", .15f, TextAnchor.MiddleLeft),
                         new Report.Table.Column("Stop", .2f, TextAnchor.MiddleCenter),
@@ -953,7 +953,7 @@ namespace Data.Reports
                         new Report.Table.Column("Avg Time", .25f, TextAnchor.MiddleCenter),
                         new Report.Table.Column("Tow Count", .15f, TextAnchor.MiddleCenter)
                     });
-                    Stop.showColumns = true;
+                    leadTotals.showColumns = true;
 
                     string CurrentLead = null;
 
@@ -964,7 +964,7 @@ namespace Data.Reports
                         {
                             CurrentLead = record.lead;
 
-                            int ID = 0;
+                            int towCount = 0;
                             TimeSpan totalTime = default(System.TimeSpan);
                             DateTime LastEndTime = record.endTime;
 
@@ -972,7 +972,7 @@ namespace Data.Reports
 
                             foreach (var r in LeadRecords)
                             {
-                                ID++;
+                                towCount++;
                                 totalTime = totalTime + r.duration;
 
                                 if (r.endTime > LastEndTime)
@@ -981,22 +981,22 @@ namespace Data.Reports
                                 }
                             }
 
-                            TimeSpan avgTime = TimeSpan.FromSeconds(totalTime.TotalSeconds / ID);
+                            TimeSpan avgTime = TimeSpan.FromSeconds(totalTime.TotalSeconds / towCount);
 
-                            string[] StopLine = new string[]
+                            string[] leadTotalsLine = new string[]
                             {
                                 record.lead,
                                 LastEndTime.ToString("yyyy-MM-dd HH:mm"),
                                 ((int)totalTime.TotalHours).ToString("00") + totalTime.ToString("\\:mm\\:ss"),
                                 avgTime.ToString("hh\\:mm\\:ss"),
-                                ID.ToString(),
+                                towCount.ToString(),
                             };
 
-                            Stop.AddRow(new Report.Table.Row(StopLine));
+                            leadTotals.AddRow(new Report.Table.Row(leadTotalsLine));
                         }
                     }
 
-                    report.AddTable(Stop);
+                    report.AddTable(leadTotals);
 
                     Report.Table Summary = new Report.Table(new Report.Table.Column[]
                     {
@@ -1020,14 +1020,14 @@ namespace Data.Reports
                         }
                     }
 
-                    TimeSpan Aver = TimeSpan.FromSeconds(totalTowTime.TotalSeconds / towLogRecordsSortByLead.Count);
+                    TimeSpan averageTowTime = TimeSpan.FromSeconds(totalTowTime.TotalSeconds / towLogRecordsSortByLead.Count);
 
                     Summary.AddRow(new Report.Table.Row(new string[]
                     {
                             "",
                             lastEndTime.ToString("yyyy-MM-dd HH:mm"),
                             ((int)totalTowTime.TotalHours).ToString("00") + totalTowTime.ToString("\\:mm\\:ss"),
-                            Aver.ToString("hh\\:mm\\:ss"),
+                            averageTowTime.ToString("hh\\:mm\\:ss"),
                             towLogRecordsSortByLead.Count.ToString(),
                     }));
 
