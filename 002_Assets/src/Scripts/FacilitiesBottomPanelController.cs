@@ -69,10 +69,10 @@ public class FacilitiesBottomPanelController : MonoBehaviour
         // Populate fleet list with all aircraft.
         for (var i = 0; i < UserProfile.currentUser.userAircraft.Count; i++)
         {
-            var onFacilityUserAircraft = UserProfile.currentUser.userAircraft[i];
-            if (onFacilityUserAircraft.GetFacilityID(_facilityController.SelectedDate) != _facilityController.CurrentUserFacility.id)
+            var userAircraft = UserProfile.currentUser.userAircraft[i];
+            if (userAircraft.GetFacilityID(_facilityController.SelectedDate) != _facilityController.CurrentUserFacility.id)
             {
-                _listBoxFleetAircraft.AddItem(CreateFleetItem(onFacilityUserAircraft, i));
+                _listBoxFleetAircraft.AddItem(CreateFleetItem(userAircraft, i));
             }
         }
     }
@@ -121,8 +121,8 @@ public class FacilitiesBottomPanelController : MonoBehaviour
     {
         _listBoxFleetAircraft.gameObject.SetActive(false);
 
-        var notToggledUncheckColor = _listBoxFleetAircraft.GetItems();
-        foreach (var item in notToggledUncheckColor)
+        var items = _listBoxFleetAircraft.GetItems();
+        foreach (var item in items)
         {
             item.GetComponent<Toggle>().isOn = false;
         }
