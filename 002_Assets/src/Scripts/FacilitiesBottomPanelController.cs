@@ -83,8 +83,7 @@ public class FacilitiesBottomPanelController : MonoBehaviour
             _prefabFleetAircraftListBox,
             userAircraft.tail,
             userAircraft.aircraftModel.make.makeName + " " + userAircraft.aircraftModel.modelName);
-        Color testColor = _itemColorAircraftText;
-        listBoxItem.SetColor(testColor, _itemColorAircraftBackground);
+        listBoxItem.SetColor(_itemColorAircraftText, _itemColorAircraftBackground);
         listBoxItem.userData = userAircraft;
         return listBoxItem;
     }

@@ -81,8 +81,7 @@ public class AircraftMoveToFacility : MonoBehaviour
     {
         // Create the facility list-box-item.
         ListBoxItem item = ListBoxItem.Create(_facilityListBoxItem, userFacility.nameA, userFacility.nameB);
-        Color itemTextColor = _listBoxHangarTextColor;
-        item.SetColor(itemTextColor, _listBoxItemBackgroundColor);
+        item.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
         item.userData = userFacility;
 
         return item;
