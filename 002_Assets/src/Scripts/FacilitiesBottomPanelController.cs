@@ -195,8 +195,8 @@ public class FacilitiesBottomPanelController : MonoBehaviour
         _listBoxFleetAircraft.Clear();
 
         // Populate fleet list with all aircraft that match the query.
-        var publicAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType == 1).ToList();
-        var privateAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType != 1).ToList();
+        var publicAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType == (int)CustomerType.Public).ToList();
+        var privateAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType != (int)CustomerType.Public).ToList();
         foreach (var userAircraft in publicAircraft)
         {
             if (userAircraft.tail.IndexOf(searchQuery, StringComparison.InvariantCultureIgnoreCase) >= 0)
