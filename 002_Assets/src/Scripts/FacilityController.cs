@@ -198,7 +198,7 @@ public class FacilityController : MonoBehaviour
             imagesToDownload.Add(CurrentUserFacility.backgroundMeta.GetDownloadRequestData());
         }
 
-        Systems.Networking.ImageDownloader downloader = new Systems.Networking.ImageDownloader(imagesToDownload.ToArray(), CoroutineBehaviour.instance, ImageDownloader => OnGetFacilityImagesComplete());
+        Systems.Networking.ImageDownloader downloader = new Systems.Networking.ImageDownloader(imagesToDownload.ToArray(), CoroutineBehaviour.instance, imageDownloader => OnGetFacilityImagesComplete());
         downloader.DownloadImages();
 
         _progressDialog.SetProgress(downloader);
@@ -648,7 +648,7 @@ public class FacilityController : MonoBehaviour
 
     public void ToggleAircraftActionsMenu()
     {
-        AircraftActionsMenu deleteMenu = _aircraftActionsMenu.GetComponent<AircraftActionsMenu>();
+        AircraftActionsMenu actionsMenu = _aircraftActionsMenu.GetComponent<AircraftActionsMenu>();
 
         if (SelectedEntityView == null)
         {
@@ -710,8 +710,8 @@ public class FacilityController : MonoBehaviour
 
             SetTailText();
 
-            deleteMenu.ResetToggles();
-            deleteMenu.InitializeLockButton();
+            actionsMenu.ResetToggles();
+            actionsMenu.InitializeLockButton();
         }
     }
 
