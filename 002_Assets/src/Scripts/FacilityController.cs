@@ -341,9 +341,7 @@ public class FacilityController : MonoBehaviour
 
             _saveAircraftButton.gameObject.SetActive(false);
             _saveHangarButton.gameObject.SetActive(true);
-            string facilityName = "";
-            facilityName = CurrentUserFacility.nameA + " " + CurrentUserFacility.nameB;
-            _facilityScreenName.text = facilityName;
+            _facilityScreenName.text = CurrentUserFacility.nameA + " " + CurrentUserFacility.nameB;
         });
     }
 
