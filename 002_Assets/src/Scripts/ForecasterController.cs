@@ -171,97 +171,97 @@ public class ForecasterController : MonoBehaviour
         int firstColumn = 0;
         int row = 0;
         int count = 0;
-        foreach (var tail in _aircraftInFacility)
+        foreach (var aircraft in _aircraftInFacility)
         {
             if(count >= MAXAIRCRAFTBARS)
             {
                 return;
             }
-            int type = tail.status;
+            int status = aircraft.status;
             //If dates are null flag 
-            if(_inDates[tail.tail] == DateTime.MinValue)
+            if(_inDates[aircraft.tail] == DateTime.MinValue)
             {
-                if(_outDates[tail.tail] == DateTime.MaxValue || _outDates[tail.tail] >= RightMostDate)
+                if(_outDates[aircraft.tail] == DateTime.MaxValue || _outDates[aircraft.tail] >= RightMostDate)
                 {
                     for (int k = 0; k < _columnControllers.Length; k++)
                     {
-                        _columnControllers[k].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                        _columnControllers[k].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                     }
                     _barType = BARTYPE.NEITHER;
-                    SetTailText((_columnControllers.Length - 1) / 2, row, tail.tail, 0f);
+                    SetTailText((_columnControllers.Length - 1) / 2, row, aircraft.tail, 0f);
                 }
             }
 
 
-            if (_inDates[tail.tail].Date <= RightMostDate.Date && _outDates[tail.tail] >= LeftMostDate)
+            if (_inDates[aircraft.tail].Date <= RightMostDate.Date && _outDates[aircraft.tail] >= LeftMostDate)
             {
-                if(_inDates[tail.tail].Date < LeftMostDate.Date)
+                if(_inDates[aircraft.tail].Date < LeftMostDate.Date)
                 {
                     column = 0;
 
-                    if (_outDates[tail.tail] == DateTime.MaxValue || _outDates[tail.tail] > RightMostDate)
+                    if (_outDates[aircraft.tail] == DateTime.MaxValue || _outDates[aircraft.tail] > RightMostDate)
                     {
                         _barType |= BARTYPE.NEITHER;
                         for (int i = 0; i < _columnControllers.Length; i++)
                         {
-                            _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
-                        if(_outDates[tail.tail].AddDays(-1).Date <= RightMostDate.Date)
+                        if(_outDates[aircraft.tail].AddDays(-1).Date <= RightMostDate.Date)
                         {
-                            _columnControllers[_columnControllers.Length - 1].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                            _columnControllers[_columnControllers.Length - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                            _columnControllers[_columnControllers.Length - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[_columnControllers.Length - 1].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                            _columnControllers[_columnControllers.Length - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                            _columnControllers[_columnControllers.Length - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
-                        if(_outDates[tail.tail].AddDays(-2) <= RightMostDate.Date)
+                        if(_outDates[aircraft.tail].AddDays(-2) <= RightMostDate.Date)
                         {
                             shouldDrawTail = true;
-                            _columnControllers[_columnControllers.Length - 1].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[_columnControllers.Length - 1].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                         lastColumn = _columnControllers.Length - 1;
 
-                        var difference = (LeftMostDate.Date - _inDates[tail.tail].Date).Days;
+                        var difference = (LeftMostDate.Date - _inDates[aircraft.tail].Date).Days;
                         //if difference == 1, initial in day was 1 day before left bar date  
                         if (difference == 1)
                         {
                             shouldDrawTail = true;
-                            _columnControllers[1].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                            _columnControllers[0].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[1].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                            _columnControllers[0].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                         else if(difference == 2)
                         {
-                            _columnControllers[0].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[0].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                     }
 
                     //Okay, out date is filled, check that out date is not before leftmost date
-                    else if (_outDates[tail.tail] <= RightMostDate)
+                    else if (_outDates[aircraft.tail] <= RightMostDate)
                     {
-                        if( _outDates[tail.tail] < LeftMostDate)
+                        if( _outDates[aircraft.tail] < LeftMostDate)
                         {
                             return;
                         }
 
-                        var timeSpan = _outDates[tail.tail] - LeftMostDate;
+                        var timeSpan = _outDates[aircraft.tail] - LeftMostDate;
                         var numberDaysToDraw = timeSpan.Days;
                         for (int i = 0; i <= numberDaysToDraw - 2; i++)
                         {
-                            type = tail.status;
-                            _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            status = aircraft.status;
+                            _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                         if(timeSpan.Days >= 0)
                         {
-                            if(_outDates[tail.tail].Date <= RightMostDate.Date)
+                            if(_outDates[aircraft.tail].Date <= RightMostDate.Date)
                             {
-                                _columnControllers[timeSpan.Days].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                _columnControllers[timeSpan.Days].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                             }
                         }
                         if(timeSpan.Days -1 >= 0)
                         {
-                            _columnControllers[timeSpan.Days - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[timeSpan.Days - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                         if(timeSpan.Days - 2 >= 0)
                         {
-                            _columnControllers[timeSpan.Days - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                            _columnControllers[timeSpan.Days - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                         }
                         column = 0;
                         lastColumn = column + numberDaysToDraw;
@@ -271,95 +271,95 @@ public class ForecasterController : MonoBehaviour
                 else
                 {
                     //If out date is before right most bar, there is an exit date still and we need to modify the columns for this
-                    if (_inDates[tail.tail].Date >= LeftMostDate.Date)
+                    if (_inDates[aircraft.tail].Date >= LeftMostDate.Date)
                     {
-                        if (_inDates[tail.tail].Date <= RightMostDate.Date)
+                        if (_inDates[aircraft.tail].Date <= RightMostDate.Date)
                         {
                             _barType = BARTYPE.INOUT;
                             //get the date out, subtract date in. this is how many columns to extend, starting at "(indate - leftmostdate index)"
-                            if (_outDates[tail.tail] <= RightMostDate)
+                            if (_outDates[aircraft.tail] <= RightMostDate)
                             {
                                 //take the different, find the start date etc
-                                if (_inDates[tail.tail].Date == _outDates[tail.tail].Date)
+                                if (_inDates[aircraft.tail].Date == _outDates[aircraft.tail].Date)
                                 {
-                                    var diff = _outDates[tail.tail].Date - _inDates[tail.tail].Date;
-                                    var num = diff.Days;
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    var diff = _outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date;
+                                    var numberOfDays = diff.Days;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                     firstColumn = column;
-                                    lastColumn = column + num;
-                                    _columnControllers[(_inDates[tail.tail].Date - LeftMostDate.Date).Days].DrawOneDayStay(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    lastColumn = column + numberOfDays;
+                                    _columnControllers[(_inDates[aircraft.tail].Date - LeftMostDate.Date).Days].DrawOneDayStay(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
-                                else if (_inDates[tail.tail].Date + TimeSpan.FromDays(1) == _outDates[tail.tail].Date)
+                                else if (_inDates[aircraft.tail].Date + TimeSpan.FromDays(1) == _outDates[aircraft.tail].Date)
                                 {
-                                    Debug.Log(string.Format("2 day stay, indate: {0}  Outdate: {1}", _inDates[tail.tail].Date.Day, _outDates[tail.tail].Date.Day));
-                                    var diff = _outDates[tail.tail].Date - _inDates[tail.tail].Date;
-                                    var num = diff.Days;
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    Debug.Log(string.Format("2 day stay, indate: {0}  Outdate: {1}", _inDates[aircraft.tail].Date.Day, _outDates[aircraft.tail].Date.Day));
+                                    var diff = _outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date;
+                                    var numberOfDays = diff.Days;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                     firstColumn = column;
-                                    lastColumn = column + num;
-                                    var c = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
-                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 1].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    lastColumn = column + numberOfDays;
+                                    var c = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
+                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 1].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
-                                else if (_inDates[tail.tail].Date + TimeSpan.FromDays(2)  == _outDates[tail.tail].Date)
+                                else if (_inDates[aircraft.tail].Date + TimeSpan.FromDays(2)  == _outDates[aircraft.tail].Date)
                                 {
-                                    var diff = _outDates[tail.tail].Date - _inDates[tail.tail].Date;
-                                    var num = diff.Days ;
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    var diff = _outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date;
+                                    var numberOfDays = diff.Days ;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                     firstColumn = column;
-                                    lastColumn = column + num;
-                                    Debug.Log(string.Format("START COLUMN: {0} ", (_inDates[tail.tail].Date - LeftMostDate.Date).Days));
-                                    var c = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
-                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c+1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c+ 2].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    lastColumn = column + numberOfDays;
+                                    Debug.Log(string.Format("START COLUMN: {0} ", (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days));
+                                    var c = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
+                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c+1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c+ 2].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
-                                else if (_inDates[tail.tail].Date + TimeSpan.FromDays(3) == _outDates[tail.tail].Date)
+                                else if (_inDates[aircraft.tail].Date + TimeSpan.FromDays(3) == _outDates[aircraft.tail].Date)
                                 {
-                                    var diff = _outDates[tail.tail].Date - _inDates[tail.tail].Date;
-                                    var num = diff.Days;
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    var diff = _outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date;
+                                    var numberOfDays = diff.Days;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                     firstColumn = column;
-                                    lastColumn = column + num;
-                                    Debug.Log(string.Format("START COLUMN: {0} ", (_inDates[tail.tail].Date - LeftMostDate.Date).Days));
-                                    var c = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
-                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 2].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 3].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    lastColumn = column + numberOfDays;
+                                    Debug.Log(string.Format("START COLUMN: {0} ", (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days));
+                                    var c = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
+                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 2].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 3].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
-                                else if (_inDates[tail.tail].Date + TimeSpan.FromDays(4) == _outDates[tail.tail].Date)
+                                else if (_inDates[aircraft.tail].Date + TimeSpan.FromDays(4) == _outDates[aircraft.tail].Date)
                                 {
-                                    var diff = _outDates[tail.tail].Date - _inDates[tail.tail].Date;
-                                    var num = diff.Days;
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    var diff = _outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date;
+                                    var numberOfDays = diff.Days;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                     firstColumn = column;
-                                    lastColumn = column + num;
-                                    var c = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
-                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 2].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 3].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[c + 4].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    lastColumn = column + numberOfDays;
+                                    var c = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
+                                    _columnControllers[c].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 2].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 3].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[c + 4].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
                                 else
                                 {
-                                    var inDateColumnIndex = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
-                                    var numberOfDays = (_outDates[tail.tail].Date - _inDates[tail.tail].Date).Days;
-                                    var daysfromplusone = (_inDates[tail.tail].Date - LeftMostDate.Date).Days + 1;
+                                    var inDateColumnIndex = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
+                                    var numberOfDays = (_outDates[aircraft.tail].Date - _inDates[aircraft.tail].Date).Days;
+                                    var daysfromplusone = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days + 1;
                                     column = inDateColumnIndex;
                                     firstColumn = column;
 
-                                    _columnControllers[inDateColumnIndex].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[inDateColumnIndex + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[inDateColumnIndex + 2].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    _columnControllers[inDateColumnIndex].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[inDateColumnIndex + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[inDateColumnIndex + 2].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                     for (int i = inDateColumnIndex; i < numberOfDays + daysfromplusone - 3; i++)
                                     {
-                                        _columnControllers[i + 3].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                        _columnControllers[i + 3].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                     }
-                                    _columnControllers[inDateColumnIndex + numberOfDays - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[inDateColumnIndex + numberOfDays - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
-                                    _columnControllers[inDateColumnIndex + numberOfDays].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    _columnControllers[inDateColumnIndex + numberOfDays - 2].SetRightHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[inDateColumnIndex + numberOfDays - 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
+                                    _columnControllers[inDateColumnIndex + numberOfDays].SetRightCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                     column = inDateColumnIndex;
                                     lastColumn = column + numberOfDays;
                                 }
@@ -368,29 +368,29 @@ public class ForecasterController : MonoBehaviour
                             else
                             {
                                 _barType = BARTYPE.IN;
-                                if( _inDates[tail.tail].Date == LeftMostDate.Date)
+                                if( _inDates[aircraft.tail].Date == LeftMostDate.Date)
                                 {
                                     column = 0;
                                 }
                                 else
                                 {
-                                    column = (_inDates[tail.tail].Date - LeftMostDate.Date).Days;
+                                    column = (_inDates[aircraft.tail].Date - LeftMostDate.Date).Days;
                                 }
                                 firstColumn = column;
-                                _columnControllers[column].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                _columnControllers[column].SetLeftCap(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 if (column + 1 < _columnControllers.Length)
                                 {
-                                    _columnControllers[column + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    _columnControllers[column + 1].DrawCapExtender(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
 
                                 if (column + 2 < _columnControllers.Length)
                                 {
-                                    _columnControllers[column + 2].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    _columnControllers[column + 2].SetLeftHandle(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
 
                                 for (int i = column + 3; i < _columnControllers.Length; i++)
                                 {
-                                    _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[type].backgroundColor);
+                                    _columnControllers[i].DrawBarAtRow(row, UserProfile.currentUser.userPrefs.statusCategories[status].backgroundColor);
                                 }
                                 lastColumn = _columnControllers.Length - 1;
                             }
@@ -399,10 +399,10 @@ public class ForecasterController : MonoBehaviour
                 }
 
                 var barCenter = (lastColumn - column) / 2;
-                var insetTextX = 0;
-                insetTextX = (_outDates[tail.tail] - _inDates[tail.tail]).Days;
-                _tailTextFields[row].GetComponent<TailTextPointerEvents>().TailText = tail.tail;
-                if (insetTextX < 5)
+                var stayDays = 0;
+                stayDays = (_outDates[aircraft.tail] - _inDates[aircraft.tail]).Days;
+                _tailTextFields[row].GetComponent<TailTextPointerEvents>().TailText = aircraft.tail;
+                if (stayDays < 5)
                 {
                     shouldDrawTail = false;
                     _tailTextFields[row].GetComponent<TooltipButton>().enabled = true;
@@ -414,17 +414,17 @@ public class ForecasterController : MonoBehaviour
                 }
                 if (shouldDrawTail)
                 {
-                    SetTailText(column + barCenter, row, tail.tail, -_tailTextFields[row].rectTransform.rect.width / 2);
+                    SetTailText(column + barCenter, row, aircraft.tail, -_tailTextFields[row].rectTransform.rect.width / 2);
                 }
                 else
                 {
-                    var tail2 = _tailTextFields[row].rectTransform;
+                    var tailRect = _tailTextFields[row].rectTransform;
                     SetTailText(column + barCenter, row, string.Empty,-_tailTextFields[row].rectTransform.rect.width / 2);
 
                     Debug.Log(string.Format("INCOLUM: {0} TAiLTEXTCOLUM: {1} ", column, barCenter));
-                    tail2.offsetMin = new Vector2(tail2.offsetMin.x - 25, tail2.offsetMin.y);
-                    tail2.offsetMax = new Vector2(tail2.offsetMax.x + 25, tail2.offsetMax.y);
-                    tail2.anchoredPosition = new Vector2(_tailTextFields[row].rectTransform.anchoredPosition.x + 20, _tailTextFields[row].rectTransform.anchoredPosition.y);
+                    tailRect.offsetMin = new Vector2(tailRect.offsetMin.x - 25, tailRect.offsetMin.y);
+                    tailRect.offsetMax = new Vector2(tailRect.offsetMax.x + 25, tailRect.offsetMax.y);
+                    tailRect.anchoredPosition = new Vector2(_tailTextFields[row].rectTransform.anchoredPosition.x + 20, _tailTextFields[row].rectTransform.anchoredPosition.y);
                 }
                 row++;
                 count++;
