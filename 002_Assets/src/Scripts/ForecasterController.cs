@@ -116,13 +116,13 @@ public class ForecasterController : MonoBehaviour
 
         foreach (var userAircraft in UserProfile.currentUser.userAircraft)
         {
-            var dateIn = GetDateIn(userAircraft, _facilityController.CurrentUserFacility.id);
-            if (dateIn != null)
+            var dateInSnapshot = GetDateIn(userAircraft, _facilityController.CurrentUserFacility.id);
+            if (dateInSnapshot != null)
             {
                _aircraftInFacility.Add(userAircraft);
-                if(dateIn.TimeIn != null)
+                if(dateInSnapshot.TimeIn != null)
                 {
-                    _inDates[userAircraft.tail] = dateIn.TimeIn.Value;
+                    _inDates[userAircraft.tail] = dateInSnapshot.TimeIn.Value;
                 }
                 else
                 {
@@ -130,16 +130,16 @@ public class ForecasterController : MonoBehaviour
                 }
                
 
-                var dateOutTime = userAircraft.GetDateOutSnapshotForDate(dateIn.date);
-                if (dateOutTime != null)
+                var dateOutSnapshot = userAircraft.GetDateOutSnapshotForDate(dateInSnapshot.date);
+                if (dateOutSnapshot != null)
                 {
-                    if (dateOutTime.TimeOut != null)
+                    if (dateOutSnapshot.TimeOut != null)
                     {
                         if (userAircraft.tail == "AUGUSTA2")
                         {
                             Debug.Log("Setting Out Date");
                         }
-                        _outDates[userAircraft.tail] = dateOutTime.TimeOut.Value;
+                        _outDates[userAircraft.tail] = dateOutSnapshot.TimeOut.Value;
                     }
                     else
                     {
@@ -147,7 +147,7 @@ public class ForecasterController : MonoBehaviour
                         {
                             Debug.Log("Setting Out Date to max value");
                         }
-                        _outDates[userAircraft.tail] = dateOutTime.ConsolidatedDateTime;
+                        _outDates[userAircraft.tail] = dateOutSnapshot.ConsolidatedDateTime;
                     }
                 }
                 else
