@@ -69,10 +69,10 @@ public class FacilitiesBottomPanelController : MonoBehaviour
         // Populate fleet list with all aircraft.
         for (var i = 0; i < UserProfile.currentUser.userAircraft.Count; i++)
         {
-            var onFacilityUserAircraft = UserProfile.currentUser.userAircraft[i];
-            if (onFacilityUserAircraft.GetFacilityID(_facilityController.SelectedDate) != _facilityController.CurrentUserFacility.id)
+            var userAircraft = UserProfile.currentUser.userAircraft[i];
+            if (userAircraft.GetFacilityID(_facilityController.SelectedDate) != _facilityController.CurrentUserFacility.id)
             {
-                _listBoxFleetAircraft.AddItem(CreateFleetItem(onFacilityUserAircraft, i));
+                _listBoxFleetAircraft.AddItem(CreateFleetItem(userAircraft, i));
             }
         }
     }
@@ -83,8 +83,7 @@ public class FacilitiesBottomPanelController : MonoBehaviour
             _prefabFleetAircraftListBox,
             userAircraft.tail,
             userAircraft.aircraftModel.make.makeName + " " + userAircraft.aircraftModel.modelName);
-        Color testColor = _itemColorAircraftText;
-        listBoxItem.SetColor(testColor, _itemColorAircraftBackground);
+        listBoxItem.SetColor(_itemColorAircraftText, _itemColorAircraftBackground);
         listBoxItem.userData = userAircraft;
         return listBoxItem;
     }
@@ -121,8 +120,8 @@ public class FacilitiesBottomPanelController : MonoBehaviour
     {
         _listBoxFleetAircraft.gameObject.SetActive(false);
 
-        var notToggledUncheckColor = _listBoxFleetAircraft.GetItems();
-        foreach (var item in notToggledUncheckColor)
+        var items = _listBoxFleetAircraft.GetItems();
+        foreach (var item in items)
         {
             item.GetComponent<Toggle>().isOn = false;
         }
@@ -196,8 +195,8 @@ public class FacilitiesBottomPanelController : MonoBehaviour
         _listBoxFleetAircraft.Clear();
 
         // Populate fleet list with all aircraft that match the query.
-        var publicAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType == 1).ToList();
-        var privateAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType != 1).ToList();
+        var publicAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType == (int)CustomerType.Public).ToList();
+        var privateAircraft = UserProfile.currentUser.userAircraft.Where(x => x.customerType != (int)CustomerType.Public).ToList();
         foreach (var userAircraft in publicAircraft)
         {
             if (userAircraft.tail.IndexOf(searchQuery, StringComparison.InvariantCultureIgnoreCase) >= 0)
