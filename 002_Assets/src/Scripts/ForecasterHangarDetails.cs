@@ -152,7 +152,7 @@ public class ForecasterHangarDetails : MonoBehaviour
             _otherRevenue.text = obstacleTransactionSum.ToString("N0");
             _actualRate.text = (totalAreaPreferred > 0f ? totalRevenue / (decimal) totalAreaPreferred : 0m).ToString("F2");
 
-            _rate.text = ((double)facility.rate).ToString("N2");
+            _rate.text = facility.rate.ToString("N2");
 
             SetParentFacilityName();
 

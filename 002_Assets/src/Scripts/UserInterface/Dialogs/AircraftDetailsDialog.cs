@@ -408,7 +408,7 @@ namespace UserInterface.Dialogs
         public static AircraftDetailsDialog Create(UserAircraft userAircraft, DateTime snapshotDate, Transform parent = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/AircraftDetailsDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/AircraftDetailsDialog"));
 
             // Settings
             go.transform.SetParent(parent);

@@ -47,7 +47,7 @@ namespace UserInterface.Dialogs
         public static ConfirmDialog Create(string message, string buttonSubmit = "OK", OnConfirmCallback onButtonClickedCB = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
 
             // Get component and init
             ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();
@@ -61,7 +61,7 @@ namespace UserInterface.Dialogs
         public static ConfirmDialog Create(string message, string buttonSubmit, string buttonCancel, OnConfirmCallback onButtonClickedCB = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
 
             // Get component and init
             ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();

@@ -267,7 +267,7 @@ namespace UserInterface.Dialogs
         public static FacilityEfficiencyDialog Create(UserFacility userFacility, bool isViewedFacility, DateTime snapshotDate, Transform parent = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/EfficiencyDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/EfficiencyDialog"));
 
             // Settings
             go.transform.SetParent(parent);

@@ -31,7 +31,7 @@ namespace UserInterface.Dialogs
         public static InfoDialog Create(string message, string buttonName = "OK", Action onButtonClickedCB = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/InfoDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/InfoDialog"));
 
             // Get component and init
             InfoDialog compInfoDialog = go.GetComponent<InfoDialog>();
@@ -44,7 +44,7 @@ namespace UserInterface.Dialogs
         public static InfoDialog Create(string prefabPath, string message, string buttonName, Action onButtonClickedCB = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>(prefabPath));
 
             // Get component and init
             InfoDialog compInfoDialog = go.GetComponent<InfoDialog>();

@@ -54,7 +54,7 @@ namespace UserInterface.Dialogs
         public static InputDialog Create(string message, string placeholder, string btnSubmit = "Submit", string btnCancel = "Cancel", OnUserResponseCallback onButtonClickedCB = null)
         {
             // Instantiate our prefab
-            GameObject go = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/InputDialog"));
+            GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/InputDialog"));
 
             // Get component and init
             InputDialog compInputDialog = go.GetComponent<InputDialog>();
