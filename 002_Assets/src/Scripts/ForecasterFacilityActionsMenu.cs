@@ -327,8 +327,7 @@ public class ForecasterFacilityActionsMenu : MonoBehaviour
 
     Color ComputeTextColor(Color backgroundColor)
     {
-        Color _currentColor = backgroundColor;
-        float luminance = 0.299f * _currentColor.r + 0.587f * _currentColor.g + 0.114f * _currentColor.b;
+        float luminance = 0.299f * backgroundColor.r + 0.587f * backgroundColor.g + 0.114f * backgroundColor.b;
         Debug.Log("Luminance calculated");
         return (luminance > 0.5f) ? Color.black : Color.white;
 

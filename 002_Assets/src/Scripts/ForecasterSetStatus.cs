@@ -16,8 +16,7 @@ public class ForecasterSetStatus : MonoBehaviour
             if (_facilityController.SelectedEntityView == null)
                 return;
 
-            int statusIndex = index;
-            _facilityController.SelectedEntityView.userEntity.status = statusIndex;
+            _facilityController.SelectedEntityView.userEntity.status = index;
             _facilityController.SelectedEntityView.RefreshColor();
 
             _forecasterController.Initialize();

@@ -21,8 +21,7 @@ public class ForecasterTailTextBar : MonoBehaviour
     private Color ComputeTextColor(Color backgroundColor)
     {
         // Compute the percieved luminance of the color
-        Color c = backgroundColor;
-        float L = 0.299f * c.r + 0.587f * c.g + 0.114f * c.b;
+        float L = 0.299f * backgroundColor.r + 0.587f * backgroundColor.g + 0.114f * backgroundColor.b;
 
         if (L > 0.5f)
             return Color.black;

@@ -263,9 +263,7 @@ namespace Order66
 					_futureEntry = true;
 				}
 			}
-			UserFacility currentFacility = UserProfile.currentUser.userFacilities.FirstOrDefault(x => x.id == currentFacilityId);
-
-			_currentAircraftFacility = currentFacility;
+			_currentAircraftFacility = UserProfile.currentUser.userFacilities.FirstOrDefault(x => x.id == currentFacilityId);
 		}
 		
 		private void OnClick_Facility(ListBoxItem item)

@@ -51,8 +51,7 @@ namespace Order66
 		{
 			ListBoxItem item;
 			item = ListBoxItem.Create(_facilityListBoxItem, userFacility.nameA, userFacility.nameB);
-			Color color = _listBoxHangarTextColor;
-			item.SetColor(color, _listBoxItemBackgroundColor);
+			item.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
 			item.userData = userFacility;
 			
 			return item;
@@ -77,8 +76,6 @@ namespace Order66
 				item.GetComponent<Toggle>().SetIsOnWithoutNotify(false);
 				return;
 			}
-
-			UserFacility currentUserFacility = _facilityController.CurrentUserFacility;
 
 			if (userEntity is UserAircraft)
 			{

@@ -119,7 +119,6 @@ namespace UserInterface.Facility
 
             transform.localScale = Vector3.one;
 
-            DateTime actualSnaphsotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
             SetSnapshotDate(snapshotDate);
 
             m_CollisionOutline.Initialize(userEntity.GetLocalCollisionVertices(), m_CollisionLineThickness);
