@@ -216,7 +216,7 @@ namespace Order66
 				                                  _currentAircraftFacility.nameB;
 			}
 
-			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.FindLast(x => x.actionType == 1 || x.actionType == 2);
+			UserEntitySnapshot snapshot = CurrentAircraft.m_Snapshots.FindLast(x => x.actionType == UserEntity.EnterFacilityActionType || x.actionType == UserEntity.ExitFacilityActionType);
 			if (snapshot != null)
 			{
 				if(snapshot.TimeOut.HasValue)
@@ -252,7 +252,7 @@ namespace Order66
 				return;
 			}
 
-			UserEntitySnapshot snapshot = CurrentAircraft.GetDateInSnapshotForDate(DateTime.Now) ?? CurrentAircraft.m_Snapshots.Find(x => x.actionType == 1 && x.date >= DateTime.Now);
+			UserEntitySnapshot snapshot = CurrentAircraft.GetDateInSnapshotForDate(DateTime.Now) ?? CurrentAircraft.m_Snapshots.Find(x => x.actionType == UserEntity.EnterFacilityActionType && x.date >= DateTime.Now);
 			uint currentFacilityId = 0;
 			if(snapshot != null)
 			{
