@@ -194,7 +194,7 @@ public class ForecasterHangarController : MonoBehaviour
             requests.Add(CurrentUserFacility.backgroundMeta.GetDownloadRequestData());
 
         var imageDownloader = new ImageDownloader(requests.ToArray(), CoroutineBehaviour.instance, 
-                (ImageDownloader) =>
+                (downloader) =>
                 {
                     OnGetFacilityImagesComplete();
                 });
@@ -226,8 +226,8 @@ public class ForecasterHangarController : MonoBehaviour
     {
         if (null != SelectedEntityView) _previousAircraftTail = SelectedEntityView.userEntity.tail;
 
-        DateTime dateWithoutMinutes = _forecasterController.CurrentDate;
-        DateTime truncatedTimeDateObject = new DateTime(dateWithoutMinutes.Year, dateWithoutMinutes.Month, dateWithoutMinutes.Day, dateWithoutMinutes.Hour, 0, 0);
+        DateTime currentDate = _forecasterController.CurrentDate;
+        DateTime truncatedTimeDateObject = new DateTime(currentDate.Year, currentDate.Month, currentDate.Day, currentDate.Hour, 0, 0);
 
         if (!_facilityRenderer.Initialize(CurrentUserFacility, truncatedTimeDateObject))
         {
@@ -420,8 +420,8 @@ public class ForecasterHangarController : MonoBehaviour
 
         if (SelectedEntityView.userEntity is UserFacility)
         {
-            var segment = SelectedEntityView.userEntity as UserFacility;
-            _aircraftActionsMenu.TailNumber.text = segment.nameA;
+            var facility = SelectedEntityView.userEntity as UserFacility;
+            _aircraftActionsMenu.TailNumber.text = facility.nameA;
         }
     }
 
