@@ -66,9 +66,9 @@ public class ForecasterRemoveAircraft : MonoBehaviour
         // remove past historical snapshots
         List<UserEntitySnapshot> filtered = _facilityController.SelectedEntityView.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut != null);
         
-        foreach (UserEntitySnapshot filter in filtered)
+        foreach (UserEntitySnapshot snapshot in filtered)
         {
-            _facilityController.SelectedEntityView.userEntity.RemoveSnapshot(filter);
+            _facilityController.SelectedEntityView.userEntity.RemoveSnapshot(snapshot);
         }
 
         _facilityController.OnChanged_Entity(_facilityController.SelectedEntityView);
@@ -81,19 +81,19 @@ public class ForecasterRemoveAircraft : MonoBehaviour
     }
     private void OpenFacility()
     {
-        ListBoxItem[] fs = _facilityList.GetItems();
+        ListBoxItem[] facilityItems = _facilityList.GetItems();
         int index = -1;
-        for (int i = 0; i < fs.Length; i++)
+        for (int i = 0; i < facilityItems.Length; i++)
         {
-            if ((fs[i].userData as UserFacility).id == _facilityController.SelectedEntityView.userEntity.id)
+            if ((facilityItems[i].userData as UserFacility).id == _facilityController.SelectedEntityView.userEntity.id)
             {
                 index = i;
                 break;
             }
         }
-        _facilityController.OnSelect_Facility(fs[index]);
+        _facilityController.OnSelect_Facility(facilityItems[index]);
         _facilityList.m_ToggleGroup.SetAllTogglesOff(false);
-        fs[index].GetComponent<Toggle>().SetIsOnWithoutNotify(true);
+        facilityItems[index].GetComponent<Toggle>().SetIsOnWithoutNotify(true);
     }
 
     
