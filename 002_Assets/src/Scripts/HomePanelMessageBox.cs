@@ -42,13 +42,13 @@ public class HomePanelMessageBox : MonoBehaviour
     public void OnClosed_Message()
     {
         
-        ReadUserMessageRequest reader = new ReadUserMessageRequest(UserProfile.currentUser.userMessages[_currentMessageIndex].id);
+        ReadUserMessageRequest request = new ReadUserMessageRequest(UserProfile.currentUser.userMessages[_currentMessageIndex].id);
 
-        var cleaner = new TeldelixWebRequest<JsonResponse>(WebConfig.webHostAPI + "setMessageRead.php", reader)
+        var webRequest = new TeldelixWebRequest<JsonResponse>(WebConfig.webHostAPI + "setMessageRead.php", request)
         {
             showWaitingIndicator = false, canUserRetry = false
         };
-        cleaner.SendWebRequestNoWait();
+        webRequest.SendWebRequestNoWait();
 
         UserProfile.currentUser.userMessages.RemoveAt(_currentMessageIndex);
 
