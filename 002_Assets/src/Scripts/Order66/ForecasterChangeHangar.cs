@@ -102,7 +102,7 @@ namespace Order66
 			
 			else
 			{
-				var nextHour = DateTime.Today + new TimeSpan(DateTime.Now.Hour, 0, 0);
+				var currentHour = DateTime.Today + new TimeSpan(DateTime.Now.Hour, 0, 0);
 				foreach(UserEntitySnapshot snapshot in userEntity.m_Snapshots)
 				{
 					if (snapshot.FacilityID == _facilityController.CurrentUserFacility.id)
@@ -111,7 +111,7 @@ namespace Order66
 					}
 				}
 				userEntity.SetSnapshot(
-					nextHour,
+					currentHour,
 					selectedUserFacility.id,
 					selectedUserFacility.GetBounds().center,
 					0f,
