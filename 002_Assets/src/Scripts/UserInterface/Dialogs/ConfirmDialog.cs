@@ -50,12 +50,12 @@ namespace UserInterface.Dialogs
             GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
 
             // Get component and init
-            ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();
-            compInfoDialog.m_txtMessage.text = message;
-            compInfoDialog.m_txtButtonSubmit.text = buttonSubmit;
-            compInfoDialog.m_txtButtonCancel.text = "Cancel";
-            compInfoDialog.m_OnButtonClickedCB = onButtonClickedCB;
-            return compInfoDialog;
+            ConfirmDialog compConfirmDialog = go.GetComponent<ConfirmDialog>();
+            compConfirmDialog.m_txtMessage.text = message;
+            compConfirmDialog.m_txtButtonSubmit.text = buttonSubmit;
+            compConfirmDialog.m_txtButtonCancel.text = "Cancel";
+            compConfirmDialog.m_OnButtonClickedCB = onButtonClickedCB;
+            return compConfirmDialog;
         }
 
         public static ConfirmDialog Create(string message, string buttonSubmit, string buttonCancel, OnConfirmCallback onButtonClickedCB = null)
@@ -64,12 +64,12 @@ namespace UserInterface.Dialogs
             GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Dialogs/ConfirmDialog"));
 
             // Get component and init
-            ConfirmDialog compInfoDialog = go.GetComponent<ConfirmDialog>();
-            compInfoDialog.m_txtMessage.text = message;
-            compInfoDialog.m_txtButtonSubmit.text = buttonSubmit;
-            compInfoDialog.m_txtButtonCancel.text = buttonCancel;
-            compInfoDialog.m_OnButtonClickedCB = onButtonClickedCB;
-            return compInfoDialog;
+            ConfirmDialog compConfirmDialog = go.GetComponent<ConfirmDialog>();
+            compConfirmDialog.m_txtMessage.text = message;
+            compConfirmDialog.m_txtButtonSubmit.text = buttonSubmit;
+            compConfirmDialog.m_txtButtonCancel.text = buttonCancel;
+            compConfirmDialog.m_OnButtonClickedCB = onButtonClickedCB;
+            return compConfirmDialog;
         }
     }
 }
