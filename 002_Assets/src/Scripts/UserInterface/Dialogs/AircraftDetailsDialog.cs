@@ -237,10 +237,10 @@ namespace UserInterface.Dialogs
                 projectedRate = (decimal)m_UserAircraft.rate;
             }
 
-            UserAircraft tempAircaft = new UserAircraft(m_UserAircraft);
+            UserAircraft tempAircraft = new UserAircraft(m_UserAircraft);
 
-            tempAircaft.rate = (double)projectedRate;
-            m_InputAircraftRevenue.text = tempAircaft.GetRevenue().ToString("N0");
+            tempAircraft.rate = (double)projectedRate;
+            m_InputAircraftRevenue.text = tempAircraft.GetRevenue().ToString("N0");
         }
 
         // Calculates the revenue for this aircraft at the facility rate
