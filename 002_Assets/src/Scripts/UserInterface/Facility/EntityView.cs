@@ -153,8 +153,8 @@ namespace UserInterface.Facility
         public void SetSnapshotDate(DateTime date)
         {
             snapshotDate = date;
-            DateTime actualSnaphsotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
-            UserEntitySnapshot snapshot = userEntity.GetSnapshot(actualSnaphsotDate);
+            DateTime actualSnapshotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
+            UserEntitySnapshot snapshot = userEntity.GetSnapshot(actualSnapshotDate);
             GetComponent<RectTransform>().anchoredPosition = snapshot.Position;
             GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 0, snapshot.Rotation);
             OnChange_Date();
