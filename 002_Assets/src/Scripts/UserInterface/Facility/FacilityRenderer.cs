@@ -1030,14 +1030,14 @@ namespace UserInterface.Facility
         }
         private Vector2 GetMouseInScaledSpace()
         {
-            var mous = new Vector2();
+            var mousePosition = new Vector2();
             var scaler = GetComponentInParent<CanvasScaler>();
             Vector2 screenScale = scaler.referenceResolution;
             screenScale.x = screenScale.x / Screen.width;
             screenScale.y = screenScale.y / Screen.height;
-            mous.x = Input.mousePosition.x * screenScale.x;
-            mous.y = Input.mousePosition.y * screenScale.y;
-            return mous;
+            mousePosition.x = Input.mousePosition.x * screenScale.x;
+            mousePosition.y = Input.mousePosition.y * screenScale.y;
+            return mousePosition;
         }
 
         #endregion
