@@ -179,9 +179,9 @@ public class HangarDetailsPanel : MonoBehaviour
         {
             g.gameObject.SetActive(false);
         }
-        foreach (GameObject i in _lineImages)
+        foreach (GameObject lineImage in _lineImages)
         {
-            i.gameObject.SetActive(false);
+            lineImage.gameObject.SetActive(false);
         }
         for (int i = 0; i < dimensions.Length / 2; i++)
         {
