@@ -95,12 +95,12 @@ namespace UserInterface.Facility
       {
         m_EntityRenderer.color = AppConstants.lockedColor;
         m_LockFill.color = fill;
-        Toggle isOnToggle = GetComponent<Toggle>();
-        if (isOnToggle.isOn && _setStatusMenu == null)
+        Toggle toggle = GetComponent<Toggle>();
+        if (toggle.isOn && _setStatusMenu == null)
         {
           m_EntityRenderer.color = new Color(0f, 1f, 1f, 1);
         }
-        if (isOnToggle.isOn && _setStatusMenu != null)
+        if (toggle.isOn && _setStatusMenu != null)
         {
           statusCategory = UserProfile.currentUser.userPrefs.statusCategories[userEntity.status];
           m_EntityRenderer.color = AppConstants.lockedColor;
