@@ -21,9 +21,9 @@ public class ForecasterTailTextBar : MonoBehaviour
     private Color ComputeTextColor(Color backgroundColor)
     {
         // Compute the percieved luminance of the color
-        float L = 0.299f * backgroundColor.r + 0.587f * backgroundColor.g + 0.114f * backgroundColor.b;
+        float luminance = 0.299f * backgroundColor.r + 0.587f * backgroundColor.g + 0.114f * backgroundColor.b;
 
-        if (L > 0.5f)
+        if (luminance > 0.5f)
             return Color.black;
 
         return Color.white;
