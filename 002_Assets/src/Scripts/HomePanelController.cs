@@ -97,7 +97,7 @@ public class HomePanelController : MonoBehaviour
             total += fac.GetAircraftRevenue(DateTime.Today);
         }
 
-        _revenueRunRate.text = ((total)).ToString("N0");
+        _revenueRunRate.text = total.ToString("N0");
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class HomePanelController : MonoBehaviour
         
         foreach (var fac in hangars)
         {
-            total += fac.GetAreaEfficiency((DateTime.Today));
+            total += fac.GetAreaEfficiency(DateTime.Today);
         }
 
         _occupancyRate.text = (total / hangars.Count).ToString("F0");
