@@ -51,8 +51,7 @@ namespace Order66
 		{
 			ListBoxItem item;
 			item = ListBoxItem.Create(_facilityListBoxItem, userFacility.nameA, userFacility.nameB);
-			Color color = _listBoxHangarTextColor;
-			item.SetColor(color, _listBoxItemBackgroundColor);
+			item.SetColor(_listBoxHangarTextColor, _listBoxItemBackgroundColor);
 			item.userData = userFacility;
 			
 			return item;
@@ -77,8 +76,6 @@ namespace Order66
 				item.GetComponent<Toggle>().SetIsOnWithoutNotify(false);
 				return;
 			}
-
-			UserFacility currentUserFacility = _facilityController.CurrentUserFacility;
 
 			if (userEntity is UserAircraft)
 			{
@@ -105,7 +102,7 @@ namespace Order66
 			
 			else
 			{
-				var nextHour = DateTime.Today + new TimeSpan(DateTime.Now.Hour, 0, 0);
+				var currentHour = DateTime.Today + new TimeSpan(DateTime.Now.Hour, 0, 0);
 				foreach(UserEntitySnapshot snapshot in userEntity.m_Snapshots)
 				{
 					if (snapshot.FacilityID == _facilityController.CurrentUserFacility.id)
@@ -114,7 +111,7 @@ namespace Order66
 					}
 				}
 				userEntity.SetSnapshot(
-					nextHour,
+					currentHour,
 					selectedUserFacility.id,
 					selectedUserFacility.GetBounds().center,
 					0f,

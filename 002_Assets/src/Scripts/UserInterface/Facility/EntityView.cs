@@ -119,7 +119,6 @@ namespace UserInterface.Facility
 
             transform.localScale = Vector3.one;
 
-            DateTime actualSnaphsotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
             SetSnapshotDate(snapshotDate);
 
             m_CollisionOutline.Initialize(userEntity.GetLocalCollisionVertices(), m_CollisionLineThickness);
@@ -154,8 +153,8 @@ namespace UserInterface.Facility
         public void SetSnapshotDate(DateTime date)
         {
             snapshotDate = date;
-            DateTime actualSnaphsotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
-            UserEntitySnapshot snapshot = userEntity.GetSnapshot(actualSnaphsotDate);
+            DateTime actualSnapshotDate = new DateTime(snapshotDate.Year, snapshotDate.Month, snapshotDate.Day, snapshotDate.Hour, 0, 0);
+            UserEntitySnapshot snapshot = userEntity.GetSnapshot(actualSnapshotDate);
             GetComponent<RectTransform>().anchoredPosition = snapshot.Position;
             GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 0, snapshot.Rotation);
             OnChange_Date();
