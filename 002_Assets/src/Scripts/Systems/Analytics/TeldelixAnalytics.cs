@@ -1,4 +1,5 @@
-// Keeps in memory what the app tells it (features used, aircraft moved in a facility) and sends nothing anywhere.
+// Stands in for the Teldelix analytics service, which is not rebuilt: it keeps in memory what the app tells it
+// (features used, aircraft moved in a facility) and sends nothing anywhere.
 using System.Collections.Generic;
 
 namespace Systems.Analytics
