@@ -96,7 +96,7 @@ namespace UserInterface.Facility.Timeline {
 			m_ViewedDay = DateTime.Today.Day;
 			m_ViewedHour = DateTime.Now.Hour;
 			
-			Inititialize_Years();
+			Initialize_Years();
 			
 			gameObject.SetActive( false );
 		}
@@ -126,7 +126,7 @@ namespace UserInterface.Facility.Timeline {
 				dayButton.SetIsOnWithoutNotify( false );
 			}
 
-			Inititialize_Years();
+			Initialize_Years();
 
 			bool hasHangarFourPermission = UserProfile.currentUser.HasPermission( UserPermission.Hangar4caster );
 			m_TimelineCanvasGroup.interactable = hasHangarFourPermission;
@@ -142,7 +142,7 @@ namespace UserInterface.Facility.Timeline {
 
 
 		//Years
-		private void Inititialize_Years() {
+		private void Initialize_Years() {
 			int year = DateTime.Today.Year;
 			m_ViewedYear = year;
 			
