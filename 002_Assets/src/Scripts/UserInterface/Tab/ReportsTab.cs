@@ -283,7 +283,7 @@ namespace UserInterface.Tab
             var padding = 10.0f;
             for(int i = 0; i < labels.Length; i++)
             {
-                GameObject cell = GameObject.Instantiate(m_PrefabReportHeaderText) as GameObject;
+                GameObject cell = GameObject.Instantiate(m_PrefabReportHeaderText);
                 RectTransform rect = cell.GetComponent<RectTransform>();
                 Text label = cell.GetComponent<Text>();
                 label.text = labels[i];

@@ -307,7 +307,7 @@ namespace UserInterface.Tab
 
 			for (int i = 0; i < labels.Length; ++i)
 			{
-				GameObject textObject = Instantiate(m_PrefabReportHeaderText) as GameObject;
+				GameObject textObject = Instantiate(m_PrefabReportHeaderText);
 				RectTransform textRectTransform = textObject.GetComponent<RectTransform>();
 
 				Text text = textObject.GetComponent<Text>();

@@ -321,7 +321,7 @@ namespace UserInterface.Facility.Timeline {
 
 			m_DayButtons.Clear();
 			for (int i = 0; i < daysInMonth; ++i) {
-				GameObject dayGO = Instantiate( m_DayPrefab, m_DayContainer ) as GameObject;
+				GameObject dayGO = Instantiate( m_DayPrefab, m_DayContainer );
 				dayGO.GetComponent<Toggle>().onValueChanged.AddListener( OnSelect_Day );
 				TimelineButton dayButton = dayGO.GetComponent<TimelineButton>();
 				dayButton.Initialize( m_DayToggleGroup, (i + 1).ToString() );
