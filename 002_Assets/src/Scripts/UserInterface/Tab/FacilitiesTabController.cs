@@ -401,7 +401,7 @@ namespace UserInterface.Tab
 			var imageDownloader = new ImageDownloader(
 				downloadRequests.ToArray(), 
 				CoroutineBehaviour.instance, 
-				(ImageDownloader) => 
+				(downloader) => 
 				{
 					OnGetFacilityImagesComplete();
 				});
@@ -736,7 +736,7 @@ namespace UserInterface.Tab
 		private void OnSelect_Entity(EntityView view) 
 		{
 			//deselect the current aircraft stuff
-			var debugstring = "";
+			var entityName = "";
 			if (m_SelectedEntityView != view)
 			{
 				var acv = m_SelectedEntityView as AircraftView;
@@ -750,9 +750,9 @@ namespace UserInterface.Tab
 			m_SelectedEntityView = view;
 
 			if (m_SelectedEntityView)
-				debugstring = m_SelectedEntityView.gameObject.name;
+				entityName = m_SelectedEntityView.gameObject.name;
 
-			m_removeText.text = "Remove " + debugstring;
+			m_removeText.text = "Remove " + entityName;
 			RefreshUI();
 		}
 
@@ -937,9 +937,9 @@ namespace UserInterface.Tab
             if (m_SelectedEntityView.userEntity is UserAircraft)
             {
                 var plane = (UserAircraft)m_SelectedEntityView.userEntity;
-                var isIn1FacilityOnly = plane.GetFacilityIDs().Any(fid => fid != m_CurrentUserFacility.id);
+                var isInOtherFacility = plane.GetFacilityIDs().Any(fid => fid != m_CurrentUserFacility.id);
 
-                if (!plane.inFleet && !isIn1FacilityOnly)
+                if (!plane.inFleet && !isInOtherFacility)
                 {
                     ConfirmDialog.Create("The selected aircraft is not in a fleet and will be deleted.", "Delete", delegate(bool didConfirm)
                     {
@@ -960,9 +960,9 @@ namespace UserInterface.Tab
 
             m_SelectedEntityView.userEntity.RemoveSnapshotsForFacility(m_CurrentUserFacility.id);
             var groundSnapshots = m_SelectedEntityView.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut.HasValue);
-            foreach (var value in groundSnapshots)
+            foreach (var snapshot in groundSnapshots)
             {
-                m_SelectedEntityView.userEntity.RemoveSnapshot(value);
+                m_SelectedEntityView.userEntity.RemoveSnapshot(snapshot);
             }
 
             OnChanged_Entity(m_SelectedEntityView);
@@ -985,8 +985,8 @@ namespace UserInterface.Tab
             var didEditAircraft = UserProfile.currentUser.HasWriteAccess(WritePermission.Aircraft);
             var didEditObstacles = UserProfile.currentUser.HasWriteAccess(WritePermission.Obstacles);
 
-            var font = aircraftNotInFleet == 1 ? "is" : "are";
-            var additionalAircraft = didEditAircraft && aircraftNotInFleet > 0 ? $" {aircraftNotInFleet} aircraft {font} not in the fleet and will be deleted." : "";
+            var verb = aircraftNotInFleet == 1 ? "is" : "are";
+            var additionalAircraft = didEditAircraft && aircraftNotInFleet > 0 ? $" {aircraftNotInFleet} aircraft {verb} not in the fleet and will be deleted." : "";
             string msg = "All aircraft and obstacles in this facility will be removed for this date.";
             if (!didEditAircraft) { msg = "All obstacles in this facility will be removed for this date."; }
             if (!didEditObstacles) { msg = "All aircraft in this facility will be removed for this date."; }
@@ -1010,8 +1010,8 @@ namespace UserInterface.Tab
 					userObstacle.RemoveSnapshotsForFacility(m_CurrentUserFacility.id);
                 foreach (EntityView view in m_FacilityRenderer.obstacleViews) {
                     var groundSnapshots = view.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut.HasValue);
-                    foreach (var value in groundSnapshots) {
-                        view.userEntity.RemoveSnapshot(value);
+                    foreach (var snapshot in groundSnapshots) {
+                        view.userEntity.RemoveSnapshot(snapshot);
                     }                    
                 }
 				UpdateObstacles(userObstacles);
@@ -1026,8 +1026,8 @@ namespace UserInterface.Tab
 					userAircraft.RemoveSnapshotsForFacility(m_CurrentUserFacility.id);
                 foreach (EntityView view in m_FacilityRenderer.aircraftViews) {
                     var groundSnapshots = view.userEntity.m_Snapshots.FindAll(x => x.FacilityID == 0 && x.TimeOut.HasValue);
-                    foreach (var value in groundSnapshots) {
-                        view.userEntity.RemoveSnapshot(value);
+                    foreach (var snapshot in groundSnapshots) {
+                        view.userEntity.RemoveSnapshot(snapshot);
                     }                    
                 }
 
@@ -1254,13 +1254,13 @@ namespace UserInterface.Tab
 		private void RefreshUI()
 		{
 			var isActiveFacility = UserProfile.currentUser.HasPermission(UserPermission.ActiveCampus);
-			var noObstacles = 0;
-			var noAircraft = 0;
+			var obstacleCount = 0;
+			var aircraftCount = 0;
 			
 			if (m_CurrentUserFacility != null)
 			{
-				noObstacles = UserProfile.currentUser.GetObstaclesInFacility(selectedDate, m_CurrentUserFacility.id).Length;
-				noAircraft = UserProfile.currentUser.GetAircraftInFacility(selectedDate, m_CurrentUserFacility.id).Length;
+				obstacleCount = UserProfile.currentUser.GetObstaclesInFacility(selectedDate, m_CurrentUserFacility.id).Length;
+				aircraftCount = UserProfile.currentUser.GetAircraftInFacility(selectedDate, m_CurrentUserFacility.id).Length;
 			}
 			        
 			UserFacility currentFacility = null;
@@ -1298,7 +1298,7 @@ namespace UserInterface.Tab
 			m_ToggleTruTow.SetIsOnWithoutNotify(m_TruTowActive);
 			
 			m_btnDisplayLabels.interactable = (m_CurrentUserFacility != null);
-			m_btnRemoveMenu.interactable = (m_CurrentUserFacility != null && (noObstacles > 0 && canEditObstacles || noAircraft > 0 && canEditAircraft));
+			m_btnRemoveMenu.interactable = (m_CurrentUserFacility != null && (obstacleCount > 0 && canEditObstacles || aircraftCount > 0 && canEditAircraft));
 			m_btnMoveMenu.interactable = canEditSelected && canEditFacilities;
 			m_btnMoveMenu.GetComponentInChildren<Text>().text = m_SelectedEntityView == null && isActiveFacility ? "Place" : "Move";
 			m_btnMoveMenu.GetComponent<Help.TooltipButton>().TooltipText = m_SelectedEntityView == null && isActiveFacility ? "Place Facility" : "Move to facility";
