@@ -916,8 +916,7 @@ namespace UserInterface.Tab
 			var listBoxItem = ListBoxItem.Create(m_PrefabListBoxTextItem, 
 				userAircraft.tail, 
 				userAircraft.aircraftModel.make.makeName + " " + userAircraft.aircraftModel.modelName);
-			var color = m_ListBoxFleetTextColor;
-			listBoxItem.SetColor(color, itemIndex % 2 == 0 ? m_ListBoxItemBackgroundColor : Color.white);
+			listBoxItem.SetColor(m_ListBoxFleetTextColor, itemIndex % 2 == 0 ? m_ListBoxItemBackgroundColor : Color.white);
 			listBoxItem.userData = userAircraft;
 
 			return listBoxItem;
