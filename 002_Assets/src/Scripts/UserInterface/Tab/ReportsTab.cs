@@ -334,8 +334,8 @@ namespace UserInterface.Tab
             listBoxItem.SetColor(m_ListBoxReportTextColorAlt, m_ListBoxItemBackgroundColor);
             listBoxItem.userData = userReport;
 
-            var listItem_User = listBoxItem.GetComponent<ListBoxItem_UserReport>();
-            listItem_User.Initialize(userReport, OnClick_SaveUserReport, OnClick_DeleteUserReport);
+            var userReportItem = listBoxItem.GetComponent<ListBoxItem_UserReport>();
+            userReportItem.Initialize(userReport, OnClick_SaveUserReport, OnClick_DeleteUserReport);
 
             return listBoxItem;
         }
@@ -532,9 +532,9 @@ namespace UserInterface.Tab
         void SaveAs(params ExtensionFilter[] filters)
         {
             var fileName = "report_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-            var tempPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+            var documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
 
-            var appPath = tempPath + Path.DirectorySeparatorChar + "Teldelix Reports";
+            var appPath = documentsPath + Path.DirectorySeparatorChar + "Teldelix Reports";
             if(!Directory.Exists(appPath))
                 Directory.CreateDirectory(appPath);
 
