@@ -116,8 +116,8 @@ namespace Order66
 		public void PopulateAircraftList(string searchQuery="")
 		{
 			_listBoxAircraft.Clear();
-			List<UserAircraft> baseAircraft = UserProfile.currentUser.userAircraft.Where(x=>x.customerType == 0).ToList();
-			List<UserAircraft> contractAircraft = UserProfile.currentUser.userAircraft.Where(x=>x.customerType != 0).ToList();
+			List<UserAircraft> baseAircraft = UserProfile.currentUser.userAircraft.Where(x=>x.customerType == (int)CustomerType.Base).ToList();
+			List<UserAircraft> contractAircraft = UserProfile.currentUser.userAircraft.Where(x=>x.customerType != (int)CustomerType.Base).ToList();
 			foreach (UserAircraft aircraft in baseAircraft)
 			{
 				if (aircraft.tail.IndexOf(searchQuery, StringComparison.OrdinalIgnoreCase) >= 0)
