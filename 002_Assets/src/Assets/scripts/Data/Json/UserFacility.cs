@@ -105,7 +105,7 @@ namespace Data.Json
             }
         }
 
-        public new string ToJson()
+        public string ToJson()
         {
             return JsonUtility.ToJson(this);
         }

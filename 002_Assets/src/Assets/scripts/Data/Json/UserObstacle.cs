@@ -10,7 +10,7 @@ namespace Data.Json
     {
         #region Fields / Properties
         /* Fields */
-        public new class Comparer : IComparer<UserObstacle>
+        public class Comparer : IComparer<UserObstacle>
         {
             public int Compare(UserObstacle x, UserObstacle y)
             {
@@ -58,7 +58,7 @@ namespace Data.Json
             CopyFrom(clone, cloneSnapshots);
         }
 
-        public new void CopyFrom(UserObstacle clone, bool cloneSnapshots = true)
+        public void CopyFrom(UserObstacle clone, bool cloneSnapshots = true)
         {
             this.typeID = clone.typeID;
             this.description = clone.description;
